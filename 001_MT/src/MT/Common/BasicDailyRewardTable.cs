@@ -1,0 +1,7 @@
+namespace MT.Common {
+    public enum BasicDailyRewardTable {
+        A,
+        B,
+        C,
+    }
+}

@@ -1,0 +1,11 @@
+namespace MT.Common {
+    public enum LangCode {
+        KO,
+        EN,
+        ZH_CN,
+        ZH_TW,
+        DE,
+        FR,
+        ES
+    };
+}

@@ -1,0 +1,7 @@
+namespace MT.Common {
+    public enum PartnerCharacter {
+        None = -1,
+        Jamie,
+        Jerome,
+    }
+}

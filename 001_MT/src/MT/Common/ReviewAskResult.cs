@@ -1,0 +1,6 @@
+namespace MT.Common {
+    public enum ReviewAskResult {
+        Yes,
+        No,
+    }
+}

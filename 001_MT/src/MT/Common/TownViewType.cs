@@ -1,0 +1,8 @@
+namespace MT.Common {
+    public enum TownViewType {
+        Floor,
+        Prop,
+        UnderProp,
+        Character,
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using Melvezo;
+
+
+
+namespace MT
+{
+    public abstract class DialogContent : ResettableEntity<RectTransform>
+    {
+
+    }
+}

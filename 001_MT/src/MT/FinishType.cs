@@ -1,0 +1,7 @@
+namespace MT {
+    public enum FinishType {
+        Success,
+        Fail,
+        Giveup,
+    }
+}

@@ -1,0 +1,9 @@
+using Melvezo;
+
+namespace MT
+{
+    public abstract class Gimmick : ResettableEntity
+    {
+        protected Gimmick() { }
+    }
+}

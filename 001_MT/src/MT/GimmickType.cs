@@ -1,0 +1,8 @@
+namespace MT {
+    public enum GimmickType: int {
+        None,
+        Dye,
+        Wire,
+        Muffler,
+    }
+}

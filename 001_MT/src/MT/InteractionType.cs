@@ -1,0 +1,7 @@
+namespace MT {
+    public enum InteractionType {
+        ActiveProp,
+        Event,
+        Always,
+    }
+}

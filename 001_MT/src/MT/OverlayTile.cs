@@ -1,0 +1,14 @@
+using JetBrains.Annotations;
+using UnityEngine;
+using Fsm;
+using Melvezo;
+
+namespace MT
+{
+	public abstract class OverlayTile : Tile
+	{
+		protected OverlayTile()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace MT {
+    public enum OverlayTileType {
+        None,
+        Pin,
+        Ice,
+        Cotton,
+        Box,
+    }
+}

@@ -1,0 +1,8 @@
+namespace MT.Protocol {
+    public enum AccountLink {
+        None,
+        Google,
+        Facebook,
+        Guest,
+    }
+}

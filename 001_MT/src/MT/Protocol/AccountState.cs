@@ -1,0 +1,7 @@
+namespace MT.Protocol {
+    public enum AccountState {
+        Active,
+        Suspended,
+        Deleted
+    }
+}

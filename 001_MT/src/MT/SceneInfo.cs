@@ -1,0 +1,7 @@
+using Melvezo;
+
+namespace MT {
+    public struct SceneInfo {
+        public PointI Origin;
+    }
+}

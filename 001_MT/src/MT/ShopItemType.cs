@@ -1,0 +1,7 @@
+namespace MT {
+    public enum ShopItemType {
+        Normal,
+        SpecialOffer,
+        PiggyBank,
+    }
+}

@@ -1,0 +1,8 @@
+namespace MT {
+    public enum SpawnType {
+        None,
+        Basic,
+        Icecream,
+        Special,
+    }
+}

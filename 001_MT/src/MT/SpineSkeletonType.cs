@@ -1,0 +1,7 @@
+namespace MT {
+    public enum SpineSkeletonType {
+        None,
+        Animation,
+        Graphic,
+    }
+}

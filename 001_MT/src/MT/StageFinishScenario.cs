@@ -1,0 +1,8 @@
+using Melvezo;
+
+namespace MT
+{
+    public abstract class StageFinishScenario : EntityBase
+    {
+    }
+}

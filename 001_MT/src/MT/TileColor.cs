@@ -1,0 +1,10 @@
+namespace MT {
+    public enum TileColor {
+        Red,
+        Green,
+        Yellow,
+        Blue,
+        Cyan,
+        Magenta,
+    }
+}

@@ -1,0 +1,9 @@
+namespace MT
+{
+	public abstract class TileDestroyAnimation : TileAnimation
+	{
+		protected TileDestroyAnimation()
+		{
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace MT {
+    public enum TutorialStartCondition {
+        None = 0,
+        PlayableColorObjectiveNotExist,
+    }
+}

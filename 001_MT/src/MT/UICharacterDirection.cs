@@ -1,0 +1,6 @@
+namespace MT {
+    public enum UICharacterDirection {
+        Left,
+        Right,
+    }
+}

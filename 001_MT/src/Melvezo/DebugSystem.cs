@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Melvezo
+{
+	public class DebugSystem
+	{
+		public DebugSystem()
+		{}
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Melvezo
+{
+	[AttributeUsage(AttributeTargets.Field)]
+	public class DeepCopyAttribute : Attribute
+	{
+	}
+}

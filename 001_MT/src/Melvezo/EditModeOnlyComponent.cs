@@ -1,0 +1,16 @@
+using UnityEngine;
+
+
+namespace Melvezo
+{
+	[AddComponentMenu("SUF/EditModeOnlyComponent")]
+	public class EditModeOnlyComponent : MonoBehaviour
+	{
+		void Awake()
+		{
+			gameObject.transform.parent = null;
+			gameObject.SetActive(false);
+			Destroy(gameObject);
+		}
+	}
+}

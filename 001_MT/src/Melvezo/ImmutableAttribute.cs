@@ -1,0 +1,9 @@
+using System;
+
+namespace Melvezo
+{
+	[AttributeUsage(AttributeTargets.Class)]
+	public class ImmutableAttribute : Attribute
+	{
+	}
+}

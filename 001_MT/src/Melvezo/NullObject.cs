@@ -1,0 +1,7 @@
+namespace Melvezo
+{
+	public class NullObject
+	{
+		public static readonly object VALUE = new object();
+	}
+}

@@ -1,0 +1,4 @@
+namespace Melvezo {
+    public class SerializeRoutineBase : ITagSerializeRoutine {
+    }
+}

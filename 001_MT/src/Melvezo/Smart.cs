@@ -1,0 +1,152 @@
+using System.Diagnostics;
+using System.Collections.Generic;
+using UnityEngine;
+using Debug = UnityEngine.Debug;
+
+namespace Melvezo
+{
+	public static class Smart
+	{
+		// Use to supress 'never used' warning
+		[Conditional("SUF_NONEXISTENT")]
+		public static void Used<T>(T obj) {}
+		
+
+		// Smart.Cleanup: Proxy method to cleanup all kind of members
+		public static void Cleanup(ref GameObject obj)
+		{
+			if (obj == null) return;
+			PrefabTag typer = obj.GetComponent<PrefabTag>();
+			if (typer != null && typer.UsePool)
+				PrefabPool.Despawn(typer);
+			else
+				obj.Destroy();
+			obj = null;
+		}
+		
+		public static void Cleanup(ref List<GameObject> objs)
+		{
+			for (int i=0; i < objs.Count; i++) {
+				PrefabTag typer = objs[i].GetComponent<PrefabTag>();
+				if (typer != null && typer.UsePool)
+					PrefabPool.Despawn(typer);
+				else
+					objs[i].Destroy();
+			}
+			objs.Clear();
+		}
+
+		public static void Cleanup(ref Transform tr)
+		{
+			if (tr == null) return;
+			PrefabTag typer = tr.GetComponent<PrefabTag>();
+			if (typer != null && typer.UsePool)
+				PrefabPool.Despawn(typer);
+			else
+				tr.gameObject.Destroy();
+			tr = null;
+		}
+		
+		public static void Cleanup(ref List<Transform> trs)
+		{
+			for (int i = 0; i < trs.Count; i++) {
+				PrefabTag typer = trs[i].GetComponent<PrefabTag>();
+				if (typer != null && typer.UsePool)
+					PrefabPool.Despawn(typer);
+				else
+					trs[i].gameObject.Destroy();
+			}
+			trs.Clear();
+		}
+
+		// Chore
+		public static void Cleanup(ref Chore chore)
+		{
+			if (chore != null)
+				chore.Cancel();
+			chore = null;
+		}
+
+		// Material
+		public static void Cleanup(ref Material mat)
+		{
+			if (mat == null) return;
+			mat.SafeDespawn();
+			mat = null;
+		}
+
+		// Texture
+		public static void Cleanup(ref Texture2D tex)
+		{
+			if (tex == null) return;
+			Texture.Destroy(tex, 0);
+			tex = null;
+		}
+
+		public static void Cleanup(ref RenderTexture tex)
+		{
+			if (tex == null) return;
+			Texture.Destroy(tex, 0);
+			tex = null;
+		}
+
+		// Generic class
+		public static void Cleanup<T>(ref T obj) where T : class
+		{
+			if (obj == null)
+				return;
+			
+			var uObj = obj as Component;
+			if (uObj != null) {
+				PrefabTag typer = uObj.GetComponent<PrefabTag>();
+				if (typer != null && typer.UsePool)
+					PrefabPool.Despawn(typer);
+				else
+					uObj.gameObject.Destroy();
+				obj = null;
+				return;
+			}
+			
+			var entity = obj as EntityBase;
+			if(entity != null) {
+				entity.Cleanup();
+				obj = null;
+				return;
+			}
+			Debug.LogError("Smart.Cleanup(): Unknown type: " + obj.GetType().FullName);
+		}
+		
+		public static void Cleanup<T>(ref List<T> list)
+		{
+			var type = typeof(T);
+			if(type.IsSubclassOf(typeof(UnityEngine.Component))) {
+				for(int i = 0; i < list.Count; i++) {
+					var typer = (list[i] as Component);
+					if(typer != null) {
+						PrefabTag prefab = typer.GetComponent<PrefabTag>();
+						if (prefab != null && prefab.UsePool)
+							PrefabPool.Despawn(prefab);
+						else
+							typer.gameObject.Destroy();
+					}
+				}
+			}
+			else if(type.IsSubclassOfInclusive(typeof(EntityBase))) {
+				for(int i = 0; i < list.Count; i++) {
+					var typer = (list[i] as EntityBase);
+					if(typer != null)
+						typer.Cleanup();
+				}
+			}
+			else if(type == typeof(Chore) || type.IsSubclassOf(typeof(Chore))) {
+				for(int i = 0; i < list.Count; i++) {
+					var typer = (list[i] as Chore);
+					if(typer != null)
+						typer.Cancel();
+				}
+			}
+			
+			list.Clear();
+		}
+	}
+}

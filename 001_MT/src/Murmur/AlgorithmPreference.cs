@@ -1,0 +1,7 @@
+namespace Murmur {
+	public enum AlgorithmPreference {
+		Auto,
+		X64,
+		X86
+	}
+}

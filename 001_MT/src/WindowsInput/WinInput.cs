@@ -1,0 +1,17 @@
+using UnityEngine;
+
+namespace WindowsInput
+{
+	public class WinInput
+	{
+		public static bool GetKey(KeyCode key){
+			return UnityEngine.Input.GetKey(key);
+		}
+		public static bool GetKeyDown(KeyCode key){
+			return UnityEngine.Input.GetKeyDown(key);
+		}
+		public static bool GetKeyFullCover(KeyCode key){
+			return UnityEngine.Input.GetKey(key);
+		}
+	}
+}

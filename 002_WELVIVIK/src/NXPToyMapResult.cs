@@ -1,0 +1,13 @@
+using SimpleJSON;
+
+namespace WELVIVIK
+{
+	public class NXPToyMapResult : NXPResult
+	{
+		public JSONNode result;
+		
+		public NXPToyMapResult()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace WELVIVIK
+{
+	public class NXPToyResult : NXPResult
+	{
+		public NXPToyResult()
+		{
+		}
+	}
+}
