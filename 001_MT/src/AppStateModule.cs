@@ -243,7 +243,7 @@ public class AppStateModule : Module
 	private void ReserveSwitchTo(State state, bool recurrentable = false)
 	{
 		// コルーチンを使用すると、次のフレームになってもしまうため、意図しない挙動をすることがあった。
-		DPC.Reserve(() =>
+		DPC.Reserve(0f, () =>
 		{
 			LastState = fsm.CurrentState;
 			fsm.SwitchTo(state, recurrentable);

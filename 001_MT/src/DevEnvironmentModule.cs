@@ -53,7 +53,7 @@ public class DevEnvironmentModule : Module {
         }
 
         // 슬랙 원격로그 활성화
-        if(GameSystem.IsConfigOn("EnableSlackLog", defValue: false)) {
+        if(GameSystem.IsConfigOn("EnableSlackLog", defaultValue: false)) {
             EnableSlackRemoteLog();
         }
     }

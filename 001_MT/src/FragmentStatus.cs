@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using MT.View;
 using MT.Model;
 using Melvezo;
 

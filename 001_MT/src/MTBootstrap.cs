@@ -4,7 +4,6 @@ using Melvezo;
 using DG.Tweening;
 using MT.Common;
 
-using Silvervine;
 
 public class MTBootstrap : Bootstrap
 {

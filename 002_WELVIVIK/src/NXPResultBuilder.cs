@@ -109,7 +109,7 @@ namespace WELVIVIK
 
 				String[] keys = new String[(int)(KeysCollection.GetType().GetProperty("Count").GetValue(KeysCollection, null))];
 
-				KeysCollection.GetType().GetMethod("CopyTo").Invoke(KeysCollection, new Object[]{ keys, 0 });
+				KeysCollection.GetType().GetMethod("CopyTo").Invoke(KeysCollection, new System.Object[]{ keys, 0 });
 
 				foreach ( String k in keys )
 				{

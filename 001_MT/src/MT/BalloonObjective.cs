@@ -1,9 +1,8 @@
 using System.Collections.Generic;
-using AutoPlay;
+using static MT.AutoPlay;
 using Melvezo;
 using DG.Tweening;
 using MT;
-using SuperStar.Core;
 
 namespace MT
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using Melvezo;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 namespace MT

@@ -1,5 +1,4 @@
 using Melvezo;
-using MT.FsmStates.Tile;
 using UnityEngine;
 
 namespace MT

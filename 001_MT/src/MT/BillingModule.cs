@@ -276,12 +276,12 @@ namespace MT {
 				yield return chore;
 				if (chore.Message.Information == null) {
 					InputBlockModule.Allow();
-					if (chore.Message.ErrorCode == ToyErrorCode.BILLING_RESTORE_ITEM_EXIST) {
+					if (chore.Message.ErrorCode == WELVIVIK.NPErrorCode.NPBillingRestoreItemExist) {
 						req.ResultType = ResultType.RestoreItemExists;
 						yield break;
 					}
 					
-					if (chore.Message.ErrorCode != ToyErrorCode.BILLING_CANCEL) {
+					if (chore.Message.ErrorCode != WELVIVIK.NPErrorCode.NPBillingCancel) {
 						ToyProductInfo product = this.FindProductById(req.PayItem.ProductId);
 						if (product != null) {
 							string storeName = UnityPlatform.IsForAndroid ? "PlayStore" : "AppStore";

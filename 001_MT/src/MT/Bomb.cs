@@ -186,6 +186,8 @@ namespace MT
             bomb.Despawn();
         }
 
+        protected void Despawn<T>(T bomb) where T : Bomb, IResettableEntityBase, new() => Bomb<T>.Despawn(bomb);
+
         /// <summary>
         /// 종료 시 해당 셀의 마지막 상태를 알기 위한 void 코루틴
         /// </summary>

@@ -2,7 +2,7 @@ using System;
 using Melvezo;
 using System.Collections.Generic;
 using MT;
-using AutoPlay;
+using static MT.AutoPlay;
 using static MT.BombTile;
 
 namespace MT

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using AutoPlay;
+using static MT.AutoPlay;
 using Melvezo;
 using DG.Tweening;
 using MT;
@@ -146,7 +146,7 @@ namespace MT
 					{
 						cell = new(c.x + x, c.y + y);
 						var type = GetScoreType(test, cell);
-						if (Score.Empty != type)
+						if (Score.None != type)
 						{
 							if (false == scoreCells.ContainsKey(cell))
 								scoreCells.Add(cell, type);

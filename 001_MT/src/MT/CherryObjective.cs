@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using AutoPlay;
+using static MT.AutoPlay;
 using Melvezo;
 using DG.Tweening;
 using MT;

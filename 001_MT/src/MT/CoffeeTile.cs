@@ -99,7 +99,7 @@ namespace MT
         /// </summary>
         protected override void OnDestroyedBegin()
         {
-            FXPlayer.PlayOneShot("FX/Prefab/Fx_coffee_hit_01", Coordinates.CellToWorld(this.Cell), fxTime: 1f, scale: 1.2f, parent: "2DRoot");
+            FXPlayer.PlayOneShot("FX/Prefab/Fx_coffee_hit_01", Coordinates.CellToWorld(this.Cell), 1f, 0f, 1.2f, "2DRoot");
         }
 
         /// <summary>

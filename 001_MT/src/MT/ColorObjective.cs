@@ -138,7 +138,7 @@ namespace MT {
                 case TileColor.Magenta:
                 TargetItem.CollectingEffectName = "FX/Prefab/FX_block_pink_get";
                 break;
-                case TileColor.Error:
+                default:
                 break;
             }
         }

@@ -28,14 +28,14 @@ namespace MT
 			return new PointI(Mathf.RoundToInt(pos.x), Mathf.RoundToInt(pos.y));
         }
 
-		public static Vector3 CellToWorld(PointI cell, float z = 0)
+		public static Vector3 CellToWorld(PointI cell, float baseZ = 0)
 		{
-			return new Vector3(cell.x * CELL_SIZE, -cell.y * CELL_SIZE, z);
+			return new Vector3(cell.x * CELL_SIZE, -cell.y * CELL_SIZE, baseZ);
 		}
 
-		public static Vector3 CellToWorld(Vector3 cell, float z = 0)
+		public static Vector3 CellToWorld(Vector3 cell, float baseZ = 0)
 		{
-			return new Vector3(cell.x * CELL_SIZE, -cell.y * CELL_SIZE, z);
+			return new Vector3(cell.x * CELL_SIZE, -cell.y * CELL_SIZE, baseZ);
 		}
 
 		public static PointI WorldToCell(Vector3 pos)

@@ -2,7 +2,6 @@ using Melvezo;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 using MT.Common;
 using MT.Model;
 using Silvervine.Client.Common;

@@ -488,7 +488,7 @@ namespace MT
 		{
 			SoundModule.PlaySound("ButtonClick", 1f, 0f);
 
-			Tween tw;
+			Tweener tw;
 			bool isHide;
 
 			if (IsMenuOpened())
@@ -621,7 +621,7 @@ namespace MT
 			var toyModule = GameSystem.FindModule<ToyModule>();
 			if (toyModule != null)
 			{
-				toyModule.SnsDisconnect(WELVIVIK.NPSnsType.facebook);
+				toyModule.SnsDisconnect(WELVIVIK.NPSnsType.NPSnsFacebook);
 			}
 		}
 

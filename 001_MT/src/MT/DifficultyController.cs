@@ -1,5 +1,4 @@
 using Melvezo;
-using DigitalOpus.MB.Core;
 using System;
 using System.Collections.Generic;
 using MT.Model;

@@ -1,7 +1,6 @@
 using Melvezo;
 using System.Collections;
 using UnityEngine;
-using Vectrosity;
 using System.Collections.Generic;
 
 namespace MT

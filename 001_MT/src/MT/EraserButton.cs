@@ -1,5 +1,5 @@
 using Melvezo;
-using Focusing;
+using static MT.Focusing;
 using UnityEngine;
 using MT.Common;
 using MT.Model;

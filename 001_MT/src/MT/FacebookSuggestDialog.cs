@@ -59,7 +59,7 @@ namespace MT
             this.isLinking = true;
             if (UnityPlatform.IsPlayer)
             {
-                if(toyModule.ConnectToSns(NPSnsType.FACEBOOK) == false)
+                if(toyModule.ConnectToSns(NPSnsType.NPSnsFacebook) == false)
                 {
                     this.isLinking = false;
                     yield break;

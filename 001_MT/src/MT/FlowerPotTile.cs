@@ -192,7 +192,7 @@ namespace MT
 
         private void PlayChangeFx(Vector3 vec, string parent = "2DRoot")
         {
-            this.changeFx = FXPlayer.PlayOneShot("FX/Prefab/Fx_flowerpot_change_01", vec, fxTime: CHANGE_FX_TIME, scale: 1.2f, parent: parent);
+            this.changeFx = FXPlayer.PlayOneShot("FX/Prefab/Fx_flowerpot_change_01", vec, CHANGE_FX_TIME, 0f, 1.2f, parent);
 
             if (this.changeFx != null)
                 this.changeFx.SetActionOnCleanup(() => this.changeFx = null);
@@ -200,7 +200,7 @@ namespace MT
 
         private void PlayIdleFx()
         {
-            this.idleFx = FXPlayer.PlayOneShot("FX/Prefab/Fx_flowerpot_idle_01", Coordinates.CellToWorld(Cell), fxTime: IDLE_FX_TIME, scale: 1.5f, parent: "2DRoot");
+            this.idleFx = FXPlayer.PlayOneShot("FX/Prefab/Fx_flowerpot_idle_01", Coordinates.CellToWorld(Cell), IDLE_FX_TIME, 0f, 1.5f, "2DRoot");
 
             if (this.idleFx != null)
                 this.idleFx.SetActionOnCleanup(() => this.idleFx = null);

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using MT.View;
 using MT.Model;
 using Melvezo;
 
@@ -103,9 +102,9 @@ namespace MT
 
         protected override void OnCleanup()
         {
-            Destroy(frameMeshFilter.sharedMesh);
-            Destroy(plateMeshFilter.sharedMesh);
-            Destroy(coverMeshFilter.sharedMesh);
+            UnityEngine.Object.Destroy(frameMeshFilter.sharedMesh);
+            UnityEngine.Object.Destroy(plateMeshFilter.sharedMesh);
+            UnityEngine.Object.Destroy(coverMeshFilter.sharedMesh);
         }
 
         [Handler]

@@ -47,7 +47,7 @@ namespace MT
                 yield return BasicDialog.Wait(string.Empty, Model.I18N.GetText("유니티 에디터 모드에서는 동작하지 않습니다"),Model.I18N.GetText("btn_ok"), DialogOptions.AutoClose);
                 yield break;
 			}
-			if (toyModule.ConnectToSns(WELVIVIK.NPSnsType.Facebook) == false)
+			if (toyModule.ConnectToSns(WELVIVIK.NPSnsType.NPSnsFacebook) == false)
 				yield break;
 			facebookAccountButton.interactable = false;
             var _ = WaitFor.Message<ToyModule.AccountLinkResult>();
@@ -71,7 +71,7 @@ namespace MT
 
 			if (UnityPlatform.IsPlayer)
 			{
-                if (toyModule.IsLogined && toyModule.CurrentLoginType != LoginPlatform.Guest)
+                if (toyModule.IsLogined && toyModule.CurrentLoginType != WELVIVIK.NPLoginType.NPLoginGuest)
                 {
                     var dialog = BasicDialog.Show(string.Empty, Model.I18N.GetText("desc_askLogout"),
                         Model.I18N.GetText("btn_ok"), Model.I18N.GetText("btn_cancel"),
@@ -257,7 +257,7 @@ namespace MT
 
 			if (UnityPlatform.IsPlayer)
 			{
-                if (toyModule.IsLogined && toyModule.CurrentLoginType != LoginPlatform.Guest)
+                if (toyModule.IsLogined && toyModule.CurrentLoginType != WELVIVIK.NPLoginType.NPLoginGuest)
                 {
                     var dialog = BasicDialog.Show(string.Empty, Model.I18N.GetText("desc_withdrawalNotice2")+"\n"+ Model.I18N.GetText("desc_withdrawalNotice3"),
                                     Model.I18N.GetText("btn_ok"),Model.I18N.GetText("btn_cancel"),
@@ -317,7 +317,7 @@ namespace MT
 
 		private void UpdateButtons()
 		{
-			if (toyModule.IsSnsConnected(WELVIVIK.NPSnsType.Facebook))
+			if (toyModule.IsSnsConnected(WELVIVIK.NPSnsType.NPSnsFacebook))
 			{
 				facebookAccountTr.SetActive(true);
 				facebookAccountButton.SetActive(false);
@@ -333,7 +333,7 @@ namespace MT
                     facebookAccountButtonText.SetLocalizedText("btn_saveProgress");
 				}
 			}
-            if (toyModule.IsLogined && toyModule.CurrentLoginType != LoginPlatform.Guest) {
+            if (toyModule.IsLogined && toyModule.CurrentLoginType != WELVIVIK.NPLoginType.NPLoginGuest) {
                 leaveBtn.SetActive(true);
                 logoutButton.SetActive(true);
             } else

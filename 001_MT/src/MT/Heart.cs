@@ -229,7 +229,7 @@ namespace MT
                         Melvezo.DelegateExtMethod.Fire(funcOnCancel);
                     }
                     else if (Melvezo.UnityPlatform.IsPlayer == false ||
-                        toy.IsSnsConnected(WELVIVIK.NPSnsType.FACEBOOK))
+                        toy.IsSnsConnected(WELVIVIK.NPSnsType.NPSnsFacebook))
                     {
                         // 2) 연동되어 있을 경우에는 그대로 하트 요청/받기 창으로 이동시킨다.
                         if (heartTransferOrder == HeartTransfer.Order.Send)
@@ -250,7 +250,7 @@ namespace MT
                         // 4) 연동 버튼을 누르면 연동 시도를 하도록 하고, 연동 여부를 확인한다.
                         if (dialog.IsConfirmed)
                         {
-                            if (!toy.ConnectToSns(WELVIVIK.NPSnsType.FACEBOOK))
+                            if (!toy.ConnectToSns(WELVIVIK.NPSnsType.NPSnsFacebook))
                                 yield break;
 
                             var linkResult = Melvezo.WaitFor.Message<ToyModule.AccountLinkResult>(null);

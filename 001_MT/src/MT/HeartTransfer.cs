@@ -1,5 +1,5 @@
 using Melvezo;
-using Melvezo.ToyModule;
+using static Melvezo.ToyModule;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using UIWidgets;
 
 using Melvezo;
-using Melvezo.ToyModule;
+using static Melvezo.ToyModule;
 
 namespace MT {
 	public class HeartTransferDialog : Dialog {

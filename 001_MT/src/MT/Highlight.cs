@@ -43,7 +43,7 @@ namespace MT
 
         protected override void OnCleanup()
         {
-            fsm.Cleanup(immediate: false);
+            fsm.Cleanup(false);
         }
 
         #region FSM

@@ -1,7 +1,6 @@
 using System.Collections;
 using Melvezo;
 using DG.Tweening;
-using DigitalRuby.LightningBolt;
 using MT.Model;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Melvezo;
 using DG.Tweening;
-using DigitalRuby.LightningBolt;
 using Object = UnityEngine.Object;
 
 namespace MT

@@ -1,7 +1,6 @@
 using System.Collections;
 using Melvezo;
 using DG.Tweening;
-using DigitalRuby.LightningBolt;
 
 namespace MT
 {

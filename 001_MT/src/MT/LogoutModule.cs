@@ -39,7 +39,7 @@ namespace MT
         [Handler]
         private void Handler(ToyModule.LogoutFinished msg)
         {
-            if (NPErrorCode.NONE == msg.ErrorCode)
+            if (NPErrorCode.NPNoError == msg.ErrorCode)
                 currentToyLogoutIndex = toyLogoutTryIndex;
         }
 

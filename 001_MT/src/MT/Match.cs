@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 
 namespace MT
@@ -189,13 +188,13 @@ namespace MT
         }
 
         [FSM(State.Nothing, IgnoreFinished = true)]
-        void Nothing(FSMState<State>.Updating e)
+        void Nothing(Updating e)
         {
             Debug.LogWarning("Exist nothing match...!!");
         }
 
         [FSM(State.Wait, Mode = FlowMode.Sequential)]
-        void Wait(FSMState<State>.BeginState e)
+        void Wait(BeginState e)
         {
             grid.Lock(Cells, this);
 
@@ -212,7 +211,7 @@ namespace MT
         }
 
         [FSM(State.Wait, Mode = FlowMode.Concurrent)]
-        IEnumerator Wait(FSMState<State>.Updating e)
+        IEnumerator Wait(Updating e)
         {
             // 주변 타일들이 다 Idle상태가 될때까지 대기
             var wait = true;
@@ -369,7 +368,7 @@ namespace MT
         }
 
         [FSM(State.Execute)]
-        void Execute(FSMState<State>.BeginState e)
+        void Execute(BeginState e)
         {
             foreach (var highlight in highlights)
             {
@@ -426,7 +425,7 @@ namespace MT
         }
 
         [FSM(State.Execute)]
-        void Execute(FSMState<State>.EndState e)
+        void Execute(EndState e)
         {
             completeMsg.Match = this;
             completeMsg.Dispatch();

@@ -1,6 +1,5 @@
 using JetBrains.Annotations;
 using UnityEngine;
-using Fsm;
 using Melvezo;
 
 namespace MT

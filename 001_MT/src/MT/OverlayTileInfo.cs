@@ -1,6 +1,6 @@
-using MiniJSON;
 using System;
 using System.Collections.Generic;
+using Melvezo;
 
 namespace MT
 {

@@ -1,5 +1,4 @@
 using Melvezo;
-using Fsm;
 using UnityEngine;
 using JetBrains.Annotations;
 

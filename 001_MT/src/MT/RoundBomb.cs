@@ -1,7 +1,6 @@
 using System.Collections;
 using DG.Tweening;
 using Melvezo;
-using DigitalRuby.LightningBolt;
 using MT.Model;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,6 +1,5 @@
 using System.Collections;
 using Melvezo;
-using DigitalRuby.LightningBolt;
 
 namespace MT
 {

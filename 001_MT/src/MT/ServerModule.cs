@@ -330,9 +330,9 @@ namespace MT
                 req.NpToken = toy.NpToken;
                 req.WelvivikCode = toy.WelvivikCode;
                 if (UnityPlatform.IsForAndroid)
-                    req.AccountLink = toy.CurrentLoginType == WELVIVIK.NPLoginType.NP_LoginType_GUEST ? AccountLink.Guest : AccountLink.Google;
+                    req.AccountLink = toy.CurrentLoginType == WELVIVIK.NPLoginType.NPLoginGuest ? AccountLink.Guest : AccountLink.Google;
                 else
-                    req.AccountLink = toy.CurrentLoginType == WELVIVIK.NPLoginType.NP_LoginType_GOOGLE ? AccountLink.Google : AccountLink.Apple;
+                    req.AccountLink = toy.CurrentLoginType == WELVIVIK.NPLoginType.NPLoginGoogle ? AccountLink.Google : AccountLink.Apple;
             }
         }
 

@@ -1,4 +1,3 @@
-using DestMath;
 using Melvezo;
 using Spine;
 using Spine.Unity;

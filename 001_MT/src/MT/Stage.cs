@@ -538,7 +538,7 @@ namespace MT
 		{
 			var actionCount = stageData.MaxActionCount;
 
-			if(stageData.PlayInfo.Kind == StageKind.Default)
+			if(stageData.PlayInfo.Kind == MT.Protocol.StageKind.Main)
 			{
 				if (4 < stageData.PlayInfo.StageNumber && stageData.PlayInfo.StageNumber < 15)
 				{

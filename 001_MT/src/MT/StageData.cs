@@ -1,4 +1,3 @@
-using BackOfficeBasic;
 using Melvezo;
 using System.Collections.Generic;
 using UnityEngine;
@@ -317,7 +316,7 @@ namespace MT
 				}
 			}
 			//스테이지 조정 모듈
-			if (PlayInfo.Kind == StagePlayKind.ValuationValidation)
+			if (PlayInfo.Kind == MT.Protocol.StageKind.Main)
 				adjustModule.AdjustStage(PlayInfo.StageNumber, file);
 		}
 

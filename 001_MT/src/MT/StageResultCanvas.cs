@@ -477,7 +477,7 @@ namespace MT
             yield return Exitable.Dispatch(new Ended());
         }
 
-        [Handler(routing: "./TouchResult")]
+        [Handler(filter: "./TouchResult")]
         void Handler(InputAssistant.PointerClicked msg)
         {
             if (fsm.CurrentState == State.ResultSummary)
@@ -499,7 +499,7 @@ namespace MT
             }
         }
 
-        [Handler(routing: "./WatchAdButton")]
+        [Handler(filter: "./WatchAdButton")]
         IEnumerator Handler(InputAssistant.Clicked msg)
         {
             if(fsm.CurrentState == State.ResultSummary)

@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TOYSDK;
 using MT.Model;
+using Melvezo;
 
 namespace MT
 {

@@ -12,7 +12,7 @@ using Random = UnityEngine.Random;
 
 namespace MT
 {
-	public class StageSuccessScenario : StageFinishScenario, IBombSpawnable
+	public class StageSuccessScenario : StageFinishScenario, IBombSpawnable, IResettableEntity
 	{
 		#region Messages
 

@@ -40,7 +40,7 @@ public class SwapMatchRemover : MatchRemover
 					continue;
 
 				var ableCells = colorToCells[tile.TileColor];
-				Util.Shuffle(ableCells);
+				Dest.Math.Util.Shuffle(ableCells);
 
 				var ableColors = cellToColors[cell];
 				int swapIdx = ableCells.FindIndex((ableCell) =>

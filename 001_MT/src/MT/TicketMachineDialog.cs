@@ -6,7 +6,6 @@ using Melvezo;
 using Melvezo.UGUI;
 using MT.Model;
 using DG.Tweening;
-using I2.Loc;
 
 namespace MT
 {

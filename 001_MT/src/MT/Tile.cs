@@ -823,7 +823,7 @@ namespace MT
             return isInvincible;
         }
 
-        public void Swap(bool isUpper)
+        public void Swap(bool isUpper = true)
         {
             if (!IsActive())
             {
@@ -834,7 +834,7 @@ namespace MT
             Fsm.SwitchTo(State.Swap);
         }
 
-        public void SwapFail(PointI to, bool isUpper)
+        public void SwapFail(PointI to, bool isUpper = true)
         {
             if (!IsActive())
             {

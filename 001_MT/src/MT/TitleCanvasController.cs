@@ -96,7 +96,7 @@ namespace MT
         {
             if (Melvezo.UnityPlatform.IsPlayer)
             {
-                if (toyModule.ConnectToSns(NPSnsType.FACEBOOK))
+                if (toyModule.ConnectToSns(NPSnsType.NPSnsFacebook))
                 {
                     facebookAccountButton.interactable = false;
 
@@ -308,7 +308,7 @@ namespace MT
                 return;
             }
 
-            if (toyModule.IsLogined && serverModule.IsOpened && !toyModule.IsSnsConnected(NPSnsType.FACEBOOK))
+            if (toyModule.IsLogined && serverModule.IsOpened && !toyModule.IsSnsConnected(NPSnsType.NPSnsFacebook))
             {
                 facebookAccountButton.SetActive(true);
                 facebookDescTextTr.SetActive(true);

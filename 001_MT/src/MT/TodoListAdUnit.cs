@@ -1,4 +1,3 @@
-using Coffee.Coroutine;
 using Melvezo;
 using MT.Common;
 using MT.Model;

@@ -507,7 +507,7 @@ namespace MT
                     yield break;
                 }
 
-                if (toyModule.IsSnsConnected(WELVIVIK.NPSnsType.ANONYM_FACEBOOK_LOGIN))
+                if (toyModule.IsSnsConnected(WELVIVIK.NPSnsType.NPSnsFacebook))
                 {
                     yield break;
                 }

@@ -1,4 +1,3 @@
-using DestMath;
 using Melvezo;
 using Melvezo.InputAssistant;
 using MT.Common;

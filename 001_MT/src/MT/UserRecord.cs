@@ -125,7 +125,7 @@ namespace MT
                 var toyModule = GameSystem.FindModule<ToyModule>();
                 if (toyModule != null)
                 {
-                    result.IntArg = toyModule.IsSnsConnected(NPSnsType.FaceBook) ? 1 : 0;
+                    result.IntArg = toyModule.IsSnsConnected(NPSnsType.NPSnsFacebook) ? 1 : 0;
                 }
             }
             else

@@ -104,7 +104,7 @@ namespace Melvezo
 
             if (msg.OpenFile)
             {
-                if (UnityPlatform.Kind == UnityPlatform.Kinds.Windows)
+                if (UnityPlatform.Kind == PlatformKind.Windows)
                 {
                     Process.Start(new ProcessStartInfo
                     {

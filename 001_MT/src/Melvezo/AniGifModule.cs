@@ -1,10 +1,8 @@
 namespace Melvezo
 {
     using Moments.Encoder;
-    using Silvervine;
     using UnityEngine;
     using UnityEngine.Rendering;
-    using Cord = Silvervine.Cord;
     using Debug = UnityEngine.Debug;
     using Graphics = UnityEngine.Graphics;
 
@@ -38,7 +36,7 @@ namespace Melvezo
             public bool LogEncodingProgress = false;
         }
 
-        private class EncodingCord : Silvervine.Cord
+        private class EncodingCord : Cord
         {
             protected override void OnInitialize()
             {

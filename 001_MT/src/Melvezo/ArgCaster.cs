@@ -17,7 +17,7 @@ namespace Melvezo
         static TlsSlot<Cache> cacheSlot = new TlsSlot<Cache>();
 
         static Cache GetCache() {
-            return cacheSlot.GetOrNew();
+            return cacheSlot.GetOrNew<Cache>();
         }
 
         public static void Invoke(object dg, object arg1) {

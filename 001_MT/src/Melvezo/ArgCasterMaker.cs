@@ -28,7 +28,7 @@ namespace Melvezo
         static TlsSlot<Cache> cacheSlot = new TlsSlot<Cache>();
 
         static Cache GetCache() {
-            return cacheSlot.GetOrNew();
+            return cacheSlot.GetOrNew<Cache>();
         }
 
 

@@ -1,6 +1,5 @@
 namespace Melvezo
 {
-    using Silvervine;
     using System;
     using System.Collections;
     using System.Collections.Generic;

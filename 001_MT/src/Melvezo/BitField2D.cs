@@ -32,9 +32,9 @@ namespace Melvezo
 
         public int BitSize => (width * height);
 
-        public int PackCount => field.PackCount;
+        public int PackCount => this.field.PackCount;
 
-        public int ByteCount => field.ByteCount;
+        public int ByteCount => this.field.ByteCount;
 
         public bool this[int x, int y]
         {
@@ -42,7 +42,7 @@ namespace Melvezo
             set => field[y * width + x] = value;
         }
 
-        public uint[] RawArray => field.Array;
+        public uint[] RawArray => this.field.Array;
 
         public void ResetAll()
         {

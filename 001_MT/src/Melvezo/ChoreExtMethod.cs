@@ -40,5 +40,11 @@ namespace Melvezo
             for (int i = 0; i < list.Count; ++i) { list[i].Cancel(); }
             list.Clear();
         }
+
+        /// yield return routine.AndContinue(): ends the chore and goes on with routine (Exit.AndContinue).
+        public static ChoreInstruction AndContinue(this IEnumerator routine)
+        {
+            return Exit.AndContinue(routine);
+        }
     }
 }

@@ -51,5 +51,10 @@ namespace Melvezo {
 			if ( result == null ) return me.gameObject.AddComponent< T >();
 			return result;
 		}
+
+		// The direct child named name, or null.
+		public static Transform GetChild( this Component comp, string name ) {
+			return comp.transform.Find( name );
+		}
 	}
 }

@@ -489,7 +489,7 @@ namespace Melvezo
 
         static Cache GetCache()
         {
-            return cacheSlot.GetOrNew();
+            return cacheSlot.GetOrNew<Cache>();
         }
 
         static Info GetOrCreateInfo(Cache cache, Type t)

@@ -13,6 +13,9 @@ namespace Melvezo
 	{
 		public object State;
 		public bool ForAllState;
+		public FlowMode Mode;
+		public bool Message;	// 메시지 핸들러: 이 상태에 있는 동안만 Dispatcher에 등록한다.
+		public bool IgnoreFinished;
 		public FSMAttribute() { }
 		public FSMAttribute(object state) { State = state; }
 	}

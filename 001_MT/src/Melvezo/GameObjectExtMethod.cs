@@ -160,5 +160,17 @@ namespace Melvezo {
 			// NOTE: UnityObject can assign with a Destroyed object, which is handled as null.
 			return obj == null;
 		}
+
+		public static void Destroy( this GameObject obj ) {
+			Object.Destroy( obj );
+		}
+
+		public static bool GetActiveSelf( this GameObject obj ) {
+			return obj.activeSelf;
+		}
+
+		public static RectTransform RectTransform( this GameObject obj ) {
+			return obj.transform as RectTransform;
+		}
 	}
 }

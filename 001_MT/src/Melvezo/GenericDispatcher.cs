@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Reflection;
 using System.Diagnostics.CodeAnalysis;
-using DataSerization.Attrs;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;

@@ -206,6 +206,17 @@ public class HandlerAttribute : Attribute
 	public bool HasOverrideFilter;
 	public bool Local;
 	public HandlerDesc Desc;
+
+	/// 경로 필터: [Handler(Path = "./OkButton")]는 [Handler("./OkButton")]과 같다.
+	public string Path
+	{
+		get { return this.Filter as string; }
+		set
+		{
+			this.Filter = value;
+			this.Local = value != null && value.StartsWith(LOCAL_PATH_START);
+		}
+	}
 }
 
 [AttributeUsage(AttributeTargets.Method)]

@@ -49,17 +49,17 @@ namespace Melvezo
 			return WindowsInput.WinInput.GetKey(code);
 		}
 
-		public bool RegisterKey(KeyCode code)
+		public InputModule RegisterKey(KeyCode code)
 		{
 			KeyInfo key = FindKey(code);
 			if (key != null)
-				return false;
+				return this;
 
 			key = new KeyInfo();
 			key.Code = code;
 			key.Filter = code;
 			keys.Add(key);
-			return true;
+			return this;
 		}
 
 		public bool UnregisterKey(KeyCode code)

@@ -29,11 +29,12 @@ namespace Melvezo
             return false;
         }
 
-        public static void StartObject(this JsonReader r)
+        public static JsonReader StartObject(this JsonReader r)
         {
             if (TryStartObject(r))
-                return;
+                return r;
             ThrowUnexpectedToken(r, JsonToken.StartObject);
+            return r;
         }
 
         public static void EndObject(this JsonReader r)
@@ -235,11 +236,12 @@ namespace Melvezo
             return false;
         }
 
-        public static void PropertyName(this JsonReader r, string key)
+        public static JsonReader PropertyName(this JsonReader r, string key)
         {
             if (TryPropertyName(r, key))
-                return;
+                return r;
             ThrowNoSuchProperty(r, key);
+            return r;
         }
 
         public static void PropertyName(this JsonReader r, string oldKey, string newKey)
@@ -723,18 +725,20 @@ namespace Melvezo
             return TryProperty(r, key, (ICollection<T>)collection);
         }
 
-        public static void Property<T>(this JsonReader r, string key, ICollection<T> collection)
+        public static JsonReader Property<T>(this JsonReader r, string key, ICollection<T> collection)
         {
             if (TryProperty(r, key, collection))
-                return;
+                return r;
             ThrowNoSuchProperty(r, key);
+            return r;
         }
 
-        public static void Property<T>(this JsonReader r, string key, out List<T> collection)
+        public static JsonReader Property<T>(this JsonReader r, string key, out List<T> collection)
         {
             if (TryProperty(r, key, out collection))
-                return;
+                return r;
             ThrowNoSuchProperty(r, key);
+            return r;
         }
 
         public static void Property<T>(this JsonReader r, string key, out HashSet<T> collection)
@@ -2372,10 +2376,11 @@ namespace Melvezo
             return false;
         }
 
-        public static void Property(this JsonReader r, string key, out string v)
+        public static JsonReader Property(this JsonReader r, string key, out string v)
         {
             r.PropertyName(key);
             r.Value(out v);
+            return r;
         }
 
         public static void Property(this JsonReader r, string key, out char v)
@@ -2384,10 +2389,11 @@ namespace Melvezo
             r.Value(out v);
         }
 
-        public static void Property(this JsonReader r, string key, out bool v)
+        public static JsonReader Property(this JsonReader r, string key, out bool v)
         {
             r.PropertyName(key);
             r.Value(out v);
+            return r;
         }
 
         public static void Property(this JsonReader r, string key, out byte v)
@@ -2414,10 +2420,11 @@ namespace Melvezo
             r.Value(out v);
         }
 
-        public static void Property(this JsonReader r, string key, out int v)
+        public static JsonReader Property(this JsonReader r, string key, out int v)
         {
             r.PropertyName(key);
             r.Value(out v);
+            return r;
         }
 
         public static void Property(this JsonReader r, string key, out uint v)
@@ -2438,10 +2445,11 @@ namespace Melvezo
             r.Value(out v);
         }
 
-        public static void Property(this JsonReader r, string key, out float v)
+        public static JsonReader Property(this JsonReader r, string key, out float v)
         {
             r.PropertyName(key);
             r.Value(out v);
+            return r;
         }
 
         public static void Property(this JsonReader r, string key, out double v)
@@ -2950,12 +2958,13 @@ namespace Melvezo
             return false;
         }
 
-        public static void PropertyEnum<T>(this JsonReader r, string key, out T v)
+        public static JsonReader PropertyEnum<T>(this JsonReader r, string key, out T v)
             where T : struct
         {
             if (r.TryPropertyEnum(key, out v))
-                return;
+                return r;
             ThrowNoSuchProperty(r, key);
+            return r;
         }
 
         public static void PropertyEnumInt<T>(this JsonReader r, string key, out T v)
@@ -2966,11 +2975,12 @@ namespace Melvezo
             ThrowNoSuchProperty(r, key);
         }
 
-        public static void PropertyFromLong(this JsonReader r, string key, out DateTime v)
+        public static JsonReader PropertyFromLong(this JsonReader r, string key, out DateTime v)
         {
             if (r.TryPropertyFromLong(key, out v))
-                return;
+                return r;
             ThrowNoSuchProperty(r, key);
+            return r;
         }
 
         public static void PropertyFromLong(this JsonReader r, string key, out TimeSpan v)

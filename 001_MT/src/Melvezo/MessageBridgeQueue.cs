@@ -130,7 +130,7 @@ namespace Melvezo
 			}
 		}
 
-		public void WaitQueueEvent(int millisecondsTimeout)
+		public void WaitQueueEvent(int millisecondsTimeout = Timeout.Infinite)
 		{
 			if (messageQueued == null)
 				return;

@@ -13,7 +13,7 @@ namespace Melvezo
         public const string SERVER_PROTOCOL_VER = "ServerProtocolVersion";
 
         public bool UseModuleLog = false;
-        public LogLevel SseLogLevel = LogLevel.Warning;
+        public SilvervineServerEngine.LogLevel SseLogLevel = SilvervineServerEngine.LogLevel.Warning;
         
         private ChannelTracker tracker = new ChannelTracker();
         private Connection connection;
@@ -179,7 +179,7 @@ namespace Melvezo
 
         //----------- Engine call back -----------------//
 
-        void IConnectionCallback.DebugLog(LogLevel lv, string msg)
+        void IConnectionCallback.DebugLog(SilvervineServerEngine.LogLevel lv, string msg)
         {
             if ((int) lv < (int) SseLogLevel)
                 return;
@@ -187,12 +187,12 @@ namespace Melvezo
             DateTime time = DateTime.Now;
             switch (lv)
             {
-                case LogLevel.Debug:
-                case LogLevel.Info:
+                case SilvervineServerEngine.LogLevel.Debug:
+                case SilvervineServerEngine.LogLevel.Info:
                     Debug.Log("[SSE] " + time.ToLongTimeString() + ": " + lv + ": " + msg);
                     break;
 
-                case LogLevel.Warning:
+                case SilvervineServerEngine.LogLevel.Warning:
                     Debug.LogWarning("[SSE] " + time.ToLongTimeString() + ": " + msg);
                     break;
             }

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.PlayerLoop;
 
 namespace Melvezo {
 	public abstract class StorageModule : Module {

@@ -90,7 +90,7 @@ namespace Melvezo
 			return bool.TryParse(text, out _);
 		}
 		
-		public static int ToInt(this string text, int defaultValue)
+		public static int ToInt(this string text, int defaultValue = 0)
 		{
 			if (int.TryParse(text, out var result))
 				return result;
@@ -102,14 +102,14 @@ namespace Melvezo
 			return int.TryParse(text, out _);
 		}
 
-		public static long ToLong(this string text, long defaultValue)
+		public static long ToLong(this string text, long defaultValue = 0)
 		{
 			if (long.TryParse(text, out var result))
 				return result;
 			return defaultValue;
 		}
 
-		public static float ToFloat(this string text, float defaultValue)
+		public static float ToFloat(this string text, float defaultValue = 0f)
 		{
 			if (float.TryParse(text, out var result))
 				return result;
@@ -304,6 +304,45 @@ namespace Melvezo
 
 			return new StringBuilder().Append(c, forePartLength).Append(str)
 				.Append(c, count - strLength - forePartLength).ToString();
+		}
+
+		[ContractAnnotation("str:null => false")]
+		public static bool IsNotNullOrEmpty(this string str)
+		{
+			return !string.IsNullOrEmpty(str);
+		}
+
+		public static T ToEnum<T>(this string str, bool ignoreCase = false) where T : struct
+		{
+			return StringConv.ToEnum<T>(str, ignoreCase);
+		}
+
+		/// str as a T (number, bool, enum name; see StringConv.To); default(T) when it names no enum value.
+		public static T Parse<T>(this string str)
+		{
+			object v = StringConv.To(typeof(T), str);
+			return (v != null) ? (T)v : default(T);
+		}
+
+		/// "x, y" (see ConvertEx).
+		public static UnityEngine.Vector2 ToVector2(this string str)
+		{
+			return ConvertEx.ToVector2(str);
+		}
+
+		public static UnityEngine.Vector3 ToVector3(this string str)
+		{
+			return ConvertEx.ToVector3(str);
+		}
+
+		public static UnityEngine.Vector4 ToVector4(this string str)
+		{
+			return ConvertEx.ToVector4(str);
+		}
+
+		public static UnityEngine.Quaternion ToQuaternion(this string str)
+		{
+			return ConvertEx.ToQuaternion(str);
 		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using UnityEngine.Assertions;
 using Real = UnityEngine.Debug;
 
 namespace Melvezo

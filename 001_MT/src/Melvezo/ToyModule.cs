@@ -4,6 +4,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Auth = WELVIVIK.Auth;
+using Promotion = WELVIVIK.Promotion;
+using Social = WELVIVIK.Social;
+using Store = WELVIVIK.Store;
 
 namespace Melvezo
 {

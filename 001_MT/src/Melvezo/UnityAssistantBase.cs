@@ -33,7 +33,7 @@ namespace Melvezo
 		public void PrintMessageFilter()
 		{
 			NodeForwarder.Setup(this);
-			NodeForwarder.GetTargetNode(checkHierarchyPrefix: false);
+			NodeForwarder.GetTargetNode(useCached: false);
 
 			Debug.Log("MessageFilter: " + BuildMessageFilter() + "\nFullPath: " + transform.GetFullName());
 		}
@@ -62,7 +62,7 @@ namespace Melvezo
 		{
 			s_sb.Length = 0;
 
-			Transform targetNode = NodeForwarder.GetTargetNode(checkHierarchyPrefix: true);
+			Transform targetNode = NodeForwarder.GetTargetNode(useCached: true);
 			if (targetNode != null)
 			{
 				s_sb.Append("./");

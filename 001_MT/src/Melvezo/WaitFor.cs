@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using UnityEngine.Networking;
 using System.Collections.Generic;
 using System;
 using System.Linq.Expressions;
@@ -64,9 +63,18 @@ namespace Melvezo
 		}
 
 		/// <summary>
+		/// Waits real (unscaled) seconds.
+		/// </summary>
+		public static IEnumerator RealSeconds(float time)
+		{
+			float end = TimeEx.RealtimeSinceStartup + time;
+			while (TimeEx.RealtimeSinceStartup < end) yield return null;
+		}
+
+		/// <summary>
 		/// Returns WaitForGameSecond(seconds) object.
 		/// </summary>
-		public static IEnumerator GameSeconds(float time)
+		public static IEnumerator GameSeconds(float time = 1f)
 		{
 			return WaitForGameSecondPooled.Spawn(time);
 		}

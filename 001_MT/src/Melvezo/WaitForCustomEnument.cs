@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using UnityEngine.Networking;
 using Melvezo;
 
 namespace Melvezo

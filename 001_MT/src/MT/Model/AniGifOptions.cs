@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace MT.Model {
 	[Melvezo.DevVariableGroup]
@@ -24,7 +23,7 @@ namespace MT.Model {
 		/// 캡쳐 모드
 		/// </summary>
 		[Melvezo.DevVariableSeparator]
-		public static GifCaptureMode CaptureMode;
+		public static Melvezo.GifCaptureMode CaptureMode;
 
 		/// <summary>
 		/// 왼쪽 여백 (Relative: 0.0 ~ 1.0, Absolute: Pixel)

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Silvervine;
-using Silvervine.Client.Common;
 using Melvezo;
 
 using MT.Common;
@@ -119,7 +117,7 @@ namespace MT.Model
             foreach (var item in rawData)
             {
                 var split = CostumeItem.FromUniqueKey(item);
-                if(split.ItemType == CostumeItemType.None || split.CharacterId.IsNullOrEmpty() || split.CostumeId.IsNullOrEmpty())
+                if(split.ItemType == CostumeItemType.Unknown || split.CharacterId.IsNullOrEmpty() || split.CostumeId.IsNullOrEmpty())
                 {
                     Debug.LogWarning($"EventReward의 CostumeItem항목에 사용할 수 없는 아이템이 포함되어 있습니다, Id={id}, Item={item}");
                     continue;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Melvezo;
 using System.Diagnostics.Contracts;
-using static Melvezo.CyletixMath;
 using System;
 using MT.Model;
 

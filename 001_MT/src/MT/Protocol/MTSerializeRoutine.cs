@@ -5,7 +5,7 @@ using Melvezo;
 namespace MT.Protocol
 {
 
-public class MTSerializeRoutine : ITagSerializeRoutine
+public partial class MTSerializeRoutine : ITagSerializeRoutine
 {
     public MTSerializeRoutine() {}
 

@@ -22,12 +22,12 @@ namespace MT.Protocol
 			bool GainedItems_isNotNull = reader.ReadBoolean();
 			if (GainedItems_isNotNull)
 			{
-				target.GainedItems = (DailyRewardItemsTable)MTSerializeRoutine.Deserialize(reader, target.GainedItems);
+				target.GainedItems = (System.Collections.Generic.List<MT.Common.ServerItem>)MTSerializeRoutine.Deserialize(reader, target.GainedItems);
 			}
 			bool Solid_isNotNull = reader.ReadBoolean();
 			if (Solid_isNotNull)
 			{
-				target.Solid = (ItemSolid)MTSerializeRoutine.Deserialize(reader, target.Solid);
+				target.Solid = (MT.Common.DailyRewardSolid)MTSerializeRoutine.Deserialize(reader, target.Solid);
 			}
 			return target;
 		}
@@ -88,12 +88,12 @@ namespace MT.Protocol
 			bool GainedItems_isNotNull = reader.ReadBoolean();
 			if (GainedItems_isNotNull)
 			{
-				target.GainedItems = (DailyRewardItemsTable)MTSerializeRoutine.Deserialize(reader, target.GainedItems);
+				target.GainedItems = (System.Collections.Generic.List<MT.Common.ServerItem>)MTSerializeRoutine.Deserialize(reader, target.GainedItems);
 			}
 			bool Solid_isNotNull = reader.ReadBoolean();
 			if (Solid_isNotNull)
 			{
-				target.Solid = (ItemSolid)MTSerializeRoutine.Deserialize(reader, target.Solid);
+				target.Solid = (MT.Common.DailyRewardSolid)MTSerializeRoutine.Deserialize(reader, target.Solid);
 			}
 			return target;
 		}
@@ -161,12 +161,12 @@ namespace MT.Protocol
 			bool GainedItems_isNotNull = reader.ReadBoolean();
 			if (GainedItems_isNotNull)
 			{
-				target.GainedItems = (DailyRewardItemsTable)MTSerializeRoutine.Deserialize(reader, target.GainedItems);
+				target.GainedItems = (System.Collections.Generic.List<MT.Common.ServerItem>)MTSerializeRoutine.Deserialize(reader, target.GainedItems);
 			}
 			bool Solid_isNotNull = reader.ReadBoolean();
 			if (Solid_isNotNull)
 			{
-				target.Solid = (ItemSolid)MTSerializeRoutine.Deserialize(reader, target.Solid);
+				target.Solid = (MT.Common.DailyRewardSolid)MTSerializeRoutine.Deserialize(reader, target.Solid);
 			}
 			return target;
 		}
@@ -389,7 +389,7 @@ namespace MT.Protocol
 			bool TotalItems_isNotNull = reader.ReadBoolean();
 			if (TotalItems_isNotNull)
 			{
-				target.TotalItems = (ServerItemArray)MTSerializeRoutine.Deserialize(reader, target.TotalItems);
+				target.TotalItems = (System.Collections.Generic.List<MT.Common.ServerItem>)MTSerializeRoutine.Deserialize(reader, target.TotalItems);
 			}
 			return target;
 		}
@@ -454,7 +454,7 @@ namespace MT.Protocol
 			bool TotalItems_isNotNull = reader.ReadBoolean();
 			if (TotalItems_isNotNull)
 			{
-				target.TotalItems = (ServerItemArray)MTSerializeRoutine.Deserialize(reader, target.TotalItems);
+				target.TotalItems = (System.Collections.Generic.List<MT.Common.ServerItem>)MTSerializeRoutine.Deserialize(reader, target.TotalItems);
 			}
 			return target;
 		}
@@ -509,7 +509,7 @@ namespace MT.Protocol
 			bool TotalItems_isNotNull = reader.ReadBoolean();
 			if (TotalItems_isNotNull)
 			{
-				target.TotalItems = (ServerItemArray)MTSerializeRoutine.Deserialize(reader, target.TotalItems);
+				target.TotalItems = (System.Collections.Generic.List<MT.Common.ServerItem>)MTSerializeRoutine.Deserialize(reader, target.TotalItems);
 			}
 			return target;
 		}
@@ -574,7 +574,7 @@ namespace MT.Protocol
 			bool TotalItems_isNotNull = reader.ReadBoolean();
 			if (TotalItems_isNotNull)
 			{
-				target.TotalItems = (ServerItemArray)MTSerializeRoutine.Deserialize(reader, target.TotalItems);
+				target.TotalItems = (System.Collections.Generic.List<MT.Common.ServerItem>)MTSerializeRoutine.Deserialize(reader, target.TotalItems);
 			}
 			return target;
 		}

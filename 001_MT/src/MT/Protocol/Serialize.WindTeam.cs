@@ -12,7 +12,7 @@ namespace MT.Protocol
             target = new SendHeartMailsReq();
             target.FlagValue = (Melvezo.MessageCore.Flag)reader.ReadInt32();
             if (reader.ReadBoolean()) target.Filter = (String)reader.ReadString();
-            if (reader.ReadBoolean()) target.ReceiverIds = (List<String>)Deserialize(reader, target.ReceiverIds);
+            if (reader.ReadBoolean()) target.ReceiverIds = (List<Int64>)Deserialize(reader, target.ReceiverIds);
             return target;
         }
         public static void SerializeReq(BinaryWriter writer, SendHeartMailsReq target)
@@ -37,7 +37,7 @@ namespace MT.Protocol
             target = new SendHeartMailsReq();
             target.FlagValue = (Melvezo.MessageCore.Flag)reader.ReadInt32();
             if (reader.ReadBoolean()) target.Filter = (String)reader.ReadString();
-            if (reader.ReadBoolean()) target.ReceiverIds = (List<String>)Deserialize(reader, target.ReceiverIds);
+            if (reader.ReadBoolean()) target.ReceiverIds = (List<Int64>)Deserialize(reader, target.ReceiverIds);
             return target;
         }
         public static Melvezo.RequestBase DeserializeRep(BinaryReader reader, SendHeartMailsReq target)
@@ -179,7 +179,7 @@ namespace MT.Protocol
             if (reader.ReadBoolean()) target.ToyBillingInfo = (MT.Common.ToyBillingInfo)Deserialize(reader, target.ToyBillingInfo);
             if (reader.ReadBoolean()) target.ToyProductInfo = (MT.Common.ToyProductInfo)Deserialize(reader, target.ToyProductInfo);
             target.Result = (PayReqResult)reader.ReadInt32();
-            if (reader.ReadBoolean()) target.VariedItems = (MT.Common.VariedItems)Deserialize(reader, target.VariedItems);
+            if (reader.ReadBoolean()) target.VariedItems = (List<MT.Common.ServerItem>)Deserialize(reader, target.VariedItems);
             if (reader.ReadBoolean()) target.InAppPayInfo = (MT.Common.InAppPayInfo)Deserialize(reader, target.InAppPayInfo);
             return target;
         }
@@ -227,7 +227,7 @@ namespace MT.Protocol
             target.FlagValue = (Melvezo.MessageCore.Flag)reader.ReadInt32();
             if (reader.ReadBoolean()) target.Filter = (String)reader.ReadString();
             target.Result = (PayReqResult)reader.ReadInt32();
-            if (reader.ReadBoolean()) target.VariedItems = (MT.Common.VariedItems)Deserialize(reader, target.VariedItems);
+            if (reader.ReadBoolean()) target.VariedItems = (List<MT.Common.ServerItem>)Deserialize(reader, target.VariedItems);
             if (reader.ReadBoolean()) target.InAppPayInfo = (MT.Common.InAppPayInfo)Deserialize(reader, target.InAppPayInfo);
             return target;
         }
@@ -264,7 +264,7 @@ namespace MT.Protocol
             if (reader.ReadBoolean()) target.Filter = (String)reader.ReadString();
             target.Result = (RestoredPayResult)reader.ReadInt32();
             if (reader.ReadBoolean()) target.RestoredProductIds = (List<String>)Deserialize(reader, target.RestoredProductIds);
-            if (reader.ReadBoolean()) target.VariedItems = (MT.Common.VariedItems)Deserialize(reader, target.VariedItems);
+            if (reader.ReadBoolean()) target.VariedItems = (List<MT.Common.ServerItem>)Deserialize(reader, target.VariedItems);
             if (reader.ReadBoolean()) target.InAppPayInfo = (MT.Common.InAppPayInfo)Deserialize(reader, target.InAppPayInfo);
             return target;
         }
@@ -306,7 +306,7 @@ namespace MT.Protocol
             if (reader.ReadBoolean()) target.Filter = (String)reader.ReadString();
             target.Result = (RestoredPayResult)reader.ReadInt32();
             if (reader.ReadBoolean()) target.RestoredProductIds = (List<String>)Deserialize(reader, target.RestoredProductIds);
-            if (reader.ReadBoolean()) target.VariedItems = (MT.Common.VariedItems)Deserialize(reader, target.VariedItems);
+            if (reader.ReadBoolean()) target.VariedItems = (List<MT.Common.ServerItem>)Deserialize(reader, target.VariedItems);
             if (reader.ReadBoolean()) target.InAppPayInfo = (MT.Common.InAppPayInfo)Deserialize(reader, target.InAppPayInfo);
             return target;
         }
@@ -405,7 +405,7 @@ namespace MT.Protocol
             target.FlagValue = (Melvezo.MessageCore.Flag)reader.ReadInt32();
             if (reader.ReadBoolean()) target.Filter = (String)reader.ReadString();
             target.Kind = (PurchaseKind)reader.ReadInt32();
-            if (reader.ReadBoolean()) target.TotalItems = (MT.Common.TotalItems)Deserialize(reader, target.TotalItems);
+            if (reader.ReadBoolean()) target.TotalItems = (List<MT.Common.ServerItem>)Deserialize(reader, target.TotalItems);
             return target;
         }
         public static void SerializeReq(BinaryWriter writer, PurchaseReq target)
@@ -439,7 +439,7 @@ namespace MT.Protocol
             target = new PurchaseReq();
             target.FlagValue = (Melvezo.MessageCore.Flag)reader.ReadInt32();
             if (reader.ReadBoolean()) target.Filter = (String)reader.ReadString();
-            if (reader.ReadBoolean()) target.TotalItems = (MT.Common.TotalItems)Deserialize(reader, target.TotalItems);
+            if (reader.ReadBoolean()) target.TotalItems = (List<MT.Common.ServerItem>)Deserialize(reader, target.TotalItems);
             return target;
         }
         public static void MergeRequestReply(PurchaseReq req, PurchaseReq rep)
@@ -494,7 +494,7 @@ namespace MT.Protocol
             if (reader.ReadBoolean()) target.Filter = (String)reader.ReadString();
             if (reader.ReadBoolean()) target.Costumes = (List<MT.Common.CostumeItem>)Deserialize(reader, target.Costumes);
             target.TotalPrice = (Int32)reader.ReadInt32();
-            if (reader.ReadBoolean()) target.TotalItems = (MT.Common.TotalItems)Deserialize(reader, target.TotalItems);
+            if (reader.ReadBoolean()) target.TotalItems = (List<MT.Common.ServerItem>)Deserialize(reader, target.TotalItems);
             return target;
         }
         public static void SerializeReq(BinaryWriter writer, PurchaseCostumeReq target)
@@ -532,7 +532,7 @@ namespace MT.Protocol
             target = new PurchaseCostumeReq();
             target.FlagValue = (Melvezo.MessageCore.Flag)reader.ReadInt32();
             if (reader.ReadBoolean()) target.Filter = (String)reader.ReadString();
-            if (reader.ReadBoolean()) target.TotalItems = (MT.Common.TotalItems)Deserialize(reader, target.TotalItems);
+            if (reader.ReadBoolean()) target.TotalItems = (List<MT.Common.ServerItem>)Deserialize(reader, target.TotalItems);
             return target;
         }
         public static void MergeRequestReply(PurchaseCostumeReq req, PurchaseCostumeReq rep)
@@ -566,8 +566,8 @@ namespace MT.Protocol
             target.LocalTime = (DateTime)Melvezo.BinaryReaderExtMethod.ReadDateTime(reader);
             target.Result = (DailyRewardReqResult)reader.ReadInt32();
             target.DayNumber = (Int32)reader.ReadInt32();
-            if (reader.ReadBoolean()) target.GainedItems = (MT.Common.DailyRewardItem)Deserialize(reader, target.GainedItems);
-            if (reader.ReadBoolean()) target.Solid = (MT.Common.DailyRewardSolids)Deserialize(reader, target.Solid);
+            if (reader.ReadBoolean()) target.GainedItems = (List<MT.Common.ServerItem>)Deserialize(reader, target.GainedItems);
+            if (reader.ReadBoolean()) target.Solid = (MT.Common.DailyRewardSolid)Deserialize(reader, target.Solid);
             return target;
         }
         public static void SerializeReq(BinaryWriter writer, FirstDailyRewardReq target)

@@ -1,0 +1,7 @@
+namespace MT {
+    public enum AdRewardKind {
+        Heart,
+        BatteryPack,
+        Coin,
+    }
+}

@@ -1,0 +1,9 @@
+namespace MT {
+    public enum BodyType {
+        None,
+        Male,
+        Female,
+        Cat01,
+        Dog01,
+    }
+}

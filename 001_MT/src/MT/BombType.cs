@@ -1,0 +1,13 @@
+namespace MT {
+    public enum BombType {
+        None,
+        Homing,
+        Horizontal,
+        Vertical,
+        Round,
+        Candy,
+        Cube,
+        Rocket_H,
+        Rocket_V,
+    }
+}

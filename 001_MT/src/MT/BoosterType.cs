@@ -1,0 +1,9 @@
+namespace MT {
+    public enum BoosterType {
+        LineBomb,
+        RoundBomb,
+        CubeBomb,
+        Eraser,
+        Scissors,
+    }
+}

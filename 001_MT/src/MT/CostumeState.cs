@@ -1,0 +1,10 @@
+namespace MT {
+    public enum CostumeState {
+        Invalid,
+        Hidden,
+        Locked,
+        Unlocked,
+        Collected,
+        Force,
+    }
+}

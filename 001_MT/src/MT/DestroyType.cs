@@ -1,0 +1,7 @@
+namespace MT {
+    public enum DestroyType {
+        Match,
+        Bomb,
+        Self,
+    }
+}

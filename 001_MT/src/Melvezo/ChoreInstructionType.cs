@@ -1,0 +1,13 @@
+namespace Melvezo
+{
+    public enum ChoreInstructionType
+    {
+        WaitForUpdate,
+        WaitForFixedUpdate,
+        WaitForOnDisplaying,
+        WaitForSeconds,
+        Exit,
+        ExitAndContinue,
+        Exitable,
+    }
+}

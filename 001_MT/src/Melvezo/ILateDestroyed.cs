@@ -1,0 +1,7 @@
+namespace Melvezo
+{
+	public interface ILateDestroyed
+	{
+		void OnLateDestroyed();
+	}
+}

@@ -1,0 +1,8 @@
+namespace Melvezo
+{
+	public interface ILateUpdate
+	{
+		int LateUpdatePriority { get; }
+		void LateUpdate();
+	}
+}

@@ -1,0 +1,11 @@
+namespace Melvezo
+{
+	public interface IModule
+	{
+		void OnRegistered();
+		void OnUnregistering();
+		void Update();
+		void FixedUpdate();
+		void LastUpdate();
+	}
+}

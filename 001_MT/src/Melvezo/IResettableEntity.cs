@@ -1,0 +1,23 @@
+namespace Melvezo
+{
+    /// An entity set up again each time it is spawned from a pool (ResettableEntity, EntityPool).
+    public interface IResettableEntity : IResettableEntityBase
+    {
+        void Setup();
+    }
+
+    public interface IResettableEntity<T1> : IResettableEntityBase
+    {
+        void Setup(T1 arg1);
+    }
+
+    public interface IResettableEntity<T1, T2> : IResettableEntityBase
+    {
+        void Setup(T1 arg1, T2 arg2);
+    }
+
+    public interface IResettableEntity<T1, T2, T3> : IResettableEntityBase
+    {
+        void Setup(T1 arg1, T2 arg2, T3 arg3);
+    }
+}

@@ -1,0 +1,8 @@
+namespace Melvezo
+{
+    /// What EntityPool needs of a pooled entity whatever its Setup arguments.
+    public interface IResettableEntityBase
+    {
+        void Cleanup();
+    }
+}

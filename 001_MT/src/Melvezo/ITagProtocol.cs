@@ -1,0 +1,7 @@
+namespace Melvezo
+{
+	// Marks protocol classes; AssemblyCatalog.CreateDefaultProtocol() creates the one of the game.
+	public interface ITagProtocol
+	{
+	}
+}

@@ -1,0 +1,11 @@
+namespace Melvezo
+{
+	// Where a downloaded file came from.
+	public enum LoadSource
+	{
+		None,
+		Web,
+		LatestCache,
+		OfflineCache,
+	}
+}

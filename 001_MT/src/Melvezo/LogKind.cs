@@ -1,0 +1,12 @@
+namespace Melvezo
+{
+	public enum LogKind
+	{
+		Info,
+		Important,
+		Raw,
+		Warning,
+		Error,
+		Exception,
+	}
+}

@@ -1,0 +1,9 @@
+namespace Melvezo
+{
+	public enum LogLevel
+	{
+		Info,
+		Warning,
+		Error,
+	}
+}

@@ -1,0 +1,7 @@
+namespace Melvezo
+{
+	public static class ProductName
+	{
+		public const string FRAMEWORK = "Melvezo";
+	}
+}

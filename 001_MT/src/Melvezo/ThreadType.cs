@@ -1,0 +1,8 @@
+namespace Melvezo
+{
+	public enum ThreadType
+	{
+		Unknown,
+		Main,
+	}
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+
+namespace Melvezo
+{
+	public static class Vector3ExtMethod
+	{
+		public static Vector3 OverrideX(this Vector3 v, float x)
+		{
+			v.x = x;
+			return v;
+		}
+
+		public static Vector3 OverrideY(this Vector3 v, float y)
+		{
+			v.y = y;
+			return v;
+		}
+
+		public static Vector2 ToVector2XY(this Vector3 v)
+		{
+			return new Vector2(v.x, v.y);
+		}
+
+		public static float Length(this Vector3 v)
+		{
+			return v.magnitude;
+		}
+	}
+}

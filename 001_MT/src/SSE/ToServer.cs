@@ -1,0 +1,9 @@
+using System;
+
+namespace SSE
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ToServer : Melvezo.SSEMessageAttribute {
+        public ToServer() : base(Melvezo.MessageDirection.ToServer) { }
+    }
+}

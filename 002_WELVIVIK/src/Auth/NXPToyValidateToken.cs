@@ -1,0 +1,6 @@
+namespace WELVIVIK.Auth
+{
+	public class NXPToyValidateToken
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace WELVIVIK
+{
+	public enum NPCountry
+	{
+	}
+}

@@ -1,0 +1,11 @@
+namespace WELVIVIK
+{
+	public enum NPLoginType
+	{
+		NPLoginNone = 0,
+		NPLoginGuest,
+		NPLoginFacebook,
+		NPLoginGoogle,
+		NPLoginTwitter,
+	}
+}

@@ -1,0 +1,8 @@
+namespace WELVIVIK
+{
+	public enum NPSnsType
+	{
+		NPSnsFacebook = 1,
+		NPSnsTwitter,
+	}
+}

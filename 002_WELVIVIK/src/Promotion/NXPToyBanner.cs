@@ -1,0 +1,6 @@
+namespace WELVIVIK.Promotion
+{
+	public class NXPToyBanner
+	{
+	}
+}

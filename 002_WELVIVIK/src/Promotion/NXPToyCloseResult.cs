@@ -1,0 +1,10 @@
+using System;
+
+namespace WELVIVIK.Promotion
+{
+	public class NXPToyCloseResult : NXPResult
+	{
+		// the screen that was closed
+		public String screenName = "";
+	}
+}

@@ -1,0 +1,6 @@
+namespace WELVIVIK.Service
+{
+	public enum NPPushAgreementType
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace WELVIVIK.Service
+{
+	public class NXPToyService
+	{
+	}
+}

@@ -1,0 +1,162 @@
+using System.Collections.Generic;
+using Melvezo;
+using Xunit;
+
+namespace MT.Tests
+{
+    // Messages, requests and FSMs routed through GameSystem.Dispatcher to modules registered the way
+    // MTBootstrap registers them: GameSystem.RegisterModule(module, ModulePriority.Default).
+    [Collection("GameSystem")]
+    public class MessageTests
+    {
+        public class Ping : MessageBase
+        {
+        }
+
+        public class AddReq : SuccessRequestBase
+        {
+            public int A;
+            public int B;
+            [Reply] public int Sum;
+        }
+
+        public class OrphanReq : SuccessRequestBase
+        {
+        }
+
+        public class EarlyModule : Module
+        {
+            public List<string> Calls;
+
+            [Handler]
+            void Handler(Ping msg) { Calls.Add("default"); }
+
+            [Handler("left")]
+            void HandlerLeft(Ping msg) { Calls.Add("left"); }
+        }
+
+        public class LateModule : Module
+        {
+            public List<string> Calls;
+
+            [Handler(HandlerPriority.Late)]
+            void Handler(Ping msg) { Calls.Add("late"); }
+        }
+
+        public class CalcModule : Module
+        {
+            [RequestHandler]
+            void Handler(AddReq req)
+            {
+                req.Sum = req.A + req.B;
+                req.ReplyResult(req.Sum >= 0);
+            }
+        }
+
+        public class DoorModule : Module
+        {
+            public enum State { Closed, Open }
+
+            public class OpenCall : MessageBase
+            {
+            }
+
+            public FSM<State> Fsm = new FSM<State>();
+            public List<string> Log = new List<string>();
+
+            public override void OnRegistered() { Fsm.Setup(this, State.Closed); }
+            public override void OnUnregistering() { Fsm.Cleanup(); }
+
+            [FSM] void Closed(BeginState e) { Log.Add("closed"); }
+            [FSM] void Closed(EndState e) { Log.Add("closed end"); }
+            [FSM] void Closed(OpenCall msg) { Fsm.SwitchTo(State.Open); }
+            [FSM] void Open(BeginState e) { Log.Add("open"); }
+        }
+
+        public MessageTests()
+        {
+            GameSystem.Initialize();
+        }
+
+        [Fact]
+        public void DispatchReachesHandlersInPriorityOrderAndByFilter()
+        {
+            var calls = new List<string>();
+            var late = new LateModule { Calls = calls };
+            var early = new EarlyModule { Calls = calls };
+            GameSystem.RegisterModule(late, ModulePriority.Default);
+            GameSystem.RegisterModule(early, ModulePriority.Default);
+
+            Assert.True(new Ping().Dispatch());
+            Assert.Equal(new[] { "default", "late" }, calls);
+
+            calls.Clear();
+            Assert.True(new Ping().Dispatch("left"));
+            Assert.Equal(new[] { "left", "default", "late" }, calls);
+
+            GameSystem.UnregisterModule(late);
+            GameSystem.UnregisterModule(early);
+            calls.Clear();
+            Assert.False(new Ping().Dispatch());
+            Assert.Empty(calls);
+        }
+
+        [Fact]
+        public void RequestIsAnsweredThroughItsReplyHandler()
+        {
+            var calc = new CalcModule();
+            GameSystem.RegisterModule(calc, ModulePriority.Default);
+
+            var req = new AddReq { A = 2, B = 3 };
+            AddReq replied = null;
+            Assert.True(GameSystem.Request(req, r => replied = r));
+
+            Assert.Same(req, replied);
+            Assert.Equal(5, req.Sum);
+            Assert.True(req.Success);
+            Assert.False(req.IsHandledButFailed);
+
+            var bad = new AddReq { A = 2, B = -3 };
+            Assert.True(bad.Request());
+            Assert.True(bad.IsHandledButFailed);
+
+            GameSystem.UnregisterModule(calc);
+        }
+
+        [Fact]
+        public void RequestNobodyHandlesIsNotAnswered()
+        {
+            var replies = 0;
+            var req = new OrphanReq();
+
+            Assert.False(GameSystem.Request(req, r => replies++));
+            Assert.False(req.FlagHandled);
+            Assert.False(req.IsHandledButFailed);
+
+            // the reply handler of the unanswered request is not left behind
+            req.Reply();
+            Assert.Equal(0, replies);
+        }
+
+        [Fact]
+        public void FSMChangesStateOnAMessageOfItsCurrentState()
+        {
+            var door = new DoorModule();
+            GameSystem.RegisterModule(door, ModulePriority.Default);
+            Assert.Equal(DoorModule.State.Closed, door.Fsm.CurrentState);
+
+            Assert.True(new DoorModule.OpenCall().Dispatch());
+            Assert.Equal(DoorModule.State.Open, door.Fsm.CurrentState);
+            Assert.Equal(DoorModule.State.Closed, door.Fsm.PrevState);
+            Assert.Equal(new[] { "closed", "closed end", "open" }, door.Log);
+
+            // the message handler belongs to Closed only
+            Assert.False(new DoorModule.OpenCall().Dispatch());
+
+            Assert.False(door.Fsm.SwitchTo("Ajar"));
+            Assert.Equal("Open", door.Fsm.CurrentStateName);
+
+            GameSystem.UnregisterModule(door);
+        }
+    }
+}
