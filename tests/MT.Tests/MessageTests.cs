@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using Melvezo;
 using Xunit;
@@ -50,6 +51,35 @@ namespace MT.Tests
             {
                 req.Sum = req.A + req.B;
                 req.ReplyResult(req.Sum >= 0);
+            }
+        }
+
+        public class Go : MessageBase
+        {
+        }
+
+        // answers in the next frame, from a chore
+        public class SlowCalcModule : Module
+        {
+            [RequestHandler]
+            IEnumerator Handler(AddReq req)
+            {
+                yield return WaitFor.Update();
+                req.Sum = req.A + req.B;
+                yield return Exit.ReplyResult(req, true);
+            }
+        }
+
+        public class AskerModule : Module
+        {
+            public int Result = -1;
+
+            [Handler]
+            IEnumerator Handler(Go msg)
+            {
+                var req = new AddReq { A = 4, B = 5 };
+                yield return WaitFor.Reply(req);
+                Result = req.Success ? req.Sum : 0;
             }
         }
 
@@ -120,6 +150,29 @@ namespace MT.Tests
             Assert.True(bad.Request());
             Assert.True(bad.IsHandledButFailed);
 
+            GameSystem.UnregisterModule(calc);
+        }
+
+        [Fact]
+        public void ChoreWaitsForTheReplyOfALaterFrame()
+        {
+            var calc = new SlowCalcModule();
+            var asker = new AskerModule();
+            GameSystem.RegisterModule(calc, ModulePriority.Default);
+            GameSystem.RegisterModule(asker, ModulePriority.Default);
+
+            new Go().Dispatch();
+            Assert.Equal(-1, asker.Result);
+            for (var i = 0; i < 5; i++)
+            {
+                GameSystem.Update();
+                GameSystem.LastUpdate();
+                GameSystem.LateUpdate();
+                GameSystem.EndFrame();
+            }
+            Assert.Equal(9, asker.Result);
+
+            GameSystem.UnregisterModule(asker);
             GameSystem.UnregisterModule(calc);
         }
 

@@ -57,7 +57,7 @@ namespace MT.Tests
             {
                 LastPostReportId = 99,
                 StageAdjustRows = new List<StageAdjustRow> { new StageAdjustRow { Id = "a1", StageNumber = 12, Turn = 25, ColorCount = 5, Objective1Count = 30, TestGroup = true } },
-                StageFixRows = new List<StageFixRow> { new StageFixRow { Id = "Stage_012", Objective1Type = ObjectiveType.Color, Objective1Color = 2, Objective1Value = 40, Objective2Type = ObjectiveType.Box, Objective2Value = 8 } },
+                StageFixRows = new List<StageFixRow> { new StageFixRow { Id = "Stage_012", Objective1Type = MT.Common.ObjectiveType.Color, Objective1Color = 2, Objective1Value = 40, Objective2Type = MT.Common.ObjectiveType.Box, Objective2Value = 8 } },
                 EventInfos = new List<EventInfoRow> { new EventInfoRow { Id = "e1", Type = "ButterflyCollectingEvent", Begin = utc, End = utc.AddDays(7), Active = true } },
                 SpecialOffers = new List<SpecialOfferRow> { new SpecialOfferRow { Id = "o1", Begin = utc, End = utc.AddDays(1), ProductId1 = "p1", ArgsForClient = "x=1", Active = true } },
                 MainStageNumber = 12,
@@ -89,7 +89,7 @@ namespace MT.Tests
             Assert.Equal(("a1", 12, 25, 5, 30, true), (adjust.Id, adjust.StageNumber, adjust.Turn, adjust.ColorCount, adjust.Objective1Count, adjust.TestGroup));
 
             var fix = Assert.Single(got.StageFixRows);
-            Assert.Equal(("Stage_012", ObjectiveType.Color, 40, ObjectiveType.Box, 8), (fix.Id, fix.Objective1Type, fix.Objective1Value, fix.Objective2Type, fix.Objective2Value));
+            Assert.Equal(("Stage_012", MT.Common.ObjectiveType.Color, 40, MT.Common.ObjectiveType.Box, 8), (fix.Id, fix.Objective1Type, fix.Objective1Value, fix.Objective2Type, fix.Objective2Value));
 
             var evt = Assert.Single(got.EventInfos);
             Assert.Equal(sent.EventInfos[0].End, evt.End);

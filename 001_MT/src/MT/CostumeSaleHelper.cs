@@ -70,7 +70,7 @@ namespace MT
                 return false;
             }
             CostumeSaleRow row = CostumeSaleDB.GetRow(uniqueKey);
-            if (row.UserRecordData.Type == UserRecordType.Nothing) {
+            if (row.UserRecordData.Type == UserRecordType.None) {
                 return true;
             }
 
@@ -126,7 +126,7 @@ namespace MT
                 return text;
             }
             CostumeSaleRow row = CostumeSaleDB.GetRow(uniqueKey);
-            if (row.UserRecordData.Type == UserRecordType.Nothing) {
+            if (row.UserRecordData.Type == UserRecordType.None) {
                 return text;
             }
 
@@ -185,7 +185,7 @@ namespace MT
                 return 0f;
             }
             CostumeSaleRow row = CostumeSaleDB.GetRow(uniqueKey);
-            if (row.UserRecordData.Type == UserRecordType.Nothing) {
+            if (row.UserRecordData.Type == UserRecordType.None) {
                 // type이 없는 경우에는 해제가 되어 있는 상태
                 return 1;
             }

@@ -85,7 +85,7 @@ namespace MT
         [RequestHandler]
         void Handler(ThumbnailRequest req)
         {
-            if (req.Item.ItemType == CostumeItemType.NONE) {
+            if (req.Item.ItemType == CostumeItemType.Unknown) {
                 req.ReplyResult(false);
                 return;
             }

@@ -152,9 +152,9 @@ namespace MT
         {
             while (true)
             {
-                animation.PlayRandom(CharacterAnimation.AnimGroup.DressRoom, saveAnims: false);
+                animation.PlayRandom(CharacterAnimation.AnimGroup.DressRoom);
                 yield return WaitFor.Message<CharacterAnimation.AnimationCompleted>(animation);
-                animation.Play(CharacterAnimation.AnimType.Standing, saveAnims: false);
+                animation.Play(CharacterAnimation.AnimType.Standing);
                 yield return WaitFor.Message<CharacterAnimation.AnimationCompleted>(animation);
             }
         }

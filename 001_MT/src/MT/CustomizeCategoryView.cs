@@ -4,7 +4,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using MT.Common;
 using MT.Model;
-using Silvervine.Client.Common;
 
 namespace MT
 {

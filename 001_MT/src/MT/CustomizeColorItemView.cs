@@ -4,7 +4,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using MT.Common;
 using MT.Model;
-using Silvervine.Client.Common;
 
 namespace MT
 {
@@ -21,7 +20,7 @@ namespace MT
 
         public object Receiver = null;
 
-        public CostumeItemType ItemType { get; private set; } = CostumeItemType.None;
+        public CostumeItemType ItemType { get; private set; } = CostumeItemType.Unknown;
         public ColorPresetItem PresetItem { get; private set; } = null;
 
         private Selected selectedMsg = new Selected();

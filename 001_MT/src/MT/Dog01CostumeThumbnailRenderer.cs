@@ -1,9 +1,7 @@
 using Spine;
 using UnityEngine;
 using UnityEngine.UI;
-using Silvervine;
 using Melvezo;
-using Silvervine.Client.Common;
 using MT.Model;
 using MT.Common;
 

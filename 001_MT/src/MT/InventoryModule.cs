@@ -41,7 +41,7 @@ namespace MT
 
 			if (requireSave)
 			{
-				Melvezo.StorageModule.SaveNow<MT.CostumeState>();
+				Melvezo.StorageModule.SaveNow<MT.Model.CostumeStorage>();
 			}
 		}
 

@@ -134,7 +134,7 @@ namespace MT
 				child.SetActive(child.name == item.QuestType.ToString());
 			}
 			
-			if (item.QuestType == QuestType.Cloth || item.QuestType == QuestType.Costume)
+			if (item.QuestType == QuestType.Cosmetic || item.QuestType == QuestType.Costume)
 			{
 				Smart.Cleanup(ref thumbnailChore);
 				thumbnailChore = Chore.Execute(AddRewardImage(QuestId));

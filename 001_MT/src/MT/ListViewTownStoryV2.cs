@@ -55,7 +55,7 @@ namespace MT
 				yield return WaitFor.RealSeconds(ADD_POSITION_ANIMATION_DELAY);
 			}
 
-			IEnumerator co = TweenAnimation.PlayMulti(animDataList);
+			IEnumerator co = TweenAnimation.Play(animDataList);
 			while (co.MoveNext())
 			{
 				UpdateLayout();

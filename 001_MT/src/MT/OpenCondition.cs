@@ -7,6 +7,7 @@ namespace MT {
         ChapterUnlock,
         ChapterClear,
         EpisodeClear,
+        Progress,
     }
 
     [Serializable]

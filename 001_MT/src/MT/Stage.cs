@@ -426,7 +426,7 @@ namespace MT
 			yield return AddActionCountChore(count);
 		}
 
-		public void ConsumeActionCount(int count)
+		public void ConsumeActionCount(int count = 1)
 		{
 			ActionCount += Mathf.Min(count, RemainActionCount);
 			if (stageData.PlayInfo.IsNonstopStage())

@@ -3,7 +3,6 @@ using Melvezo;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using BackOfficeBasic;
 
 using Debug = UnityEngine.Debug;
 using System.Diagnostics;
@@ -229,7 +228,6 @@ namespace MT
 					break;
 				// 진동이 없음
 				case CubeBomb _:
-				case CombinedCubeBomb _:
 				case HomingBomb _:
 					tremMultiX = 0f;
 					tremMultiY = 0f;

@@ -5,7 +5,6 @@ using DG.Tweening;
 using Melvezo;
 using MT.Common;
 using MT.Model;
-using Silvervine;
 
 namespace MT
 {

@@ -224,7 +224,7 @@ namespace MT
             {
                 StageGroup = stageData.PlayInfo.Group,
                 StageNumber = stageData.PlayInfo.StageNumber,
-                FinishType = isFailed ? FinishType.GiveUp : FinishType.Fail,
+                FinishType = isFailed ? FinishType.Giveup : FinishType.Fail,
             }.Dispatch();
 
             if (stageData.PlayInfo.IsNonstopStage())

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using Melvezo;
-using Melvezo.UI;
 using MT.Common;
 using MT.Model;
 using MT.Protocol;
 using UnityEngine;
-using static CommonUtility;
 
 namespace MT {
 	/// <summary>

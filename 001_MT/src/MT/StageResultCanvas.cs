@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using MT.Common;
 using UnityEngine;
 using UnityEngine.UI;
-using static TownUtility;
+using static MT.TownUtility;
 
 namespace MT
 {

@@ -802,7 +802,7 @@ namespace MT
 
                 var go = PrefabPool.Spawn(TEXT_BOX_PATH, "UIRoot/StageTutorialCanvas", "TutorialTextBox");
                 var tb = go.GetComponent<TutorialTextBox>();
-                var text = stageData.PlayInfo.Partner == Personality.Netz ? textBox.Text : textBox.Text.Replace("tutorial_", "tutorial_jerome_");
+                var text = stageData.PlayInfo.Partner == MT.Common.PartnerCharacter.Jamie ? textBox.Text : textBox.Text.Replace("tutorial_", "tutorial_jerome_");
                 tb.SetText(I18N.GetText(text), CalculateFontSizeRate());
                 tb.SetRect(textBox.Size.x * uiRectWidthPerCell, textBox.Size.y * uiRectHeightPerCell);
                 tb.SetTouchEnable(false);

@@ -14,5 +14,6 @@ namespace MT {
 
         Default = Coin | Star | Heart,
         NonstopEventDefault = Coin | EventTime | BatteryPack,
+        All = Coin | Star | Heart | EventTicket | EventTime | BatteryPack,
     }
 }

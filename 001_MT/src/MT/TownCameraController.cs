@@ -705,7 +705,7 @@ namespace MT
 			if(fsm.CurrentState != State.Cutscene)
 			{
 				new PlayerStatus.SetVisibleCall(){
-					VisibleStatus = PlayerStatus.StatusType.Default
+					VisibleStatus = StatusType.Default
 				}.Dispatch();
 			}
 		}

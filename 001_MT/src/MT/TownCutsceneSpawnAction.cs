@@ -1,6 +1,6 @@
 #region namespace
 using Melvezo;
-using Silvervine.MT;
+using MT;
 using System.Collections;
 using UnityEngine;
 #endregion // namespace

@@ -1,6 +1,6 @@
 #region namespace
 using Melvezo;
-using Silvervine.MT;
+using MT;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -164,7 +164,7 @@ public class TownCutsceneSpeechAction : TownCutsceneAction
             /* Remove from list anyway */
             noticeBoards.RemoveAt(i);
 
-            PrefabPool.Despawn(noticeBoard, justDisable: true);
+            PrefabPool.Despawn(noticeBoard, wash: false);
         }
 
         /* Restore Quest list button */
@@ -224,7 +224,7 @@ public class TownCutsceneSpeechAction : TownCutsceneAction
 
         noticeBoards.Remove(noticeObj);
 
-        PrefabPool.Despawn(noticeObj, justDisable: true);
+        PrefabPool.Despawn(noticeObj, wash: false);
     }
 
     private IEnumerator ShowNoticeBoard(GameObject board, int index)

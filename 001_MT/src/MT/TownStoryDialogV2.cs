@@ -1,5 +1,4 @@
 using Melvezo;
-using Melvezo.InputAssistant;
 using MT.Common;
 using MT.Model;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Melvezo;
-using Melvezo.InputAssistant;
 using MT.Model;
 using UnityEngine;
 using UnityEngine.UI;
@@ -46,6 +45,8 @@ namespace MT
             StagePlayButtonReady,
             StagePlayButtonStart,
             PlayButtonSelect,
+            Auto,
+            HeartExplainFromTown,
         }
 
         public Kind CurrentKind { get; protected set; }

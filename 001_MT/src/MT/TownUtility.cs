@@ -127,9 +127,9 @@ public class TownUtility {
 					addStatus |= StatusType.EventTicket;
 				break;
 			case ItemFlyType.Item:
-				if (town.GetMenuState(MenuType.PlayStage) == MenuState.Hide &&
-						town.GetMenuState(MenuType.PlayRepeatStage) == MenuState.Hide &&
-						town.GetMenuState(MenuType.PlayNonstopEvent) == MenuState.Hide)
+				if (town.GetMenuState(MenuType.PlayStage) == MenuEntity.State.Hide &&
+						town.GetMenuState(MenuType.PlayRepeatStage) == MenuEntity.State.Hide &&
+						town.GetMenuState(MenuType.PlayNonstopEvent) == MenuEntity.State.Hide)
 					forcedMenu |= MenuType.PlayStage;
 				break;
 			default:

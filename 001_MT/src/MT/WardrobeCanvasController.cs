@@ -1301,7 +1301,7 @@ namespace MT
 				wardrobeModule.Get(
 						CostumeItemType.BodyColor,
 						targetCharacter.CharacterId,
-						validate: true)
+						withReserved: true)
 					.GetValidCostumeId());
 
 			DispatchColorSelected(
@@ -1309,7 +1309,7 @@ namespace MT
 				wardrobeModule.Get(
 						CostumeItemType.HairColor,
 						targetCharacter.CharacterId,
-						validate: true)
+						withReserved: true)
 					.GetValidCostumeId());
 
 			DispatchColorSelected(
@@ -1317,7 +1317,7 @@ namespace MT
 				wardrobeModule.Get(
 						CostumeItemType.EyebrowColor,
 						targetCharacter.CharacterId,
-						validate: true)
+						withReserved: true)
 					.GetValidCostumeId());
 
 			DispatchColorSelected(
@@ -1325,7 +1325,7 @@ namespace MT
 				wardrobeModule.Get(
 						CostumeItemType.EyelashesColor,
 						targetCharacter.CharacterId,
-						validate: true)
+						withReserved: true)
 					.GetValidCostumeId());
 
 			DispatchColorSelected(
@@ -1333,7 +1333,7 @@ namespace MT
 				wardrobeModule.Get(
 						CostumeItemType.LipsColor,
 						targetCharacter.CharacterId,
-						validate: true)
+						withReserved: true)
 					.GetValidCostumeId());
 
 			DispatchColorSelected(
@@ -1341,7 +1341,7 @@ namespace MT
 				wardrobeModule.Get(
 						CostumeItemType.PupilColor,
 						targetCharacter.CharacterId,
-						validate: true)
+						withReserved: true)
 					.GetValidCostumeId());
 		}
 

@@ -24,9 +24,13 @@ namespace Melvezo
 			return value;
 		}
 
-		public static void AddOrUpdate<TKey, TValue>(this Dictionary<TKey, TValue> dict, TKey key, TValue value)
+		/// True when key was added, false when its value was replaced.
+		public static bool AddOrUpdate<TKey, TValue>(this Dictionary<TKey, TValue> dict, TKey key, TValue value)
 		{
+			if (dict.TryAdd(key, value))
+				return true;
 			dict[key] = value;
+			return false;
 		}
 
 		public static void AddOrUpdate<TKey, TValue>(this Dictionary<TKey, TValue> dict, Pair<TKey, TValue> pair)

@@ -20,5 +20,11 @@ namespace Melvezo
 		{
 			return (count <= 0) ? 0 : (value + 1) % count;
 		}
+
+		/// The previous index in [0, count), back to the last after 0.
+		public static int RotateDec(this int value, int count)
+		{
+			return (count <= 0) ? 0 : ((value - 1) % count + count) % count;
+		}
 	}
 }

@@ -132,7 +132,12 @@ namespace Melvezo
 		}
 
 		/// Same items in the same order (both null counts as equal).
-		public static bool ContentEquals<T>(this List<T> list, List<T> other, Func<T, T, bool> equals = null)
+		public static bool ContentEquals<T>(this List<T> list, List<T> other)
+		{
+			return ContentEquals(list, other, null);
+		}
+
+		public static bool ContentEquals<T>(this List<T> list, List<T> other, Func<T, T, bool> equals)
 		{
 			if (list == null || other == null)
 				return list == other;
@@ -159,6 +164,22 @@ namespace Melvezo
 		public static void Cleanup(this List<GameObject> list)
 		{
 			list.DestroyAll();
+		}
+
+		/// Index of the first item equal to item, -1 when none.
+		public static int FindIndex<T>(this List<T> list, T item)
+		{
+			return list.IndexOf(item);
+		}
+
+		/// Removes the first item for which match is true.
+		public static bool Remove<T>(this List<T> list, Predicate<T> match)
+		{
+			int index = list.FindIndex(match);
+			if (index < 0)
+				return false;
+			list.RemoveAt(index);
+			return true;
 		}
 	}
 }

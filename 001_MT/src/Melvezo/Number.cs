@@ -29,9 +29,9 @@ namespace Melvezo
 		}
 
 
-		public static float Proportion(float a, float t, float b, float c, float d)
+		public static float Proportion(float a, float t, float b, float targetFrom, float targetTo)
 		{
-			return c + (t - a) * (d - c) / (b - a);
+			return targetFrom + (t - a) * (targetTo - targetFrom) / (b - a);
 		}
 
 

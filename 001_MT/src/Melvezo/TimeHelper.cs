@@ -93,13 +93,13 @@ namespace Melvezo
             return tracker;
         }
 
-        public static TimeTracker Create(float interval, ClockType clockType = ClockType.UnityFrameTime)
+        public static TimeTracker Create(float time, ClockType type = ClockType.UnityFrameTime)
         {
             var tracker = new TimeTracker()
             {
-                Clock = new Clock(clockType),
+                Clock = new Clock(type),
                 StartDelay = 0,
-                Interval = interval
+                Interval = time
             };
             tracker.Reset();
             return tracker;

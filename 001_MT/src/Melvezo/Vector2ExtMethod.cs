@@ -4,15 +4,15 @@ namespace Melvezo
 {
 	public static class Vector2ExtMethod
 	{
-		public static Vector2 OverrideX(this Vector2 v, float x)
+		public static Vector2 OverrideX(this Vector2 v, float dstX)
 		{
-			v.x = x;
+			v.x = dstX;
 			return v;
 		}
 
-		public static Vector2 OverrideY(this Vector2 v, float y)
+		public static Vector2 OverrideY(this Vector2 v, float dstY)
 		{
-			v.y = y;
+			v.y = dstY;
 			return v;
 		}
 

@@ -4,15 +4,15 @@ namespace Melvezo
 {
 	public static class Vector3ExtMethod
 	{
-		public static Vector3 OverrideX(this Vector3 v, float x)
+		public static Vector3 OverrideX(this Vector3 v, float dstX)
 		{
-			v.x = x;
+			v.x = dstX;
 			return v;
 		}
 
-		public static Vector3 OverrideY(this Vector3 v, float y)
+		public static Vector3 OverrideY(this Vector3 v, float dstY)
 		{
-			v.y = y;
+			v.y = dstY;
 			return v;
 		}
 

@@ -43,6 +43,18 @@ namespace UnityEngine
             }
         }
 
+        // A stable id for a state or parameter name (FNV-1a of its UTF-16 code units).
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
+                uint hash = 2166136261;
+                foreach (var c in name)
+                    hash = (hash ^ c) * 16777619;
+                return (int)hash;
+            }
+        }
+
         public void Play(string stateName) { }
 
         public T GetBehaviour<T>() where T : StateMachineBehaviour { return null; }

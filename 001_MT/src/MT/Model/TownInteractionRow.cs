@@ -20,5 +20,7 @@ namespace MT.Model
 		public List<string> File;
         /// <summary>재생_조건 - 진행 중이거나 열 수 있는 퀘스트</summary>
 		public List<string> PlayCondition;
+        /// <summary>자동_재생 - 소품 인터랙션을 가끔 저절로 재생</summary>
+		public bool AutoPlay;
     }
 } // namespace MT.Model

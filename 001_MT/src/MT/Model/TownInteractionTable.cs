@@ -7,8 +7,8 @@ namespace MT.Model
 {
     public class TownInteractionTable : TableLoader<TownInteractionRow>
     {
-        const string FIRST_LINE = @"ID,RegionId,Map,PropName,InteractionType,File,PlayCondition";
-        const string SECOND_LINE = @"TYPE,string,string,string,Enum.MT.InteractionType,List<string>,List<string>";
+        const string FIRST_LINE = @"ID,RegionId,Map,PropName,InteractionType,File,PlayCondition,AutoPlay";
+        const string SECOND_LINE = @"TYPE,string,string,string,Enum.MT.InteractionType,List<string>,List<string>,bool";
 
         public bool LoadCSV(string resourcesPath)
         {
@@ -27,6 +27,7 @@ namespace MT.Model
                 row.InteractionType = ReadEnum<InteractionType>(values[ColumnIndices[4]]);
                 row.File = ReadStringList(values[ColumnIndices[5]]);
                 row.PlayCondition = ReadStringList(values[ColumnIndices[6]]);
+                row.AutoPlay = values[ColumnIndices[7]].IsBoolTrueString();
                 Rows.Add(row);
                 if (!IdMap.TryAdd(row.Id, row)) Debug.LogWarning("TownInteractionTable.LoadCSV(): Id Conflict: " + row.Id);
             }
