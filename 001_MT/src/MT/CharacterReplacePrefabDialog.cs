@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Melvezo;
-using ASData;
 
 using MT.Common;
 using MT.Model;

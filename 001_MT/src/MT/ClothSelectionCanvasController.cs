@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Melvezo;
 using MT.Common;
 using MT.Model;
-using MT.UI;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;

@@ -128,7 +128,7 @@ namespace MT
             selectedTr.SetActive(false);
 
             // Price 설정하기
-            Price = CostumePrice.GetPrice(costumeItem);
+            Price = CostumeSaleHelper.GetPrice(costumeItem.GetUniqueKey());
 
             if (0 < Price.Gold) {
                 bgGold.SetActive(true);

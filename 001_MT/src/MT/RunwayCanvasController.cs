@@ -3,7 +3,6 @@ using System.Collections;
 using Melvezo;
 using MT.Common;
 using MT.Model;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -54,6 +54,7 @@ namespace MT
         private Chore playChore;
 
         private bool isPlaying;
+        private bool hidesMenu;
         private bool isAutoPlay;
         private bool isSkippable;
         private bool isSkipButtonEnabled = true;
@@ -84,6 +85,9 @@ namespace MT
             if (!data.LoadFromName(GameDB.TownCutsceneTable.IdMap[cutsceneId].File))
             {
                 Debug.LogWarning("컷신 파일을 읽을 수 없습니다. cutsceneId = " + cutsceneId);
+                // 이어지는 컷신의 마지막이 빠지면 여기서 컷신을 마칩니다.
+                if (isLast && isPlaying && (playChore == null || !playChore.IsExecuting))
+                    EndCutscene();
                 return null;
             }
 
@@ -157,10 +161,11 @@ namespace MT
 
             if (isFirst)
             {
-                if (hideMenu)
+                hidesMenu = hideMenu;
+                if (hidesMenu)
                     new TownMenu.SetVisibleCall { Tag = ToString(), VisibleStatus = MenuType.None }.Dispatch();
                 new CutsceneStarted().Dispatch();
-                TownCameraController.SetCameraMode(TownCameraController.State.Cutscene);
+                SetCameraMode(TownCameraController.State.Cutscene);
             }
 
             var actions = data.GetActionList();
@@ -203,14 +208,24 @@ namespace MT
                 onPlayed();
 
             if (isLast)
-            {
-                TownCameraController.SetCameraMode(TownCameraController.State.Idle);
-                if (hideMenu)
-                    new TownMenu.SetVisibleCall { Tag = ToString(), VisibleStatus = MenuType.All }.Dispatch();
-                isPlaying = false;
-                isAutoPlay = false;
-                new CutsceneEnded().Dispatch();
-            }
+                EndCutscene();
+        }
+
+        private void EndCutscene()
+        {
+            SetCameraMode(TownCameraController.State.Idle);
+            if (hidesMenu)
+                new TownMenu.SetVisibleCall { Tag = ToString(), VisibleStatus = MenuType.All }.Dispatch();
+            isPlaying = false;
+            isAutoPlay = false;
+            hidesMenu = false;
+            new CutsceneEnded().Dispatch();
+        }
+
+        private static void SetCameraMode(TownCameraController.State state)
+        {
+            if (GameSystem.FindModule<TownCameraController>() != null)
+                TownCameraController.SetCameraMode(state);
         }
 
         /// <summary>

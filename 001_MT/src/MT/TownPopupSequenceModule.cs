@@ -605,8 +605,8 @@ namespace MT
             BasicStorage.IsEvaluated = true;
             StorageModule.Save<BasicStorage>();
 
-            syncReportModule.ReportReviewAskEvent(isTypeA ? ABTestType.TypeA : ABTestType.TypeB,
-                reason, isConfirmed ? ReviewAskResult.Confirm : ReviewAskResult.Reject);
+            syncReportModule.ReportReviewAskEvent(isTypeA ? ABTestType.A : ABTestType.B,
+                reason, isConfirmed ? ReviewAskResult.Yes : ReviewAskResult.No);
         }
 
         IEnumerator<ChoreReturn<bool>> BuyHeartAtTownStart()

@@ -873,7 +873,7 @@ namespace MT
 			for (int ii = 0; ii < items.Count; ++ii)
 				AddCostumeItem(items[ii], force: false);
 
-			if (selected.ItemType != CostumeItemType.Invalid)
+			if (selected.ItemType != CostumeItemType.Unknown)
 			{
 				DispatchSelected(selected);
 			}
@@ -1065,7 +1065,7 @@ namespace MT
 						for (int ii = 0; ii < buyItems.Count; ++ii)
 						{
 							var item = buyItems[ii];
-							var price = CostumePrice.GetPrice(item);
+							var price = CostumeSaleHelper.GetPrice(item.GetUniqueKey());
 							if (0 < price.Gold ||
 								0 < price.EventTicket)
 							{
@@ -1083,8 +1083,8 @@ namespace MT
 						{
 							yield return ChoreReturn.Control(
 								DialogSequence.PurchaseCoin(
-									open: true,
-									msg: I18N.GetText("dialog_noCoin")));
+									showCurrent: true,
+									description: I18N.GetText("dialog_noCoin")));
 						}
 						else
 						{

@@ -58,7 +58,7 @@ namespace Melvezo
         public static float QuadOut(float t) { return t * (2f - t); }
         public static float QuadInOut(float t) { return t < 0.5f ? 2f * t * t : -1f + (4f - 2f * t) * t; }
 
-        public static float CubicIn(float t) { return t * t * t; }
+        public static float CubicIn(this float t) { return t * t * t; }
         public static float CubicOut(float t) { t -= 1f; return t * t * t + 1f; }
         public static float CubicInOut(float t) { return t < 0.5f ? 4f * t * t * t : (t - 1f) * (2f * t - 2f) * (2f * t - 2f) + 1f; }
         public static float CubicOutIn(float t) { return t < 0.5f ? CubicOut(2f * t) * 0.5f : CubicIn(2f * t - 1f) * 0.5f + 0.5f; }

@@ -13,6 +13,7 @@ namespace UnityEngine
         public string[] GetAllAssetNames() { return new string[0]; }
         public string[] GetAllScenePaths() { return new string[0]; }
         public Object LoadAsset(string name, System.Type type) { return null; }
+        public T LoadAsset<T>(string name) where T : Object { return null; }
 
         public AssetBundleRequest LoadAssetAsync(string name, System.Type type)
         {

@@ -1,0 +1,10 @@
+namespace MT
+{
+    public enum DialogCancelType
+    {
+        None,
+        Cancel,
+        Close,
+        Background,
+    }
+}

@@ -1,0 +1,9 @@
+namespace MT
+{
+    public enum DialogConfirmType
+    {
+        None,
+        Ok,
+        Other,
+    }
+}

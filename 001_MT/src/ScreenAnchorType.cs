@@ -1,0 +1,6 @@
+public enum ScreenAnchorType
+{
+	Disable,
+	Screen,
+	SafeArea,
+}

@@ -1,0 +1,6 @@
+public enum TransitionDirection
+{
+    In,
+    Out,
+    OutIn,
+}
