@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Melvezo;
 using MT;
+using Model = MT.Model;
 using UnityEngine;
 
 /// <summary>
@@ -93,7 +94,7 @@ public class AppStateModule : Module
 			var stageFile = StageFile.Load(playInfo.StageFileName, true, playInfo.LoadFromHdd);
 
 			// ステージ調整
-			if (playInfo.Kind == StagePlayInfo.KindType.Regular)
+			if (playInfo.Kind == MT.Protocol.StageKind.Main)
 			{
 				var adjustModule = GameSystem.FindModule<StageAdjustModule>();
 				adjustModule.AdjustStage(playInfo.StageNumber, stageFile);
@@ -348,7 +349,7 @@ public class AppStateModule : Module
 				{
 					PlayInfo = new StagePlayInfo {StageFileName = stageFile},
 					SkipPrepareDialog = true
-				}.DelayedDispatch();
+				}.DelayedDispatch(0f);
 			}
 		}
 		// コンフィグによる直接プレイ（リリース時はOFFにしておく）
@@ -357,7 +358,7 @@ public class AppStateModule : Module
 			RegistTownAndStageModules();
 
 			var stageName = GameSystem.Config.Get("StartStage");
-			new StartStageCall {PlayInfo = new StagePlayInfo {StageFileName = stageName}}.DelayedDispatch();
+			new StartStageCall {PlayInfo = new StagePlayInfo {StageFileName = stageName}}.DelayedDispatch(0f);
 		}
 
 		yield return LoadBundleSounds("CommonSoundGroups");
@@ -431,7 +432,7 @@ public class AppStateModule : Module
 
 		// TransitionOnが終了するのが、遷移前の画面がColliderを消した後になってしまったため、遷移前に消すことが出来なかった。それを防ぐためにTitleで再度TransitionOffを走らせて、動作保障をした。
 		// シーンの動作と処理順序の依存関係は作らない方針でここで再度、念のためTransitionOffを行う
-		if (transitionModule.State == TransitionState.Visible) TransitionManager.TransitionOff();
+		if (transitionModule.State == TransitionState.Out) TransitionManager.TransitionOff();
 	}
 
 	[FSM]
@@ -539,7 +540,7 @@ public class AppStateModule : Module
 
 		// TransitionOnが終了するのが、遷移前の画面がColliderを消した後になってしまったため、遷移前に消すことが出来なかった。それを防ぐためにTownで再度TransitionOffを走らせて、動作保障をした。
 		// シーンの動作と処理順序の依存関係は作らない方針でここで再度、念のためTransitionOffを行う
-		if (transitionModule.State == TransitionState.Visible) TransitionManager.TransitionOff();
+		if (transitionModule.State == TransitionState.Out) TransitionManager.TransitionOff();
 	}
 
 	[FSM]

@@ -87,7 +87,7 @@ public class SplashScreenController : Module
     logoVideoPlayer.targetTexture = null;
     logoVideoPlayer.Stop();
 
-    TransitionModule.Point(TransitionDirection.In, 0.3f);
+    TransitionModule.Point(TransitionDirection.In, 0.3f, Vector2.zero);
 
     DPCModule.Reserve(0.3f, () =>
     {

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System;
 using System.Collections;
 using Melvezo;
+using MT;
 using MT.Model;
 
 public class TransitionModule : Module
@@ -505,7 +506,7 @@ public class TransitionModule : Module
                 var child = illustrationBoardTr.GetChild(i);
                 if (child == illustrationNoticeTr)
                     continue;
-                Destroy(child.gameObject);
+                GameObject.Destroy(child.gameObject);
             }
             illustrationNoticeTr.SetActive(false);
             illustrationBoardTr.SetActive(false);

@@ -79,7 +79,7 @@ namespace MT
             {
                 case "JustinStudio":
                 {
-                    yield return nonstopEventModule.ExitFromEventRegion(hasReward: false);
+                    yield return nonstopEventModule.ExitFromEventRegion(keepExternalState: false, backToLastRegion: true);
                     break;
                 }
                 default:

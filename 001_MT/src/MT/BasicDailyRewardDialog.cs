@@ -97,7 +97,7 @@ namespace MT
                         continue;
 
                     var itemType = TownUtility.GetItemFlyTypeFromName(childTr.name, true);
-                    if (itemType == TownUtility.ItemFlyType.None)
+                    if (itemType == TownUtility.ItemFlyType.Invalid)
                         continue;
 
                     itemFlyDataList.Add(new TownUtility.ItemFlyData
@@ -131,7 +131,7 @@ namespace MT
 
             InputBlockModule.Allow();
 
-            yield return Dispatch(new FirstDailyRewardDialog.Closed());
+            yield return Exitable.Dispatch(new FirstDailyRewardDialog.Closed());
         }
 
         public IEnumerator Show()

@@ -64,7 +64,7 @@ namespace MT
 
 		public string EventId
 		{
-			get { return StashStorage.GetString("ButterflyCollectingEvent_EventId"); }
+			get { return StashStorage.GetString("ButterflyCollectingEvent_EventId", string.Empty); }
 			set { StashStorage.SetString("ButterflyCollectingEvent_EventId", value); }
 		}
 
@@ -99,7 +99,7 @@ namespace MT
 
 		public string FriendRankingCache
 		{
-			get { return StashStorage.GetString("ButterflyCollectingEventRanking_FriendRankingCache"); }
+			get { return StashStorage.GetString("ButterflyCollectingEventRanking_FriendRankingCache", string.Empty); }
 			set {StashStorage.SetString("ButterflyCollectingEventRanking_FriendRankingCache", value); }
 		}
 

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using Melvezo;
 using MT.Common;
 using MT.Model;
-using MT.ServerModel;
 
 
 namespace MT

@@ -11,7 +11,6 @@ using System;
 
 using MT.Common;
 using MT.Model;
-using ASData;
 
 namespace MT
 {

@@ -58,7 +58,7 @@ namespace MT
 		[Handler]
 		void Handler(Inventory.ItemUpdated msg)
 		{
-			if (msg.Type == ItemType.Coin)
+			if (msg.Type == MT.Common.ServerItemType.Coin)
 				UpdateValue();
 		}
 
@@ -129,7 +129,7 @@ namespace MT
 			Func<float, float> easing = (toX > fromX) ? new Func<float, float>(Easing.BackOut) : Easing.QuintOut;
 			var tracker = TimeTracker.Create(0.3f, ClockType.UnityFrameTime);
 
-			while (Fsm.CurrentState != State.None && tracker.IsIntervalOver == false)
+			while (Fsm.CurrentState != State.Hide && tracker.IsIntervalOver == false)
 			{
 				var t = easing(tracker.IntervalRate01);
 

@@ -63,7 +63,7 @@ namespace MT
             Chore.Execute(ConnectChore);
         }
 
-        public static ChoreReturnEnumerator<bool> WaitForLoginReturn(bool allowInputIfSuccess)
+        public static ChoreReturnEnumerator<bool> WaitForLoginReturn(bool allowInputIfSuccess = false)
         {
             return ChoreReturn.Call(TryLoginChore(allowInputIfSuccess));
         }
@@ -313,7 +313,7 @@ namespace MT
 
         static Dialog ShowNetworkFailedDialog(FailReason r)
         {
-            PrefabDialog dlg = PrefabDialog.Show("UI/DisconnectDialog", DialogModule.CurrentDialog != null ? DialogOptions.Enqueue : DialogOptions.Queue);
+            PrefabDialog dlg = PrefabDialog.Show("UI/DisconnectDialog", DialogOptions.AutoClose);
             dlg.Tr.anchoredPosition = dlg.Tr.anchoredPosition.OverrideY(50.0f);
             Text txt = dlg.Tr.FindChildByPath<Text>("DescText");
             txt.SetText(I18N.GetText("desc_checkNetwork3") + string.Format(" (CODE:{0})", (int)r));

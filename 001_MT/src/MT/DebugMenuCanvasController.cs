@@ -553,7 +553,7 @@ namespace MT
 
 			StorageModule.SaveAll();
 
-			Heart.Charge(5, 0, showAnimation: false, ignoreLimit: false);
+			Heart.Charge(5, 0, allowOverCharge: false);
 
 			var req = new ServerDevModule.DevResetPlayRecordReq();
 			yield return WaitFor.Reply(req);

@@ -30,7 +30,7 @@ namespace MT
 
         public override int CumulativeWatchCount
         {
-            get => StashStorage.GetInt("DoubleBonusRewardAdWatchCount");
+            get => StashStorage.GetInt("DoubleBonusRewardAdWatchCount", 0);
             protected set => StashStorage.SetInt("DoubleBonusRewardAdWatchCount", value);
         }
 

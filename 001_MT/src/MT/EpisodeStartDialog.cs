@@ -212,7 +212,7 @@ namespace MT
 
             SoundModule.PlaySound("EpisodeClear");
 
-            var missingValue = Heart.MaxCount - Heart.CurrentState.Count;
+            var missingValue = Heart.MAX_COUNT - Heart.CurrentState.Count;
             if (0 < missingValue)
                 yield return this.heartStatus.FlyAndAddHeart(this.heartTr, missingValue, this.FlyToTargetTween);
 

@@ -6,7 +6,6 @@ using UnityEngine.Rendering;
 
 using MT.Model;
 using Melvezo;
-using MT.View;
 
 namespace MT
 {
@@ -31,7 +30,7 @@ namespace MT
             {
                 return true;
             }
-            Fx = PrefabPool.Spawn(name, parent: parent, pos: pos).transform;
+            Fx = PrefabPool.Spawn(name, parent, null, pos).transform;
 			Fx.SetActive(false);
 			onCleanup = null;
 			return true;

@@ -88,7 +88,7 @@ namespace MT
 			for (int day = 1; day <= maxDay; ++day)
 			{
 				var costumeItem = GetRewardCostume(day);
-				if (costumeItem.ItemType == CostumeType.Invalid) { continue; }
+				if (costumeItem.ItemType == CostumeItemType.Unknown) { continue; }
 
 				CostumeStorage.CollectCostumes.Add(costumeItem);
 			}

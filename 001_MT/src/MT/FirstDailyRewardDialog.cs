@@ -87,7 +87,7 @@ namespace MT
 					if (!rewardTr.GetActiveSelf()) { continue; }
 
 					var type = TownUtility.GetItemFlyTypeFromName(rewardTr.name);
-					if (type == TownUtility.ItemFlyType.None) { continue; }
+					if (type == TownUtility.ItemFlyType.Invalid) { continue; }
 
 					itemFlyDataList.Add(new TownUtility.ItemFlyData
 					{
@@ -118,7 +118,7 @@ namespace MT
 			if (firstDailyReward.RewardDayNumberInPast < firstDailyReward.LastRewardDayNumber)
 			{
 				var costumeItem = firstDailyReward.GetRewardCostume(firstDailyReward.LastRewardDayNumber);
-				if (costumeItem.ItemType != CostumeType.Invalid)
+				if (costumeItem.ItemType != CostumeItemType.Unknown)
 				{
 					yield return limitedCostumeModule.CostumeRewardDialogChore(costumeItem);
 				}
@@ -144,7 +144,7 @@ namespace MT
 				dayTr.FindChildByName<RectTransform>("Check").SetActive(false);
 
 				var costumeItem = firstDailyReward.GetRewardCostume(day);
-				if (costumeItem.ItemType != CostumeType.Invalid)
+				if (costumeItem.ItemType != CostumeItemType.Unknown)
 				{
 					UpdateCostumeReward(day, dayTr, costumeItem);
 				}

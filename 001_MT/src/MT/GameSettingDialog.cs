@@ -289,7 +289,7 @@ namespace MT
 		[Handler]
 		private void Handler(TownTutorial.Begin msg)
 		{
-			if (msg.Kind != TownTutorial.BeginMessage.Type.None)
+			if (msg.Kind != TownTutorial.Kind.None)
 				isTutorial = true;
 		}
 
@@ -449,7 +449,7 @@ namespace MT
 		}
 		private static string GetFacebookWebUrl()
 		{
-			if (Model.I18N.Code == Common.LangCode.Korean)
+			if (Model.I18N.Code == Common.LangCode.KO)
 			{
 				return "https://www.facebook.com/ExampleGamePageKR";
 			}
@@ -458,7 +458,7 @@ namespace MT
 
 		private static string GetFacebookAppId()
 		{
-            if (Model.I18N.Code == Common.LangCode.Korean)
+            if (Model.I18N.Code == Common.LangCode.KO)
             {
                 return "YOUR_FACEBOOK_PAGE_ID_KR";
             }

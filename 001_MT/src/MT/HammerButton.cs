@@ -10,7 +10,7 @@ namespace MT
         private ItemModule itemModule = null;
         protected override string LockedTutorial
         {
-            get { return Model.I18N.GetText(stageData.PlayInfo.Partner == Common.PartnerCharacter.Mickey ? "tutorial_booster6Locked" :"tutorial_jerome_booster6Locked"); }
+            get { return Model.I18N.GetText(stageData.PlayInfo.Partner == Common.PartnerCharacter.Jamie ? "tutorial_booster6Locked" :"tutorial_jerome_booster6Locked"); }
         }
         protected override string DisabledTutorial
         {

@@ -18,7 +18,7 @@ namespace MT {
 
 
 
-		private Heart.State heartState = null;
+		private Heart.State heartState = default;
 
 		public override string PrefabName {
 			get {

@@ -196,7 +196,7 @@ namespace MT
             if (0 < delay)
                 yield return Melvezo.WaitFor.Seconds(delay);
 
-            var cloned = Instantiate(targetTr, canvasTr);
+            var cloned = UnityEngine.Object.Instantiate(targetTr, canvasTr);
             cloned.position = targetTr.position;
             cloned.SetActive(true);
 
@@ -229,7 +229,7 @@ namespace MT
             if (isSound)
                 SoundModule.PlaySound("AddLife");
 
-            Destroy(cloned.gameObject);
+            UnityEngine.Object.Destroy(cloned.gameObject);
         }
     }
 }

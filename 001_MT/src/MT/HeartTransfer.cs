@@ -67,7 +67,7 @@ namespace MT
 
 					string name = externalFriend.Name;
 
-					var data = new HeartTransferFriendSlot()
+					var slot = new HeartTransferFriendSlot()
 					{
 						Id = friend.UserId,
 						Npsn = friend.Npsn,
@@ -76,9 +76,9 @@ namespace MT
 						Level = friend.StageNumber,
 						LastTransferTime = (order == Order.Send ? friend.LastHeartSendingTime : friend.LastHeartAskingTime)
 					};
-					data.IsChecked = GetChargeRemainTime(data.LastTransferTime) == 0;
+					slot.IsChecked = GetChargeRemainTime(slot.LastTransferTime) == 0;
 
-					tempList.Add(data);
+					tempList.Add(slot);
 				}
 			}
 

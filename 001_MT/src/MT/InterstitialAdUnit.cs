@@ -33,7 +33,7 @@ namespace MT {
 
     // 보여줄 수 있는 조건을 충족했으면 true, 아니면 false
     public override bool IsAvailable() {
-      if (!GameSystem.IsConfigOn("UseInterstitialAd")) return false;
+      if (!Melvezo.GameSystem.IsConfigOn("UseInterstitialAd")) return false;
       if (AdModule.IsPaidUser()) return false;
       if (SyncResources.StageNumber <= 100) return false;
       return base.IsAvailable();

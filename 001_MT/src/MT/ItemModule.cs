@@ -382,9 +382,9 @@ namespace MT
                     else
                     {
                         var dlgSequence = DialogSequence.PurchaseCoin(
-                            showConfirm: true,
-                            message: I18N.GetText("dialog_noCoin"),
-                            options: DialogOptions.AutoClose);
+                            showCurrent: true,
+                            description: I18N.GetText("dialog_noCoin"),
+                            dialogOptions: DialogOptions.AutoClose);
                         yield return dlgSequence;
                     }
                 }

@@ -1017,7 +1017,7 @@ namespace MT
 
     void TriggerMatchHaptic(BombType bombType)
     {
-      HapticModule.TriggerHaptic(bombType == BombType.None ? HapticType.Match3Match : HapticType.Match3Bomb);
+      HapticModule.TriggerHaptic(bombType == BombType.None ? HapticType.Selection : HapticType.DeployBomb);
     }
 
     #region DEV

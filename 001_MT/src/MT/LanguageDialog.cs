@@ -1,7 +1,6 @@
 using MT.Common;
 using MT.Model;
 using Melvezo;
-using MT.Controller;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Melvezo;
-using melvezo_svr;
 using Random = UnityEngine.Random;
 
 namespace MT

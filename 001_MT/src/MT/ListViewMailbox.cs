@@ -1,6 +1,6 @@
+using System.Collections;
 using Melvezo;
 using MT.Common;
-using Silvervine.Client;
 using UIWidgets;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,6 +26,27 @@ namespace MT
 		{
 			foreach (ListViewMailboxComponent item in components)
 				item.EnableButton(enable);
+		}
+
+		public IEnumerator RemoveItemWithAnimation(int index)
+		{
+			var target = GetItemComponent(index);
+			if (target == null)
+				yield break;
+
+			yield return TweenAnimation.Play(new TweenAnimation.Data()
+			{
+				AnimType = TweenAnimation.AnimationType.Alpha,
+				EasingFunc = Easing.CubicOut,
+				CanvasGroup = target.CanvasGroup,
+				AlphaFrom = 1,
+				AlphaTo = 0,
+				Duration = CLEAR_ANIMATION_DURATION
+			});
+
+			target.CanvasGroup.alpha = 1;
+			Remove(index);
+			new MailBoxDialog.ContentCountChanged().Dispatch();
 		}
 
 		public int FindFirstInfinityHeart()

@@ -97,7 +97,7 @@ namespace MT
         [Handler]
         private void Handler(AppStateModule.StateChanged msg)
         {
-            if (AppStateModule.State.None == msg.PrevState && AppStateModule.State.Title == msg.State)
+            if (AppStateModule.State.Loading == msg.PrevState && AppStateModule.State.Title == msg.State)
                 isGameEntered = true;
 
             if (isPushInitialized)

@@ -85,7 +85,7 @@ namespace MT
                 var unregisterReq = new CancelMembershipReq();
                 yield return WaitFor.Reply(unregisterReq);
 
-                if (AccountState.None == unregisterReq.AccountState)
+                if (!unregisterReq.Success)
                 {
                     InputBlockModule.Allow(false);
                     yield return LogoutFailedDialog();
@@ -174,7 +174,7 @@ namespace MT
             yield return BasicDialog.Wait(
                 title: String.Empty,
                 content: I18N.GetText("dialog_logoutFailed"),
-                action1: I18N.GetText("btn_ok"),
+                ok: I18N.GetText("btn_ok"),
                 options: DialogOptions.AutoClose
             );
         }

@@ -463,7 +463,7 @@ namespace MT
 					foreach (var serverItem in component.Mail.Attachments)
 					{
 						var itemFlyType = TownUtility.GetItemFlyTypeFromItemType(serverItem.Type);
-						if (itemFlyType != TownUtility.ItemFlyType.None)
+						if (itemFlyType != TownUtility.ItemFlyType.Invalid)
 						{
 							var itemType = serverItem.Type;
 							var itemCount = serverItem.Count;
@@ -493,7 +493,7 @@ namespace MT
 									{
 										if (itemType == ServerItemType.Heart)
 										{
-											Heart.Charge(itemCount, -Heart.GetChargeElapsedTime(), force: true, sendLog: false);
+											Heart.Charge(itemCount, -Heart.GetChargeElapsedTime(), allowOverCharge: true);
 										}
 										heartStatus.SetTrackMode(true, default(Heart.State));
 									}

@@ -325,7 +325,7 @@ namespace MT
 
 		private void SetMenuAndStatusVisible(bool visible, bool instantApply = false)
 		{
-			TownCanvasController.SetBlockStatus(blockStatus: !visible);
+			TownCanvasController.SetBlockStatus(status: !visible);
 
 			// 상태 가림
 			new PlayerStatus.SetVisibleCall()
@@ -338,7 +338,7 @@ namespace MT
 			new TownMenu.SetVisibleCall()
 			{
 				Tag = ToString(),
-				VisibleStatus = visible ? MenuType.TownAll : MenuType.None,
+				VisibleStatus = visible ? MenuType.All : MenuType.None,
 				IsInstant = instantApply,
 				ChangeEnable = true
 			}.Dispatch();

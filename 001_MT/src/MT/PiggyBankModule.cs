@@ -34,7 +34,7 @@ namespace MT
 
 		public static int CurrentCoin
 		{
-			get => StashStorage.GetInt("PIGGY_BANK");
+			get => StashStorage.GetInt("PIGGY_BANK", 0);
 			set => StashStorage.SetInt("PIGGY_BANK", value);
 		}
 

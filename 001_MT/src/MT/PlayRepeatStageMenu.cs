@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Melvezo;
+using MT.Common;
 using MT.Model;
 using UnityEngine;
 using UnityEngine.UI;
@@ -211,7 +212,7 @@ namespace MT
                 if (remainTime.TotalSeconds < 1)
                 {
                     yield return WaitFor.Seconds(0.5f);
-                    SetVisible(MenuType.ToString(), false, false, instantly: false);
+                    SetVisible(MenuType.ToString(), false, false, isInstant: false);
 
                     yield break;
                 }

@@ -3,8 +3,6 @@ using System.Collections;
 using Melvezo;
 using MT.Common;
 using MT.Model;
-using MT.View;
-using Silvervine.Client.Util;
 using UnityEngine;
 using UnityEngine.UI;
 

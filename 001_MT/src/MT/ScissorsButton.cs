@@ -33,7 +33,7 @@ namespace MT
 		protected override string LockedTutorial {
 			get {
 				// 1st 페르소나인 경우.
-				if (stageData.PlayInfo.Partner == PlayPartner.Ophelia) {
+				if (stageData.PlayInfo.Partner == Common.PartnerCharacter.Jamie) {
 					return Model.I18N.GetText("tutorial_booster5Locked");
 				}
 
@@ -67,7 +67,7 @@ namespace MT
 			IsLocked = !ItemModule.IsUnlocked(stageData.PlayInfo, ItemType.Scissors);
 
 			// 비활성화 상태.
-			IsDisabled = (stageData.PlayInfo.Partner != PlayPartner.Ophelia || IsLocked);
+			IsDisabled = (stageData.PlayInfo.Partner != Common.PartnerCharacter.Jamie || IsLocked);
 
 			// 가려진 상태 false 처리.
 			IsMasked = false;

@@ -64,7 +64,7 @@ namespace MT
 			squareTexture.SetPixels(squarePixels);
 			squareTexture.Apply();
 
-			Destroy(texture);
+			UnityEngine.Object.Destroy(texture);
 
 			// 캡쳐 종료 방송.
 			captureEndMsg.Dispatch();
@@ -75,7 +75,7 @@ namespace MT
 				yield return ScreenshotPreviewDialogChore(squareTexture, shareText);
 			}
 
-			Destroy(squareTexture);
+			UnityEngine.Object.Destroy(squareTexture);
 
 			// 완료 방송.
 			finishedMsg.Dispatch();

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using Melvezo;
-using Silvervine;
 using MT.Model;
 using MT.Protocol;
 using UnityEngine;

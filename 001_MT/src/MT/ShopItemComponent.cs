@@ -138,7 +138,7 @@ void SetUpBoosters(PayItemRow row) {
 
 
 void SetItemImage(int index) {
-  if (ShopItemType == ShopItemType.NonConsumable) {
+  if (ShopItemType == ShopItemType.Normal) {
     for (var i = 0; i < ItemImages.Count; i++) {
       ItemImages[i].SetActive(i == index);
     }
@@ -185,7 +185,7 @@ void SetupTag(string t) {
 }
 
 void SetupTimer() {
-  if (TimerText && ShopItemType != ShopItemType.NonConsumable) {
+  if (TimerText && ShopItemType != ShopItemType.Normal) {
     timerChore = Chore.Execute(TimerChore);
   }
 }

@@ -110,7 +110,7 @@ namespace MT
 			LayoutRebuilder.ForceRebuildLayoutImmediate(canvasTr);
 
 			//버터플라이 수집이벤트
-			if(stageData.PlayInfo.Kind == StageData.StageKinds.Normal)
+			if(stageData.PlayInfo.Kind == Protocol.StageKind.Main)
 			{
 				if(this.butterflyCollectEventModule.IsEventInProgress())
 				{

@@ -96,7 +96,7 @@ namespace MT
             GoldValueText.SetText(ContinueGold.ToString());
 
             // objective
-            if (Objective1.ObjectiveType != ObjectiveType.None)
+            if (Objective1.ObjectiveType != Common.ObjectiveType.None)
             {
                 Objective1Tr.SetActive(true);
                 Objective1Image.sprite = Objective.GetSprite(Objective1);
@@ -112,7 +112,7 @@ namespace MT
                 Objective1Tr.SetActive(false);
             }
 
-            if (Objective2.ObjectiveType != ObjectiveType.None)
+            if (Objective2.ObjectiveType != Common.ObjectiveType.None)
             {
                 Objective2Tr.SetActive(true);
                 Objective2Image.sprite = Objective.GetSprite(Objective2);
@@ -184,7 +184,7 @@ namespace MT
             SoundModule.PlaySound("ButtonClick");
 
             var alertNonstopEvent = PlayInfo.IsNonstopStage() && nonstopEventDataManager.EventStatus && 0 < nonstopEventDataManager.CurrentProgress.Level;
-            var alertButterflyCollectingEvent = PlayInfo.Kind == StagePlayInfo.StageKind.Normal && butterflyCollectingEventModule.IsEventActivated() && 0 < stageData.UsedButterflyCountOnStage;
+            var alertButterflyCollectingEvent = PlayInfo.Kind == Protocol.StageKind.Main && butterflyCollectingEventModule.IsEventActivated() && 0 < stageData.UsedButterflyCountOnStage;
             if (alertNonstopEvent || alertButterflyCollectingEvent)
             {
                 if (infoBubble.IsVisible == false)

@@ -208,7 +208,7 @@ namespace MT
 			string okButtonKey = IsRetry ? I18N.GetText("btn_tryAgain") : I18N.GetText("btn_start");
 			OkButtonText.SetText(okButtonKey);
 
-			bool isNormalKind = PlayInfo.Kind == StageKind.Normal || PlayInfo.Kind == StageKind.Repeat;
+			bool isNormalKind = PlayInfo.Kind == StageKind.Main || PlayInfo.Kind == StageKind.Repeat;
 			if (isNormalKind && adModule.IsAvailable(AdKind.BonusMove))
 			{
 				AddBonusButtonTr.SetActive(IsStageBonusAvailable() && adModule.Load(AdKind.BonusMove));
@@ -220,7 +220,7 @@ namespace MT
 			}
 			Tr.FindChildByPath<Text>("AddBonusButton/Text").SetText(okButtonKey);
 
-			if (Objective1.ObjectiveType != ObjectiveType.None)
+			if (Objective1.ObjectiveType != Common.ObjectiveType.None)
 			{
 				Objective1Tr.SetActive(true);
 				Objective1Image.sprite = Objective.GetSprite(Objective1);
@@ -231,7 +231,7 @@ namespace MT
 			{
 				Objective1Tr.SetActive(false);
 			}
-			if (Objective2.ObjectiveType != ObjectiveType.None)
+			if (Objective2.ObjectiveType != Common.ObjectiveType.None)
 			{
 				Objective2Tr.SetActive(true);
 				Objective2Image.sprite = Objective.GetSprite(Objective2);
@@ -515,7 +515,7 @@ namespace MT
 
 				TutorialTextBox script = tutorialTextBox.GetComponent<TutorialTextBox>();
 				string textKey = string.Format("tutorial_booster{0}Locked", index + 2);
-				textKey = characterSelector.CurrentCharacter == CharacterKind.Chichipati 
+				textKey = characterSelector.CurrentCharacter == PartnerCharacter.Jamie 
 					? textKey : textKey.Replace("tutorial_", "tutorial_jerome_");
 				script.SetText(I18N.GetText(textKey));
 				script.SetRectWithoutCharacter(700, 270);
@@ -759,7 +759,7 @@ namespace MT
 			tutorialTextBox = PrefabPool.Spawn("UI/TutorialTextBox", "UIRoot/TransitionCanvas", "TutorialTextBox");
 
 			TutorialTextBox script = tutorialTextBox.GetComponent<TutorialTextBox>();
-			string textKey = characterSelector.CurrentCharacter == CharacterKind.Chichipati 
+			string textKey = characterSelector.CurrentCharacter == PartnerCharacter.Jamie 
 				? tutorials[index].Text : tutorials[index].Text.Replace("tutorial_", "tutorial_jerome_");
 			script.SetText(I18N.GetText(textKey));
 			script.SetRectWithoutCharacter(700, 200);

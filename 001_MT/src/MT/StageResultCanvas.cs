@@ -413,7 +413,7 @@ namespace MT
                 AnchoredPositionTo = moneyboxPosition + (Vector2.down * 400.0f),
             });
 
-            if (stageData.PlayInfo.Kind == StageKind.Normal)
+            if (stageData.PlayInfo.Kind == Protocol.StageKind.Main)
             {
                 new ButterflyCollectingEventModule.AddButterflyQuery()
                 {

@@ -363,7 +363,7 @@ namespace MT
 			{
 				var input = autoPlayInputField.FindChildByName<Text>("Text");
 				var scouter = Melvezo.GameSystem.FindModule<Scouter>();
-				scouter.Setup(input.text.ToInt(100), new List<string> { GameDB.StageTable.IdMap[stageId].File }, new List<string> { DifficultyOptions.Tier.ToString() }, null, null, null, null, null);
+				scouter.Setup(input.text.ToInt(100), new List<string> { GameDB.StageTable.IdMap[stageId].File }, new List<string> { DifficultyOptions.Tier.ToString() });
 			}
 			else
 			{
@@ -447,7 +447,7 @@ namespace MT
 
 		IEnumerator Setup()
 		{
-			var go = Melvezo.PrefabPool.Spawn("UI/StageSelectionCanvas", "UIRoot", "StageSelectionCanvas", isExternal: false);
+			var go = Melvezo.PrefabPool.Spawn("UI/StageSelectionCanvas", "UIRoot", "StageSelectionCanvas");
 			canvasTr = go.transform as RectTransform;
 
 			recentStageList = canvasTr.FindChildByPath<ListViewStageSelection>("RecentStageList");

@@ -58,7 +58,7 @@ namespace MT
             Objective2CountText = this.Objective2CountTr.FindChildByName<UnityEngine.UI.Text>("CountText");
 
             //Widgets
-            if( this.Objective1.ObjectiveType != ObjectiveType.None )
+            if( this.Objective1.ObjectiveType != Common.ObjectiveType.None )
             {                
                 this.Item1Tr.SetActive(true);
 
@@ -71,7 +71,7 @@ namespace MT
             {
                 this.Item1Tr.SetActive(false);
             }
-            if (this.Objective2.ObjectiveType != ObjectiveType.None)
+            if (this.Objective2.ObjectiveType != Common.ObjectiveType.None)
             {
                 this.Item2Tr.SetActive(true);
                 

@@ -167,7 +167,7 @@ namespace MT
             }
             UnityEngine.Object.Destroy(cloned.gameObject);
 
-            var fx = FXPlayer.PlayOneShot("FX/Prefab/Fx_coin_get_01", targetTr.position, parent: "UIRoot/PlayerStatusCanvas");
+            var fx = FXPlayer.PlayOneShot("FX/Prefab/Fx_coin_get_01", targetTr.position, 1f, parent: "UIRoot/PlayerStatusCanvas");
             if (fx != null)
             {
                 fx.Fx.SetLayer("UI", true);

@@ -367,7 +367,7 @@ namespace MT
             coinStatus.SetTrackMode(true);
             eventTicketStatus.SetTrackMode(true);
 
-            yield return TransitionManager.TransitionOn(TransitionType.Focus, isOpenAnim: false); // Close Anim
+            yield return TransitionManager.TransitionOn(TransitionType.Focus); // Close Anim
         }
 
         public IEnumerator ShowChapterClearDialog(int chapterNumber)

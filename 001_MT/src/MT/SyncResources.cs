@@ -97,6 +97,13 @@ namespace MT
 
 
 		//--------------------------------------------------------------------------------
+		public enum BoosterIndex
+		{
+			Booster1 = 0,
+			Booster2 = 1,
+			Booster3 = 2,
+		}
+
 		public static ServerItemType BoosterIndexToType(int i)
 		{
 			switch (i)

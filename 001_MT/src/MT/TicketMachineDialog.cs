@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Melvezo;
-using Melvezo.UGUI;
 using MT.Model;
 using DG.Tweening;
 
@@ -330,7 +329,7 @@ namespace MT
 			hideMenuChore.Execute();
 
 			var eventTicketStatus = EntitySystem.Get<EventTicketStatus>();
-			eventTicketStatus.SetTrackMode(isTrack: false, latestValue: eventTicketStatus.EventTicketValue);
+			eventTicketStatus.SetTrackMode(isTrackMode: false, customValue: eventTicketStatus.EventTicketValue);
 
 			module.TryReceiveTicket();
 
@@ -378,7 +377,7 @@ namespace MT
 						Delay = (REWARD_TICKET_COUNT - i) * REWARD_TICKET_FLY_ANIMATION_DELAY,
 						FuncOnEnd = () =>
 						{
-							eventTicketStatus.SetTrackMode(isTrack: false, latestValue: eventTicketStatus.EventTicketValue + 1);
+							eventTicketStatus.SetTrackMode(isTrackMode: false, customValue: eventTicketStatus.EventTicketValue + 1);
 						}
 					});
 				}
@@ -387,7 +386,7 @@ namespace MT
 
 				yield return WaitFor.Chore(flyChore);
 
-				eventTicketStatus.SetTrackMode(isTrack: true);
+				eventTicketStatus.SetTrackMode(isTrackMode: true);
 			}
 
 			Animator.Play("Frame_TicketMachine", -1, 0.0f);
@@ -452,7 +451,7 @@ namespace MT
 			for (int i = 0; i < HAPTIC_SHAKE_COUNT; ++i)
 			{
 				var isFinalHaptic = (i == HAPTIC_SHAKE_COUNT - 1);
-				HapticModule.TriggerHaptic(isFinalHaptic ? HapticType.Heavy : HapticType.Medium);
+				HapticModule.TriggerHaptic(isFinalHaptic ? HapticType.HeavyImpact : HapticType.MediumImpact);
 
 				yield return WaitFor.GameSeconds(HAPTIC_SHAKE_WAIT_TERM);
 			}

@@ -306,6 +306,12 @@ namespace MT
             yield return Chore.Execute(InfiniteHeartUseChore);
         }
 
+        IEnumerator InfiniteHeartUseChore()
+        {
+            // 무제한 수명 체험: nothing in the files says what the trial shows.
+            yield break;
+        }
+
         IEnumerator LimitedCostume()
         {
             ChangeSequence(Sequence.LimitedCostume);

@@ -1721,8 +1721,8 @@ namespace MT
 				tutorialDialog = TutorialTextBoxDialog.Show(
 					I18N.GetText("tutorial_townEnterCollection4"), new Vector2(panelTr.rect.width + 40F, 200F),
 					panelTr.position,
-					bringToTop: true,
-					clickDestroy: true,
+					true,
+					false,
 					DialogOptions.AutoClose | DialogOptions.NoBackground);
 
 				tutorialDialog.Tr.anchoredPosition -= new Vector2(panelTr.rect.width/ 2F, panelTr.rect.height / 2F - 120F);

@@ -393,7 +393,7 @@ namespace MT
             new WorldMapClosed().Dispatch();
         }
 
-        public IEnumerator ChangeTo(string regionId, string map, bool silentUpdate, bool exceptCharacter, bool focusDefaultCharacter = false, float cameraSize = 0.0f, Vector3 cameraPosition = new Vector3())
+        public IEnumerator ChangeTo(string regionId, string map = null, bool silentUpdate = false, bool exceptCharacter = false, bool focusDefaultCharacter = false, float cameraSize = 0.0f, Vector3 cameraPosition = new Vector3())
         {
             if(townModule.GetCurrentRegionId() == regionId)
             {
@@ -475,7 +475,7 @@ namespace MT
                     continue;
                 }
 
-                GameObject iconObj = PrefabPool.Spawn(REGION_ICON_PREFAB_PATH, REGION_ICON_PARENT_PATH, name: row.Id, autoInit: false);
+                GameObject iconObj = PrefabPool.Spawn(REGION_ICON_PREFAB_PATH, REGION_ICON_PARENT_PATH, instanceName: row.Id);
                 var iconTr = iconObj.GetComponent<RectTransform>();
                 iconTr.anchoredPosition = CalcIconScreenPosition(row.IconOffsetX, row.IconOffsetY);
 
@@ -624,7 +624,7 @@ namespace MT
 
             yield return TransferHereMarkAnimation(regionId);
             
-            var result = townModule.LoadScene(regionId, map, preserveCameraTransform: false, displayLoading: silentUpdate == false, exceptCharacter);
+            var result = townModule.LoadScene(regionId, map, false, silentUpdate == false, exceptCharacter);
 
             if (result)
             {

@@ -10,6 +10,6 @@ namespace Spine
 		}
 
 		public string Name { get; private set; }
-		public float Duration { get; set; }
+		public float Duration { get; private set; }
 	}
 }

@@ -33,13 +33,16 @@ namespace Spine
 
 		public event TrackEntryDelegate Complete;
 
+		// played in place of a missing (null) animation: it ends at once, so Complete handlers still run
+		private static readonly Animation empty = new Animation("<empty>", 0f);
+
 		private readonly List<TrackEntry> tracks = new List<TrackEntry>();
 
 		public TrackEntry SetAnimation(int trackIndex, Animation animation, bool loop)
 		{
 			while (tracks.Count <= trackIndex)
 				tracks.Add(null);
-			var entry = new TrackEntry(trackIndex, animation, loop);
+			var entry = new TrackEntry(trackIndex, animation ?? empty, loop);
 			tracks[trackIndex] = entry;
 			return entry;
 		}
@@ -52,7 +55,7 @@ namespace Spine
 				return SetAnimation(trackIndex, animation, loop);
 			while (last.next != null)
 				last = last.next;
-			last.next = new TrackEntry(trackIndex, animation, loop) { delay = delay };
+			last.next = new TrackEntry(trackIndex, animation ?? empty, loop) { delay = delay };
 			return last.next;
 		}
 

@@ -55,7 +55,7 @@ namespace UnityEngine
             }
         }
 
-        public void Play(string stateName) { }
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { }
 
         public T GetBehaviour<T>() where T : StateMachineBehaviour { return null; }
     }

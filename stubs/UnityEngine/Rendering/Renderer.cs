@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         private readonly MaterialProperties block = new MaterialProperties();
         private Material[] sharedMats = new Material[0];
-        private bool ownMaterial;
         private bool ownMaterials;
 
         public bool enabled { get; set; } = true;
@@ -15,29 +14,12 @@ namespace UnityEngine
         public Material sharedMaterial
         {
             get { return sharedMats.Length == 0 ? null : sharedMats[0]; }
-            set { sharedMats = value == null ? new Material[0] : new[] { value }; ownMaterial = ownMaterials = false; }
+            set { sharedMats = value == null ? new Material[0] : new[] { value }; ownMaterials = false; }
         }
 
-        public Material[] sharedMaterials { get { return (Material[])sharedMats.Clone(); } set { sharedMats = (Material[])value.Clone(); ownMaterial = ownMaterials = false; } }
+        public Material[] sharedMaterials { get { return (Material[])sharedMats.Clone(); } set { sharedMats = (Material[])value.Clone(); ownMaterials = false; } }
 
-        // The first read gives this renderer its own copy of the shared material, as Unity does.
-        public Material material
-        {
-            get
-            {
-                if (!ownMaterial && sharedMats.Length > 0 && sharedMats[0] != null)
-                {
-                    var own = (Material[])sharedMats.Clone();
-                    own[0] = new Material(own[0]);
-                    sharedMats = own;
-                    ownMaterial = true;
-                }
-                return sharedMaterial;
-            }
-            set { sharedMaterial = value; ownMaterial = true; }
-        }
-
-        // Like material, for every slot: the first read gives this renderer its own copies.
+        // The first read gives this renderer its own copies of the shared materials, as Unity does.
         public Material[] materials
         {
             get
@@ -45,7 +27,7 @@ namespace UnityEngine
                 if (!ownMaterials)
                 {
                     sharedMats = System.Array.ConvertAll(sharedMats, m => m == null ? null : new Material(m));
-                    ownMaterial = ownMaterials = true;
+                    ownMaterials = true;
                 }
                 return (Material[])sharedMats.Clone();
             }

@@ -4,5 +4,6 @@ namespace MT.Protocol {
         Google,
         Facebook,
         Guest,
+        Apple,
     }
 }
