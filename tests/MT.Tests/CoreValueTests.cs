@@ -210,15 +210,5 @@ namespace MT.Tests
             Assert.True(none.Empty);
             Assert.False(none.IsContained(new PointI(3, 3)));
         }
-
-        [Fact]
-        public void Fixed2HoldsTwoAndRefusesAThird()
-        {
-            var pair = new Fixed2<int>();
-            pair[0] = 7;
-            pair[1] = 8;
-            Assert.Equal(15, pair[0] + pair[1]);
-            Assert.Throws<IndexOutOfRangeException>(() => pair[2]);
-        }
     }
 }

@@ -24,6 +24,8 @@ namespace MT
 
         IEnumerator PrepareDLCChore()
         {
+            // LoadingCanvasController and AppStateModule's Loading chore wait for what comes next: start a frame later.
+            yield return WaitFor.Update();
             bool success = true;
 
             if (GameSystem.IsConfigOn("DLCDownload"))

@@ -24,7 +24,7 @@ namespace UnityEngine
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
         public static bool genuineCheckAvailable => false;
-        public static bool genuine => true;
+        public static bool genuine => false;
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
         // The project's Assets folder: set by the host, else found by walking up to a folder holding 001_MT/Assets.

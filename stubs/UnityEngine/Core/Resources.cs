@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources: loads assets from the Resources folders under Application.dataPath (001_MT/Assets).
-// TextAsset from text/binary files, a ScriptableObject subclass from a .json of its fields; anything else (prefabs, sprites, ...) is absent: null.
+// TextAsset from text/binary files, a ScriptableObject subclass from a .json of its fields, an empty GameObject from a
+// .prefab file (a blank placeholder for missing art); anything else (sprites, ...) is absent: null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -91,7 +92,9 @@ namespace UnityEngine
         {
             var ext = Path.GetExtension(file).ToLowerInvariant();
             Type kind;
-            if (typeof(ScriptableObject).IsAssignableFrom(type) && type != typeof(ScriptableObject) && !type.IsAbstract && ext == ".json")
+            if (ext == ".prefab" && type.IsAssignableFrom(typeof(GameObject)))
+                kind = typeof(GameObject);
+            else if (typeof(ScriptableObject).IsAssignableFrom(type) && type != typeof(ScriptableObject) && !type.IsAbstract && ext == ".json")
                 kind = type;
             else if (type.IsAssignableFrom(typeof(TextAsset)) && s_TextExtensions.Contains(ext))
                 kind = typeof(TextAsset);
@@ -103,7 +106,12 @@ namespace UnityEngine
                 return cached;
 
             Object asset;
-            if (kind == typeof(TextAsset)) {
+            if (kind == typeof(GameObject)) {
+                // a prefab asset is not in the scene
+                var prefab = new GameObject();
+                GameObject.s_All.Remove(prefab);
+                asset = prefab;
+            } else if (kind == typeof(TextAsset)) {
                 asset = new TextAsset(File.ReadAllBytes(file));
             } else {
                 var so = (ScriptableObject)Activator.CreateInstance(kind, true);
