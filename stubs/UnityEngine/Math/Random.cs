@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Random: a seeded pseudo random generator.
+// Stand-in for UnityEngine.Random: a pseudo random generator (System.Random underneath).
 namespace UnityEngine
 {
     public static class Random
