@@ -62,6 +62,7 @@ namespace Melvezo
 
         public void PreUpdate()
         {
+            Util.Swap(ref updateChores, ref nextUpdateChores);
             RunSignaled();
             MarkCustomUpdatable();
         }
@@ -75,7 +76,6 @@ namespace Melvezo
         {
             RunSignaled();
             RunTimed();
-            Util.Swap(ref updateChores, ref nextUpdateChores);
             RunAll(updateChores);
         }
 

@@ -7,23 +7,19 @@ namespace Melvezo
     {
         public static ChoreInstruction Reply(RequestBase req)
         {
-            var i = ChoreInstructionDepot.ExitableAction;
-            i.Action = () => req.Reply();
-            return i;
+            return Ending(Exitable.Action(() => req.Reply()));
         }
 
         public static ChoreInstruction ReplyResult(SuccessRequestBase req, bool success)
         {
-            var i = ChoreInstructionDepot.ExitableAction;
-            i.Action = () => req.ReplyResult(success);
-            return i;
+            return Ending(Exitable.Action(() => req.ReplyResult(success)));
         }
 
         public static ChoreInstruction SwitchTo<TState>(FSM<TState> fsm, TState state, bool recurrentable = false) where TState : struct
         {
             var i = ChoreInstructionDepot.ExitableSwitchTo;
             i.Switch = () => fsm.SwitchTo(state, recurrentable);
-            return i;
+            return Ending(i);
         }
 
         public static ChoreInstruction AndContinue(IEnumerator routine)
@@ -31,6 +27,18 @@ namespace Melvezo
             var i = ChoreInstructionDepot.ExitAndContinue;
             i.Enumerator = routine;
             return i;
+        }
+
+        // The exitable step runs off the chore's stack, then the whole chore ends (once).
+        private static ChoreInstruction Ending(ChoreInstruction exitable)
+        {
+            return AndContinue(ThenExit(exitable));
+        }
+
+        private static IEnumerator ThenExit(ChoreInstruction exitable)
+        {
+            yield return exitable;
+            yield return AllChoreChain();
         }
 
         /// Ends the whole chore, every nested routine with it.

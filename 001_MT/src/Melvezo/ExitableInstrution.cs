@@ -1,15 +1,13 @@
 namespace Melvezo
 {
-    /// Runs a last action for the chore on the stack, then ends that chore (canceled).
+    /// Runs an action off the chore's stack, so that the action may cancel the chore; the chore goes on if it still runs.
     public abstract class ExitableInstrution : ChoreInstruction
     {
         protected ExitableInstrution() : base(ChoreInstructionType.Exitable) { }
 
         public void Execute()
         {
-            var chore = Cord.Current.GetChoreScheduler().Current;
             OnExecute();
-            if (chore != null && chore.IsExecuting) chore.Cancel();
         }
 
         protected abstract void OnExecute();

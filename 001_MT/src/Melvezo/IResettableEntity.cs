@@ -6,17 +6,17 @@ namespace Melvezo
         void Setup();
     }
 
-    public interface IResettableEntity<T1> : IResettableEntityBase
+    public interface IResettableEntity<in T1> : IResettableEntityBase
     {
         void Setup(T1 arg1);
     }
 
-    public interface IResettableEntity<T1, T2> : IResettableEntityBase
+    public interface IResettableEntity<in T1, in T2> : IResettableEntityBase
     {
         void Setup(T1 arg1, T2 arg2);
     }
 
-    public interface IResettableEntity<T1, T2, T3> : IResettableEntityBase
+    public interface IResettableEntity<in T1, in T2, in T3> : IResettableEntityBase
     {
         void Setup(T1 arg1, T2 arg2, T3 arg3);
     }
