@@ -6,7 +6,7 @@ using Xunit;
 namespace MT.Tests
 {
     // The match-3 board rules through the game's own StageFile, StageData, Grid and MatchTester.
-    // The stage file is 001_MT/Assets/Resources/Level/BoardTest.txt: an 8x8 board, every cell Filled
+    // The stage file is 001_MT/Assets/MT/Resources/Level/BoardTest.txt: an 8x8 board, every cell Filled
     // except (1,1) a blue Color cell and (2,2) a Round bomb, an ice overlay (level 1) on (3,3),
     // 5 colours, 20 moves, objectives "30 red" and "4 ice".
     [Collection("GameSystem")]
