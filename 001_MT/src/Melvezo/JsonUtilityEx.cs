@@ -14,7 +14,10 @@ namespace Melvezo
 
 		public static void SaveToJson(object source, string fullPath, bool prettyPrint)
 		{
-			var json = JsonConvert.SerializeObject(source, prettyPrint ? Formatting.Indented : Formatting.None, MelvezoJsonSerializer.CreateSettings());
+			// nulls are left out: a null read back runs setters that take no null (UserRecordData.EpisodeName)
+			var settings = MelvezoJsonSerializer.CreateSettings();
+			settings.NullValueHandling = NullValueHandling.Ignore;
+			var json = JsonConvert.SerializeObject(source, prettyPrint ? Formatting.Indented : Formatting.None, settings);
 			File.WriteAllText(fullPath, json);
 		}
 	}
