@@ -21,6 +21,8 @@ namespace Melvezo
 
 		public override void OnRegistered()
 		{
+			MobileAds.Initialize(AppIdForAdMob);
+
 			if (UseRewardBasedVideoAd)
 			{
 				rewardBasedVideo = new RewardBasedVideoAd();
@@ -36,7 +38,10 @@ namespace Melvezo
 
 		public AdRequest BuildRequest()
 		{
-			return new AdRequest();
+			var builder = new AdRequest.Builder();
+			if (EnableTestMode)
+				builder.AddTestDevice(AdRequest.TestDeviceSimulator);
+			return builder.Build();
 		}
 	}
 }
