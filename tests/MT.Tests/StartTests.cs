@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using Melvezo;
 using UnityEngine;
 using Xunit;
@@ -32,11 +34,38 @@ namespace MT.Tests
                 Assert.True(Model.GameDB.IsInitialized);
                 Assert.Equal("Stage0001", Model.GameDB.FindStage(1, "Main").File);
                 Assert.NotEmpty(Model.GameDB.TextTable.Rows);
+                // every character's spine has its row, and its default jacket its CharacterParts row
+                Assert.All(Model.GameDB.CharacterTable.Rows, c => Assert.NotNull(Model.GameDB.CharacterPartsTable[Model.SpineDB.GetRow(c.Spine).Info.Jacket]));
+                Assert.NotEmpty(Model.ColorPresetDB.BodyPreset.Items);
+                Assert.NotEmpty(Model.ColorPresetDB.PupilPreset.Items);
+                // TODO(13b): check here that the town map Town/Data/JamieHouse.json loads
             }
             finally
             {
                 Object.DestroyImmediate(boot);
                 PlayerLoopStandIn.RunFrame();
+            }
+        }
+
+        // The wardrobe's sale table: Save writes the shipped file that Load reads, and Load reads what Save wrote.
+        [Fact]
+        public void CostumeSaleDBSavesTheFileItLoads()
+        {
+            Model.CostumeSaleDB.Load();
+            var path = UnityPath.ProjectToFullPath(Model.CostumeSaleDB.DB_SAVE_PATH);
+            var shipped = File.ReadAllText(path);
+            Assert.Equal(shipped, ResourcesEx.LoadText(Model.CostumeSaleDB.DB_SAVE_PATH));
+            try
+            {
+                Model.CostumeSaleDB.Save();
+                var rows = new Dictionary<string, Model.CostumeSaleRow>();
+                JsonUtilityEx.FromJson(rows, File.ReadAllText(path));
+                Assert.NotEmpty(rows);
+                Assert.Equal(Model.CostumeSaleDB.GetAllUniqueKeys(true), rows.Keys);
+            }
+            finally
+            {
+                File.WriteAllText(path, shipped);
             }
         }
     }
