@@ -38,7 +38,10 @@ namespace MT.Tests
                 Assert.All(Model.GameDB.CharacterTable.Rows, c => Assert.NotNull(Model.GameDB.CharacterPartsTable[Model.SpineDB.GetRow(c.Spine).Info.Jacket]));
                 Assert.NotEmpty(Model.ColorPresetDB.BodyPreset.Items);
                 Assert.NotEmpty(Model.ColorPresetDB.PupilPreset.Items);
-                // TODO(13b): check here that the town map Town/Data/JamieHouse.json loads
+                // the town map of the one region
+                var town = new MT.TownWorld(new Dictionary<string, UnityEngine.U2D.SpriteAtlas>());
+                Assert.True(MT.TownStorage.Load($"Assets/MT/Resources/Town/Data/{Model.GameDB.RegionTable.Rows[0].Maps[0]}.json", town));
+                Assert.NotEmpty(town.CharacterList);
             }
             finally
             {
