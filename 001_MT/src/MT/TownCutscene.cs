@@ -47,6 +47,13 @@ namespace MT
 
         private const string CANVAS_PATH = "UIRoot/CutsceneCanvas";
 
+        [SceneObject(CANVAS_PATH)]
+        private Canvas canvas;
+        [SceneObject(CANVAS_PATH + "/SkipButton")]
+        private RectTransform skipButtonTr;
+        [SceneObject(CANVAS_PATH + "/AutoPlayToggle")]
+        private RectTransform autoPlayToggleTr;
+
         [Injection]
         private CharacterViewModule characterViewModule;
 
@@ -124,20 +131,20 @@ namespace MT
         #endregion
 
         #region Handlers
-        [Handler(CANVAS_PATH + "/Foreground")]
+        [Handler("CutsceneCanvas/Foreground")]
         private void Handler_Foreground(InputAssistant.Clicked msg)
         {
             if (isPlaying)
                 new ForegroundClicked().Dispatch();
         }
 
-        [Handler(CANVAS_PATH + "/SkipButton")]
+        [Handler("CutsceneCanvas/SkipButton")]
         private void Handler_Skip(InputAssistant.Clicked msg)
         {
             Skip();
         }
 
-        [Handler(CANVAS_PATH + "/AutoPlayToggle")]
+        [Handler("CutsceneCanvas/AutoPlayToggle")]
         private void Handler_AutoPlay(InputAssistant.Clicked msg)
         {
             SetAutoPlay(!isAutoPlay);
@@ -148,6 +155,7 @@ namespace MT
         {
             isSkipButtonEnabled = call.SkipButtonStatus;
             isAutoPlayToggleEnabled = call.AutoPlayToggleStatus;
+            UpdateButtons();
         }
         #endregion
 
@@ -158,9 +166,11 @@ namespace MT
             skipRequested = false;
             isSkipButtonEnabled = true;
             isAutoPlayToggleEnabled = true;
+            UpdateButtons();
 
             if (isFirst)
             {
+                canvas.SetActive(true);
                 hidesMenu = hideMenu;
                 if (hidesMenu)
                     new TownMenu.SetVisibleCall { Tag = ToString(), VisibleStatus = MenuType.None }.Dispatch();
@@ -214,12 +224,19 @@ namespace MT
         private void EndCutscene()
         {
             SetCameraMode(TownCameraController.State.Idle);
+            canvas.SetActive(false);
             if (hidesMenu)
                 new TownMenu.SetVisibleCall { Tag = ToString(), VisibleStatus = MenuType.All }.Dispatch();
             isPlaying = false;
             isAutoPlay = false;
             hidesMenu = false;
             new CutsceneEnded().Dispatch();
+        }
+
+        private void UpdateButtons()
+        {
+            skipButtonTr.SetActive(isSkippable && isSkipButtonEnabled);
+            autoPlayToggleTr.SetActive(isAutoPlayToggleEnabled);
         }
 
         private static void SetCameraMode(TownCameraController.State state)
