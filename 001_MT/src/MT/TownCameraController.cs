@@ -330,7 +330,7 @@ namespace MT
 		[Handler]
 		private void Handler(TownTutorial.Begin msg)
 		{
-			if(msg.Kind != TownTutorial.Kind.Auto)
+			if(msg.Kind != TownTutorial.Kind.None)
 			{
 				isTutorial = true;
 			}

@@ -132,12 +132,12 @@ namespace MT
                 return;
             }
 
-            if (msg.Kind != TownTutorial.Kind.HeartExplainFromTown)
+            if (msg.Kind != TownTutorial.Kind.None)
             {
                 Heart.BuyAtTown = false;
             }
 
-            if (msg.Kind == TownTutorial.Kind.HeartExplainFromTown && !isForceBroken)
+            if (msg.Kind == TownTutorial.Kind.None && !isForceBroken)
             {
                 sequenceChore = Chore.Execute(PlaySequence);
             }

@@ -45,8 +45,6 @@ namespace MT
             StagePlayButtonReady,
             StagePlayButtonStart,
             PlayButtonSelect,
-            Auto,
-            HeartExplainFromTown,
         }
 
         public Kind CurrentKind { get; protected set; }
