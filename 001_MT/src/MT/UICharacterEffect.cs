@@ -103,7 +103,7 @@ namespace MT
             Play(left, msg.LeftAnimation, msg.LeftAnimationLoop);
             Play(right, msg.RightAnimation, msg.RightAnimationLoop);
 
-            new Shown().Dispatch();
+            new Shown().DelayedDispatch(0f);
         }
 
         [Handler]
@@ -117,7 +117,7 @@ namespace MT
         private void Handler(Hide msg)
         {
             Clear();
-            new Hidden().Dispatch();
+            new Hidden().DelayedDispatch(0f);
         }
 
         private CompositeSpineCharacter Create(CompositeSpineCharacter old, string characterId, List<CostumeItem> costumes, Vector3 position, bool flipX, int sortingOrder)
