@@ -33,6 +33,7 @@ namespace MT.Tests
                 "{\"Key\":\"BuildHostIP\",\"Value\":\"127.0.0.1\"}]}");
             Application.dataPath = assets;
 
+            GameSystem.Cleanup(); // a fresh start, as a new process has: an earlier boot leaves the system up
             var listener = new TcpListener(IPAddress.Loopback, EditorCommandProtocol.DEFAULT_PORT);
             listener.Start();
             PlayerLoopStandIn.SetExecutionOrder(typeof(InitialExecution), InitialExecution.SCRIPT_EXE_ORDER);
@@ -67,9 +68,9 @@ namespace MT.Tests
             {
                 editor?.Close(false);
                 listener.Stop();
-                Application.dataPath = shipped;
                 UnityEngine.Object.DestroyImmediate(boot);
-                PlayerLoopStandIn.RunFrame();
+                GameSystem.Cleanup();
+                Application.dataPath = shipped;
                 Directory.Delete(assets, true);
             }
         }

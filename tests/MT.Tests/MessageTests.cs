@@ -103,9 +103,42 @@ namespace MT.Tests
             [FSM] void Open(BeginState e) { Log.Add("open"); }
         }
 
+        // Off's Updating handler is done after one call an entry (IgnoreFinished); On's runs beside its chore (Concurrent).
+        public class Lamp
+        {
+            public enum State { Off, On }
+
+            public FSM<State> Fsm = new FSM<State>();
+            public int OffCalls, OnCalls, ChoreSteps;
+
+            [FSM(IgnoreFinished = true)] void Off(Updating e) { OffCalls++; }
+            [FSM(State.On)] void Tick(Updating e) { OnCalls++; }
+
+            [FSM(Mode = FlowMode.Concurrent)]
+            IEnumerator On(Updating e)
+            {
+                while (true)
+                {
+                    ChoreSteps++;
+                    yield return WaitFor.Update();
+                }
+            }
+        }
+
         public MessageTests()
         {
             GameSystem.Initialize();
+        }
+
+        static void RunFrames(int count)
+        {
+            for (var i = 0; i < count; i++)
+            {
+                GameSystem.Update();
+                GameSystem.LastUpdate();
+                GameSystem.LateUpdate();
+                GameSystem.EndFrame();
+            }
         }
 
         [Fact]
@@ -163,16 +196,41 @@ namespace MT.Tests
 
             new Go().Dispatch();
             Assert.Equal(-1, asker.Result);
-            for (var i = 0; i < 5; i++)
-            {
-                GameSystem.Update();
-                GameSystem.LastUpdate();
-                GameSystem.LateUpdate();
-                GameSystem.EndFrame();
-            }
+            RunFrames(5);
             Assert.Equal(9, asker.Result);
 
             GameSystem.UnregisterModule(asker);
+            GameSystem.UnregisterModule(calc);
+        }
+
+        [Fact]
+        public void OnlyReplyWaitsOnTheReplyAsOfTheRequest()
+        {
+            var calc = new SlowCalcModule();
+            GameSystem.RegisterModule(calc, ModulePriority.Default);
+
+            var req = new AddReq { A = 2, B = 2 };
+            Assert.True(GameSystem.Request(req, "asker"));
+            var wait = WaitFor.OnlyReply(req);
+            RunFrames(3);
+            Assert.True(wait.IsTriggered);
+
+            GameSystem.UnregisterModule(calc);
+        }
+
+        [Fact]
+        public void CanceledReplyWaitLeavesNoReplyHandler()
+        {
+            var calc = new SlowCalcModule();
+            GameSystem.RegisterModule(calc, ModulePriority.Default);
+
+            ChoreSignalReply<AddReq> wait = null;
+            IEnumerator Asker() { yield return wait = WaitFor.Reply(new AddReq { A = 1, B = 1 }); }
+            Chore.Execute(Asker()).Cancel();
+            RunFrames(3);
+            Assert.Equal(2, wait.Req.Sum);
+            Assert.False(wait.IsTriggered);
+
             GameSystem.UnregisterModule(calc);
         }
 
@@ -210,6 +268,33 @@ namespace MT.Tests
             Assert.Equal("Open", door.Fsm.CurrentStateName);
 
             GameSystem.UnregisterModule(door);
+        }
+
+        [Fact]
+        public void FSMUpdatingFollowsIgnoreFinishedAndConcurrentMode()
+        {
+            var lamp = new Lamp();
+            lamp.Fsm.Setup(lamp, Lamp.State.Off);
+            void Frames()
+            {
+                for (var i = 0; i < 3; i++)
+                {
+                    lamp.Fsm.Update();
+                    GameSystem.EndFrame();
+                }
+            }
+
+            Frames();
+            Assert.Equal(1, lamp.OffCalls);
+            lamp.Fsm.SwitchTo(Lamp.State.On);
+            Frames();
+            Assert.Equal(3, lamp.OnCalls);
+            Assert.Equal(3, lamp.ChoreSteps);
+            lamp.Fsm.SwitchTo(Lamp.State.Off);
+            Frames();
+            Assert.Equal(2, lamp.OffCalls);
+
+            lamp.Fsm.Cleanup();
         }
     }
 }

@@ -5,16 +5,16 @@ namespace Melvezo
     /// Triggered by the reply to a request someone else sends.
     public class ChoreSignalOnlyReply<T> : ChoreSignal where T : RequestBase
     {
-        private readonly T request;
+        private readonly object replyAs;
         private readonly HandlerDesc desc;
         private readonly Dispatcher dispatcher;
 
         public ChoreSignalOnlyReply(T req, int priority)
         {
-            request = req;
+            replyAs = req.ReplyAs ?? req;
             desc = HandlerDesc.From(priority, ChoreScheme.MultipleManaged, DispatchKind.Reply, true);
             dispatcher = Cord.GetCurrentDispatcher();
-            dispatcher.Register(typeof(T), (Action<T>)OnReply, request, desc);
+            dispatcher.Register(typeof(T), (Action<T>)OnReply, replyAs, desc);
         }
 
         private void OnReply(T req)
@@ -24,7 +24,7 @@ namespace Melvezo
 
         public override void Cancel()
         {
-            if (!IsTriggered) dispatcher.Unregister(typeof(T), (Action<T>)OnReply, request, desc);
+            if (!IsTriggered) dispatcher.Unregister(typeof(T), (Action<T>)OnReply, replyAs, desc);
             base.Cancel();
         }
     }

@@ -23,6 +23,8 @@ namespace Melvezo
 				public HandlerAttribute HandlerAttr;
 				public bool IsChoreHandler;
 				public bool IsDispatcherMessage;
+				public bool IsConcurrent;
+				public bool IgnoreFinished;
 				public FSMAttribute[] Attrs;
 				public Dictionary<Type, List<int>> StateTypeToStateInts = new Dictionary<Type, List<int>>();
 			}
@@ -176,6 +178,8 @@ namespace Melvezo
 			foreach (var attr in attrs)
 			{
 				method.IsDispatcherMessage |= attr.Message;
+				method.IsConcurrent |= attr.Mode == FlowMode.Concurrent;
+				method.IgnoreFinished |= attr.IgnoreFinished;
 			}
 
 			if (method.IsDispatcherMessage)

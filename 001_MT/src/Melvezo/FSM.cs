@@ -123,6 +123,8 @@ namespace Melvezo
 		private static Dictionary<int, string> stateIntToString;
 		private Dictionary<int, Func<Updating, IEnumerator>> stateIntToFactory = new Dictionary<int, Func<Updating, IEnumerator>>();
 		private Dictionary<int, List<DispatcherHandler>> stateIntToHandlers = new Dictionary<int, List<DispatcherHandler>>();
+		private HashSet<int> concurrentStateInts = new HashSet<int>();
+		private HashSet<int> ignoreFinishedStateInts = new HashSet<int>();
 
 		public bool IsInitialized { get; protected set; }
 		public TState PrevState { get; protected set; }
@@ -165,6 +167,7 @@ namespace Melvezo
 			}
 			Unregister();
 			Smart.Cleanup(ref updatingChore);
+			updatingFinished = false;
 			updatingChoreFinished = null;
 			CleanupParts();
 			IsInitialized = false;
@@ -265,16 +268,19 @@ namespace Melvezo
 				if (factory != null) {
 					updatingChore = Chore.Create(factory(Singleton<Updating>.Single));
 					updatingChore.CustomExecute();
-				} else {
-					try {
-						var handler = eventToStateHandler.GetOrDefault(typeof(Updating));
-						if (handler != null) {
-							handler.Dispatch(currentStateInt, Singleton<Updating>.Single);
-						}
-					} catch (Exception e) {
-						Debug.LogException(e);
-					}
 				}
+			}
+			// Concurrent: the Updating handler runs beside the updating chore. IgnoreFinished: the handler is done after one call.
+			if ((updatingChore == null || concurrentStateInts.Contains(currentStateInt)) && updatingFinished == false) {
+				try {
+					var handler = eventToStateHandler.GetOrDefault(typeof(Updating));
+					if (handler != null) {
+						handler.Dispatch(currentStateInt, Singleton<Updating>.Single);
+					}
+				} catch (Exception e) {
+					Debug.LogException(e);
+				}
+				updatingFinished = ignoreFinishedStateInts.Contains(currentStateInt);
 			}
 			routing = false;
 		}
@@ -306,6 +312,7 @@ namespace Melvezo
 				Debug.LogFormat("{0}:{1}: {2} => {3}", DebugId, typeof(TState).FullName, CurrentState, nextState);
 			}
 			Smart.Cleanup(ref updatingChore);
+			updatingFinished = false;
 			isSwitching = true;
 			isSwtichingInEndState = true;
 			Route(Singleton<EndState>.Single);
@@ -390,12 +397,18 @@ namespace Melvezo
 						if (stateIntToFactory.TryAdd(stateIntList[j], (Func<Updating, IEnumerator>)handler) == false) {
 							Debug.LogError("FSM.ParseFSMEventHandlers(): Handler Duplicated: " + method.Info.DumpString());
 						}
+						if (method.IsConcurrent) {
+							concurrentStateInts.Add(stateIntList[j]);
+						}
 					}
 				} else {
 					var stateHandler = eventToStateHandler.GetOrDefault(method.EventType) ?? CreateStateHandler(method.EventType);
 					for (var j = 0; j < stateIntList.Count; ++j) {
 						if (stateHandler.Add(stateIntList[j], handler) == false) {
 							Debug.LogError("FSM.ParseFSMEventHandlers(): Handler Duplicated: " + method.Info.DumpString());
+						}
+						if (method.IgnoreFinished && method.EventType == typeof(Updating)) {
+							ignoreFinishedStateInts.Add(stateIntList[j]);
 						}
 					}
 				}
@@ -506,6 +519,7 @@ namespace Melvezo
 		private bool isSwitching;
 		private bool isSwtichingInEndState;
 		private Chore updatingChore;
+		private bool updatingFinished;
 		private Action<Chore> updatingChoreFinished;
 	}
 }

@@ -1,6 +1,7 @@
 namespace Melvezo
 {
-	/// [FSM(Mode = ...)]: 상태 핸들러가 다른 핸들러와 차례로(Sequential) 또는 함께(Concurrent) 흐르는지 적어 둔다.
+	/// [FSM(Mode = ...)] of an Updating chore handler: the chore alone is the state's update (Sequential),
+	/// or the state's plain Updating handler is called beside it every update (Concurrent).
 	public enum FlowMode
 	{
 		Sequential,
