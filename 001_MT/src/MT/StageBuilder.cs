@@ -29,10 +29,36 @@ namespace MT
         {
             colors.Clear();
 
+            new Dye().Setup();
+
             foreach (var info in stageData.ObjectiveInfos)
             {
                 if (info.ObjectiveType != Common.ObjectiveType.None)
                     Objective.Create(info.ObjectiveType).Setup(info);
+            }
+
+            // 디자이너가 정한 색은 먼저 알아 두어야 오른쪽/아래쪽 칸과도 매치를 피한다
+            foreach (var cell in stageData.Cells)
+            {
+                if (stageData.GetCellType(cell) == CellType.Color)
+                    colors[cell] = stageData.GetCellColor(cell);
+                else if (stageData.GetCellType(cell) == CellType.Group)
+                    colors[cell] = stageData.GetGroupColor(stageData.GetCellGroup(cell));
+            }
+
+            foreach (var cell in stageData.Cells.OrderBy(c => c.y).ThenBy(c => c.x))
+            {
+                var tile = CreateTile(cell);
+                if (tile == null)
+                {
+                    continue;
+                }
+
+                foreach (var info in (stageData.GetOverlayInfos(cell) ?? new List<OverlayTileInfo>()).OrderByDescending(i => i.Type.GetPriority()))
+                {
+                    tile = CreateOverlayTile(info, tile);
+                }
+                tile.Deploy(cell);
             }
 
             foreach (var cell in stageData.SpawnCells)
@@ -48,22 +74,6 @@ namespace MT
             foreach (var cell in stageData.VentCells)
             {
                 new Vent().Setup(cell);
-            }
-
-            // 위에서 아래, 왼쪽에서 오른쪽 순서로 놓아야 색 검사가 이미 놓인 칸만 본다
-            foreach (var cell in stageData.Cells.OrderBy(c => c.y).ThenBy(c => c.x))
-            {
-                var tile = CreateTile(cell);
-                if (tile == null)
-                {
-                    continue;
-                }
-
-                foreach (var info in stageData.GetOverlayInfos(cell).OrderByDescending(i => i.Type.GetPriority()))
-                {
-                    tile = CreateOverlayTile(info, tile);
-                }
-                tile.Deploy(cell);
             }
 
             new Stage.TileDeployed().Dispatch();
@@ -153,13 +163,26 @@ namespace MT
         }
 
         /// <summary>
-        /// 이미 놓인 왼쪽/위쪽 칸과 이어서 가로 3, 세로 3 또는 2x2 사각형이 되는가
+        /// 색이 정해진 둘레 칸과 이어서 가로 3, 세로 3 또는 2x2 사각형이 되는가
         /// </summary>
         bool MakesMatch(PointI cell, TileColor color)
         {
-            return Is(cell + PointI.Left, color) && Is(cell + PointI.Left * 2, color)
-                || Is(cell + PointI.Top, color) && Is(cell + PointI.Top * 2, color)
-                || Is(cell + PointI.Left, color) && Is(cell + PointI.Top, color) && Is(cell + PointI.Left + PointI.Top, color);
+            colors[cell] = color;
+            for (int i = 0; i < 3; ++i)
+            {
+                var h = cell + PointI.Left * i;
+                var v = cell + PointI.Top * i;
+                if (Is(h, color) && Is(h + PointI.Right, color) && Is(h + PointI.Right * 2, color)
+                    || Is(v, color) && Is(v + PointI.Bottom, color) && Is(v + PointI.Bottom * 2, color))
+                    return true;
+            }
+            for (int i = 0; i < 4; ++i)
+            {
+                var s = cell - new PointI(i % 2, i / 2);
+                if (Is(s, color) && Is(s + PointI.Right, color) && Is(s + PointI.Bottom, color) && Is(s + PointI.One, color))
+                    return true;
+            }
+            return false;
         }
 
         bool Is(PointI cell, TileColor color)
