@@ -1,10 +1,12 @@
 using System.Collections;
+using System.Collections.Generic;
 using Melvezo;
+using UnityEngine;
 
 namespace MT
 {
     /// <summary>
-    /// 튜토리얼 포커스 동안 스테이지 UI(패널, 아이템 버튼)를 가리고, 끝나면 서서히 걷어낸다.
+    /// 튜토리얼 포커스 동안 강조 칸 밖의 판과 스테이지 UI(패널, 아이템 버튼)를 가리고, 끝나면 서서히 걷어낸다.
     /// </summary>
     public class Focusing : ResettableEntity
     {
@@ -32,6 +34,8 @@ namespace MT
         }
 
         [Managed] Chore fadeOutChore;
+        [Injection] Grid grid;
+        List<SpriteRenderer> masks = new List<SpriteRenderer>();
 
         FocusingBegin beginMsg = new FocusingBegin();
         FocusingUpdate updateMsg = new FocusingUpdate();
@@ -44,6 +48,7 @@ namespace MT
         protected override void OnCleanup()
         {
             IsFocusing = false;
+            PrefabPool.DespawnAll(masks);
         }
 
         [Handler]
@@ -59,6 +64,18 @@ namespace MT
             beginMsg.IsHideScissorsButton = !msg.HighlightScissorsButton;
             beginMsg.IsHideHammerButton = !msg.HighlightHammerButton;
             beginMsg.Dispatch();
+
+            PrefabPool.DespawnAll(masks);
+            foreach (var cell in grid.ActiveCells)
+            {
+                if (msg.Cells.Contains(cell))
+                    continue;
+                var mask = PrefabPool.Spawn("Stage/BoardFill", "2DRoot/Board", null, Coordinates.CellToWorld(cell)).GetComponent<SpriteRenderer>();
+                mask.SetActive(true);
+                mask.SetSortingOrder(StageSortingOrder.Focusing);
+                masks.Add(mask);
+            }
+            SetMaskAlpha(MASK_ALPHA);
         }
 
         [Handler]
@@ -77,10 +94,18 @@ namespace MT
             {
                 updateMsg.Alpha = MASK_ALPHA * (1f - tracker.IntervalRate01);
                 updateMsg.Dispatch();
+                SetMaskAlpha(updateMsg.Alpha);
                 yield return WaitFor.Update();
             }
             IsFocusing = false;
+            PrefabPool.DespawnAll(masks);
             endMsg.Dispatch();
+        }
+
+        void SetMaskAlpha(float alpha)
+        {
+            foreach (var mask in masks)
+                mask.color = Color.black.OverrideAlpha(alpha);
         }
     }
 }

@@ -33,10 +33,12 @@ namespace MT
         Queue<Test> tests = new Queue<Test>();
         Test current;
         CSVWriter results = new CSVWriter();
+        int frameCount;
+        int lastActionCount;
 
         public bool CheckPlayScouter() => running == this;
 
-        public void Setup(int playCount, List<string> stageFiles, List<string> tiers)
+        public void Setup(int playCount, List<string> stageFiles, List<string> tiers, params object[] unused)
         {
             tests.Clear();
             foreach (var file in stageFiles)
@@ -62,7 +64,7 @@ namespace MT
         /// </summary>
         public void NextTest(int actionCount)
         {
-            Record(actionCount, "Clear");
+            Record(actionCount, EntitySystem.Get<Stage>().Success ? "Clear" : "Fail");
             StartNext();
         }
 
@@ -73,6 +75,23 @@ namespace MT
         {
             Record(0, "ShuffleFailed");
             new Stage.DevForceFinish { Success = false }.Dispatch();
+        }
+
+        /// <summary>
+        /// <see cref="ScouterOptions.FrameLimit"/> 프레임마다 행동 수를 비교해 멈춘 시험은 끝낸다
+        /// </summary>
+        public override void Update()
+        {
+            if (current == null || ++frameCount < ScouterOptions.FrameLimit)
+                return;
+            frameCount = 0;
+            var stage = EntitySystem.Get<Stage>();
+            if (stage != null && stage.ActionCount == lastActionCount)
+            {
+                Record(stage.ActionCount, "Stuck");
+                new Stage.DevForceFinish { Success = false }.Dispatch();
+            }
+            lastActionCount = stage != null ? stage.ActionCount : -1;
         }
 
         void Record(int actionCount, string result)
@@ -92,6 +111,8 @@ namespace MT
             }
 
             current = tests.Dequeue();
+            frameCount = 0;
+            lastActionCount = -1;
             CurrentDifficulty = current.Tier;
             new AppStateModule.StartStageCall
             {

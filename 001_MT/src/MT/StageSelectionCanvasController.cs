@@ -363,7 +363,7 @@ namespace MT
 			{
 				var input = autoPlayInputField.FindChildByName<Text>("Text");
 				var scouter = Melvezo.GameSystem.FindModule<Scouter>();
-				scouter.Setup(input.text.ToInt(100), new List<string> { GameDB.StageTable.IdMap[stageId].File }, new List<string> { DifficultyOptions.Tier.ToString() });
+				scouter.Setup(input.text.ToInt(100), new List<string> { GameDB.StageTable.IdMap[stageId].File }, new List<string> { DifficultyOptions.Tier.ToString() }, null, null, null, null, null);
 			}
 			else
 			{
