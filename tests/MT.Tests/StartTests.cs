@@ -13,6 +13,34 @@ namespace MT.Tests
         [Fact]
         public void BootRegistersTheGameModulesAndLoadsTheShippedTables()
         {
+            Boot();
+            for (var i = 0; i < 10; ++i)
+                PlayerLoopStandIn.RunFrame();
+
+            Assert.NotNull(GameSystem.FindModule<AppStateModule>());
+            Assert.NotNull(GameSystem.FindModule<ToyModule>());
+            Assert.NotNull(GameSystem.FindModule<MT.ServerModule>());
+            Assert.NotNull(GameSystem.FindModule<MT.BillingModule>());
+            Assert.NotNull(GameSystem.FindModule<MT.Heart>());
+
+            Assert.True(Model.GameDB.IsInitialized);
+            Assert.Equal("Stage0001", Model.GameDB.FindStage(1, "Main").File);
+            Assert.NotEmpty(Model.GameDB.TextTable.Rows);
+            // every character's spine has its row, and its default jacket its CharacterParts row
+            Assert.All(Model.GameDB.CharacterTable.Rows, c => Assert.NotNull(Model.GameDB.CharacterPartsTable[Model.SpineDB.GetRow(c.Spine).Info.Jacket]));
+            Assert.NotEmpty(Model.ColorPresetDB.BodyPreset.Items);
+            Assert.NotEmpty(Model.ColorPresetDB.PupilPreset.Items);
+            // the town map of the one region
+            var town = new MT.TownWorld(new Dictionary<string, UnityEngine.U2D.SpriteAtlas>());
+            Assert.True(MT.TownStorage.Load($"Assets/MT/Resources/Town/Data/{Model.GameDB.RegionTable.Rows[0].Maps[0]}.json", town));
+            Assert.NotEmpty(town.CharacterList);
+        }
+
+        // The boot scene's GameObject, woken once a test run and kept: like Unity's, the game's static tables load once a process.
+        internal static void Boot()
+        {
+            if (InitialExecution.IsWorking)
+                return;
             PlayerLoopStandIn.SetExecutionOrder(typeof(InitialExecution), InitialExecution.SCRIPT_EXE_ORDER);
             PlayerLoopStandIn.SetExecutionOrder(typeof(LastExecution), LastExecution.SCRIPT_EXE_ORDER);
             var boot = new GameObject("InitialExecution");
@@ -20,34 +48,6 @@ namespace MT.Tests
             boot.AddComponent<LastExecution>();
             boot.AddComponent<InitialExecution>();
             boot.SetActive(true);
-            try
-            {
-                for (var i = 0; i < 10; ++i)
-                    PlayerLoopStandIn.RunFrame();
-
-                Assert.NotNull(GameSystem.FindModule<AppStateModule>());
-                Assert.NotNull(GameSystem.FindModule<ToyModule>());
-                Assert.NotNull(GameSystem.FindModule<MT.ServerModule>());
-                Assert.NotNull(GameSystem.FindModule<MT.BillingModule>());
-                Assert.NotNull(GameSystem.FindModule<MT.Heart>());
-
-                Assert.True(Model.GameDB.IsInitialized);
-                Assert.Equal("Stage0001", Model.GameDB.FindStage(1, "Main").File);
-                Assert.NotEmpty(Model.GameDB.TextTable.Rows);
-                // every character's spine has its row, and its default jacket its CharacterParts row
-                Assert.All(Model.GameDB.CharacterTable.Rows, c => Assert.NotNull(Model.GameDB.CharacterPartsTable[Model.SpineDB.GetRow(c.Spine).Info.Jacket]));
-                Assert.NotEmpty(Model.ColorPresetDB.BodyPreset.Items);
-                Assert.NotEmpty(Model.ColorPresetDB.PupilPreset.Items);
-                // the town map of the one region
-                var town = new MT.TownWorld(new Dictionary<string, UnityEngine.U2D.SpriteAtlas>());
-                Assert.True(MT.TownStorage.Load($"Assets/MT/Resources/Town/Data/{Model.GameDB.RegionTable.Rows[0].Maps[0]}.json", town));
-                Assert.NotEmpty(town.CharacterList);
-            }
-            finally
-            {
-                Object.DestroyImmediate(boot);
-                PlayerLoopStandIn.RunFrame();
-            }
         }
 
         // The wardrobe's sale table: Save writes the shipped file that Load reads, and Load reads what Save wrote.
