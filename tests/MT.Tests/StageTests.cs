@@ -50,7 +50,7 @@ namespace MT.Tests
             }
             Directory.CreateDirectory(Path.Combine(root, "Resources/Level"));
             // a copy of Stage0001 that cannot be won: 3 moves for 99 red tiles
-            File.WriteAllText(Path.Combine(root, "Resources/Level/StageTestLose.txt"), File.ReadAllText(assets + "/Resources/Level/Stage0001.txt")
+            File.WriteAllText(Path.Combine(root, "Resources/Level/StageTestLose.txt"), File.ReadAllText(assets + "/MT/Resources/Level/Stage0001.txt")
                 .Replace("\"MaxActionCount\":20", "\"MaxActionCount\":3").Replace("\"ObjectiveValue\":15", "\"ObjectiveValue\":99"));
             Directory.CreateDirectory(Path.Combine(root, "Resources/Tile/AnimationData"));
             const string curve = "{\"keys\":[{\"time\":0,\"value\":0},{\"time\":1,\"value\":0}]}";
