@@ -30,7 +30,7 @@ namespace UnityEngine
                 m_Live = false;
                 Messages.Call(this, m_Messages.OnDisable);
             }
-            PlayerLoopStandIn.StopCoroutines(this, null);
+            PlayerLoopStandIn.StopCoroutines(this);
         }
 
         internal override void EnabledChanged()
@@ -50,8 +50,7 @@ namespace UnityEngine
         {
             if (m_Awoken)
                 Messages.Call(this, m_Messages.OnDestroy);
-            PlayerLoopStandIn.StopCoroutines(this, null);
-            PlayerLoopStandIn.CancelInvokes(this, null);
+            PlayerLoopStandIn.StopCoroutines(this);
         }
 
         // ---- coroutines ----
@@ -66,35 +65,5 @@ namespace UnityEngine
             }
             return PlayerLoopStandIn.StartCoroutine(this, routine, null);
         }
-
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var method = Messages.Find(GetType(), methodName);
-            if (method == null) {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            var routine = method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value }) as IEnumerator;
-            if (routine == null)
-                return null;
-            var co = StartCoroutine(routine);
-            if (co != null)
-                co.m_MethodName = methodName;
-            return co;
-        }
-
-        public void StopCoroutine(IEnumerator routine) { PlayerLoopStandIn.StopCoroutines(this, co => co.m_Routine == routine); }
-        public void StopCoroutine(Coroutine routine) { PlayerLoopStandIn.StopCoroutines(this, co => co == routine); }
-        public void StopCoroutine(string methodName) { PlayerLoopStandIn.StopCoroutines(this, co => co.m_MethodName == methodName); }
-        public void StopAllCoroutines() { PlayerLoopStandIn.StopCoroutines(this, null); }
-
-        // ---- Invoke ----
-
-        public void Invoke(string methodName, float time) { PlayerLoopStandIn.AddInvoke(this, methodName, time, 0f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { PlayerLoopStandIn.AddInvoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { PlayerLoopStandIn.CancelInvokes(this, null); }
-        public void CancelInvoke(string methodName) { PlayerLoopStandIn.CancelInvokes(this, methodName); }
     }
 }

@@ -11,20 +11,9 @@ namespace UnityEngine
 {
     public static class PlayerLoopStandIn
     {
-        sealed class InvokeEntry
-        {
-            public MonoBehaviour Owner;
-            public string Name;
-            public MethodInfo Method;
-            public float At;
-            public float Repeat;
-            public bool Cancelled;
-        }
-
         static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         static readonly Dictionary<Type, int> s_Order = new Dictionary<Type, int>();
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-        static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly List<KeyValuePair<Object, float>> s_PendingDestroy = new List<KeyValuePair<Object, float>>();
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         static double s_LastFrameStart;
@@ -100,7 +89,6 @@ namespace UnityEngine
             }
 
             Run(s_Behaviours.ToArray(), m => m.Update);
-            RunInvokes();
             ResumeCoroutines(UpdateReady);
             Run(s_Behaviours.ToArray(), m => m.LateUpdate);
 
@@ -184,9 +172,6 @@ namespace UnityEngine
             co.m_Nested = null;
             co.m_ResumeAt = 0f;
             switch (wait) {
-                case WaitForSeconds seconds:
-                    co.m_ResumeAt = Time.time + seconds.m_Seconds;
-                    break;
                 case WaitForEndOfFrame _:
                     co.m_ResumeAt = s_InEndOfFrame ? Time.frameCount + 1 : Time.frameCount;
                     break;
@@ -207,7 +192,6 @@ namespace UnityEngine
             if (co.m_YieldFrame >= Time.frameCount)
                 return false;
             switch (co.m_Wait) {
-                case WaitForSeconds _: return Time.time >= co.m_ResumeAt;
                 case WaitForEndOfFrame _:
                 case WaitForFixedUpdate _: return false;
                 case AsyncOperation op: return op.isDone;
@@ -235,49 +219,11 @@ namespace UnityEngine
                 Finish(co.m_Nested);
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, Predicate<Coroutine> match)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
             foreach (var co in s_Coroutines)
-                if (co.m_Owner == (object)owner && !co.m_Done && (match == null || match(co)))
+                if (co.m_Owner == (object)owner && !co.m_Done)
                     Finish(co);
-        }
-
-        // ---- Invoke ----
-
-        internal static void AddInvoke(MonoBehaviour owner, string name, float time, float repeat)
-        {
-            var method = Messages.Find(owner.GetType(), name);
-            if (method == null) {
-                Debug.LogError("Trying to Invoke method: " + owner.GetType().Name + "." + name + " couldn't be called.");
-                return;
-            }
-            s_Invokes.Add(new InvokeEntry { Owner = owner, Name = name, Method = method, At = Time.time + time, Repeat = repeat });
-        }
-
-        internal static void CancelInvokes(MonoBehaviour owner, string name)
-        {
-            foreach (var e in s_Invokes)
-                if (e.Owner == (object)owner && (name == null || e.Name == name))
-                    e.Cancelled = true;
-            s_Invokes.RemoveAll(e => e.Cancelled);
-        }
-
-        static void RunInvokes()
-        {
-            foreach (var e in s_Invokes.ToArray()) {
-                if (e.Cancelled || e.At > Time.time)
-                    continue;
-                if (e.Owner.m_Destroyed) {
-                    e.Cancelled = true;
-                    continue;
-                }
-                if (e.Repeat > 0f)
-                    e.At += e.Repeat;
-                else
-                    e.Cancelled = true;
-                Messages.Call(e.Owner, e.Method);
-            }
-            s_Invokes.RemoveAll(e => e.Cancelled);
         }
     }
 }
