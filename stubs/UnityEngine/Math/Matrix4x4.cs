@@ -11,14 +11,6 @@ namespace UnityEngine
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-        {
-            m00 = column0.x; m01 = column1.x; m02 = column2.x; m03 = column3.x;
-            m10 = column0.y; m11 = column1.y; m12 = column2.y; m13 = column3.y;
-            m20 = column0.z; m21 = column1.z; m22 = column2.z; m23 = column3.z;
-            m30 = column0.w; m31 = column1.w; m32 = column2.w; m33 = column3.w;
-        }
-
         public float this[int row, int column]
         {
             get => this[row + column * 4];
@@ -53,7 +45,6 @@ namespace UnityEngine
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
 
         public void SetColumn(int index, Vector4 column)
         {
@@ -134,17 +125,6 @@ namespace UnityEngine
                     m[row, col] = l[row, 0] * r[0, col] + l[row, 1] * r[1, col] + l[row, 2] * r[2, col] + l[row, 3] * r[3, col];
             return m;
         }
-
-        public static Vector4 operator *(Matrix4x4 l, Vector4 v)
-        {
-            return new Vector4(l.m00 * v.x + l.m01 * v.y + l.m02 * v.z + l.m03 * v.w,
-                               l.m10 * v.x + l.m11 * v.y + l.m12 * v.z + l.m13 * v.w,
-                               l.m20 * v.x + l.m21 * v.y + l.m22 * v.z + l.m23 * v.w,
-                               l.m30 * v.x + l.m31 * v.y + l.m32 * v.z + l.m33 * v.w);
-        }
-
-        public static bool operator ==(Matrix4x4 lhs, Matrix4x4 rhs) => lhs.Equals(rhs);
-        public static bool operator !=(Matrix4x4 lhs, Matrix4x4 rhs) => !lhs.Equals(rhs);
 
         public bool Equals(Matrix4x4 other)
         {

@@ -50,15 +50,12 @@ namespace UnityEngine
 
         public Vector3 normalized => Normalize(this);
 
-        public void Normalize() { this = Normalize(this); }
-
         public static Vector3 Normalize(Vector3 value)
         {
             var m = value.magnitude;
             return m > 1E-05f ? value / m : zero;
         }
 
-        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
         public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
 
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
