@@ -7,8 +7,6 @@ namespace DG.Tweening
 {
 	public enum LogBehaviour
 	{
-		Default,
-		Verbose,
 		ErrorsOnly
 	}
 

@@ -6,7 +6,6 @@ namespace UnityEngine
     [Flags]
     public enum DrivenTransformProperties
     {
-        None = 0,
         Anchors = 0xF00,
     }
 

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Screen: a fixed portrait phone screen, 1080x1920, whose safe area is the whole screen.
 namespace UnityEngine
 {
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4 }
+    public enum ScreenOrientation { Portrait = 1, LandscapeLeft = 3, LandscapeRight = 4 }
 
     public static class Screen
     {

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum HorizontalWrapMode { Wrap }
     public enum VerticalWrapMode { Truncate, Overflow }
 
     public struct TextGenerationSettings

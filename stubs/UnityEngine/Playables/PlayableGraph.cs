@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Playables
 {
-    public enum DirectorUpdateMode { DSPClock, GameTime, UnscaledGameTime, Manual }
+    public enum DirectorUpdateMode { GameTime, Manual }
 
     public struct FrameData
     {
@@ -81,7 +81,7 @@ namespace UnityEngine.Playables
             graphs.RemoveAll(g => !g.playing || g.destroyed);
             foreach (var g in graphs.ToArray())
                 if (g.updateMode != DirectorUpdateMode.Manual)
-                    g.Tick(g.updateMode == DirectorUpdateMode.GameTime ? Time.deltaTime : Time.unscaledDeltaTime);
+                    g.Tick(Time.deltaTime);
         }
     }
 
