@@ -3,11 +3,6 @@ namespace Spine
 {
 	public class Attachment
 	{
-		public Attachment(string name)
-		{
-			Name = name;
-		}
-
 		public string Name { get; private set; }
 	}
 }

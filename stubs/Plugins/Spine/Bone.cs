@@ -5,13 +5,6 @@ namespace Spine
 {
 	public class BoneData
 	{
-		public BoneData(int index, string name, BoneData parent)
-		{
-			Index = index;
-			Name = name;
-			Parent = parent;
-		}
-
 		public int Index { get; private set; }
 		public string Name { get; private set; }
 		public BoneData Parent { get; private set; }

@@ -5,13 +5,6 @@ namespace Spine
 {
 	public class SlotData
 	{
-		public SlotData(int index, string name, BoneData boneData)
-		{
-			Index = index;
-			Name = name;
-			BoneData = boneData;
-		}
-
 		public int Index { get; private set; }
 		public string Name { get; private set; }
 		public BoneData BoneData { get; private set; }

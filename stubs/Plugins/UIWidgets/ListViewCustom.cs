@@ -83,13 +83,6 @@ namespace UIWidgets
 			return index >= 0 && index < components.Count ? components[index] : null;
 		}
 
-		// headless every component counts as visible
-		public List<TComponent> GetVisibleComponents()
-		{
-			UpdateView();
-			return new List<TComponent>(components);
-		}
-
 		protected virtual void Update()
 		{
 			UpdateView();

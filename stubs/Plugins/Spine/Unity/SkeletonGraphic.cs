@@ -39,9 +39,5 @@ namespace Spine.Unity
 			AnimationState.Update(deltaTime);
 			Skeleton.UpdateWorldTransform();
 		}
-
-		public void LateUpdate()
-		{
-		}
 	}
 }
