@@ -93,7 +93,6 @@ namespace UnityEngine
         }
 
         public static void Quit() { PlayerLoopStandIn.QuitRequested = true; }
-        public static void Quit(int exitCode) { Quit(); }
 
         // Nothing to open headless: the request is logged.
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }

@@ -29,10 +29,6 @@ namespace UnityEngine
     {
     }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
-    }
-
     // A yield instruction the coroutine waits on while keepWaiting is true (checked once a frame).
     public abstract class CustomYieldInstruction : IEnumerator
     {

@@ -16,12 +16,6 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, new Transform()) { }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (var type in components)
-                AddComponent(type);
-        }
-
         GameObject(string name, Transform transform)
         {
             this.name = name;
@@ -33,8 +27,6 @@ namespace UnityEngine
         public Transform transform => m_Transform;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-
-        public bool CompareTag(string tag) => this.tag == tag;
 
         // ---- active state ----
 
@@ -50,9 +42,6 @@ namespace UnityEngine
                 return true;
             }
         }
-
-        [Obsolete("GameObject.active is obsolete. Use GameObject.SetActive(), GameObject.activeSelf or GameObject.activeInHierarchy.")]
-        public bool active { get => activeInHierarchy; set => SetActive(value); }
 
         public void SetActive(bool value)
         {
@@ -114,9 +103,8 @@ namespace UnityEngine
                 return null;
             }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var type in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (type != null && GetComponent(type) == null)
-                        AddComponent(type);
+                if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
+                    AddComponent(req.m_Type0);
             if (componentType.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(componentType) != null) {
                 Debug.LogError("Can't add component '" + componentType.Name + "' to " + name + " because such a component is already added to the game object!");
                 return null;
@@ -201,8 +189,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
-
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
@@ -220,13 +206,6 @@ namespace UnityEngine
                 child.m_GameObject.CollectInChildren(includeInactive, results);
         }
 
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var list = new List<Component>();
-            CollectInChildren(includeInactive, list);
-            return list.FindAll(type.IsInstanceOfType).ToArray();
-        }
-
         public T GetComponentInParent<T>(bool includeInactive = false) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
 
         public Component GetComponentInParent(Type type, bool includeInactive = false)
@@ -241,39 +220,11 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var list = new List<T>();
-            GetComponentsInParent(includeInactive, list);
-            return list.ToArray();
-        }
-
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            for (var t = m_Transform; t != null; t = t.m_Parent)
-                if (includeInactive || t.m_GameObject.activeInHierarchy)
-                    foreach (var c in t.m_GameObject.m_Components)
-                        if (c is T item)
-                            results.Add(item);
-        }
-
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
-        {
-            var list = new List<Component>();
-            GetComponentsInParent(includeInactive, list);
-            return list.FindAll(type.IsInstanceOfType).ToArray();
-        }
-
         // ---- messages ----
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        public void SendMessage(string methodName, SendMessageOptions options)
         {
-            if (!Messages.SendTo(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
+            if (!Messages.SendTo(this, methodName) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 

@@ -73,7 +73,7 @@ namespace UnityEngine
         }
 
         // SendMessage: calls the method on every MonoBehaviour of the object; true if one had it.
-        public static bool SendTo(GameObject go, string name, object arg)
+        public static bool SendTo(GameObject go, string name)
         {
             var received = false;
             foreach (var c in go.m_Components.ToArray()) {
@@ -83,7 +83,7 @@ namespace UnityEngine
                 if (method == null)
                     continue;
                 received = true;
-                Call(mb, method, arg);
+                Call(mb, method);
             }
             return received;
         }

@@ -118,12 +118,6 @@ namespace UnityEngine
 
         // ---- Find ----
 
-        public static Object FindObjectOfType(Type type)
-        {
-            var all = FindObjectsOfType(type);
-            return all.Length > 0 ? all[0] : null;
-        }
-
         public static Object[] FindObjectsOfType(Type type)
         {
             var found = new List<Object>();

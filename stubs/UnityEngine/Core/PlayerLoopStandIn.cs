@@ -18,7 +18,6 @@ namespace UnityEngine
         static readonly Stopwatch s_Clock = Stopwatch.StartNew();
         static double s_LastFrameStart;
         static bool s_InEndOfFrame;
-        static int s_FixedStep;
 
         // Set by Application.Quit(); the host stops running frames and calls Shutdown().
         public static bool QuitRequested { get; internal set; }
@@ -82,9 +81,7 @@ namespace UnityEngine
 
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time) {
                 Time.BeginFixedStep();
-                ++s_FixedStep;
                 Run(s_Behaviours.ToArray(), m => m.FixedUpdate);
-                ResumeCoroutines(co => co.m_Wait is WaitForFixedUpdate && (int)co.m_ResumeAt < s_FixedStep);
                 Time.EndFixedStep();
             }
 
@@ -175,9 +172,6 @@ namespace UnityEngine
                 case WaitForEndOfFrame _:
                     co.m_ResumeAt = s_InEndOfFrame ? Time.frameCount + 1 : Time.frameCount;
                     break;
-                case WaitForFixedUpdate _:
-                    co.m_ResumeAt = s_FixedStep;
-                    break;
                 case Coroutine other:
                     co.m_Nested = other;
                     break;
@@ -192,8 +186,7 @@ namespace UnityEngine
             if (co.m_YieldFrame >= Time.frameCount)
                 return false;
             switch (co.m_Wait) {
-                case WaitForEndOfFrame _:
-                case WaitForFixedUpdate _: return false;
+                case WaitForEndOfFrame _: return false;
                 case AsyncOperation op: return op.isDone;
                 default: return co.m_Nested == null || co.m_Nested.m_Done;
             }

@@ -60,34 +60,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-
-        public static Object[] LoadAll(string path, Type systemTypeInstance)
-        {
-            var key = Key(path);
-            var found = new List<Object>();
-            foreach (var pair in Index.OrderBy(p => p.Key, StringComparer.Ordinal))
-                if (key.Length == 0 || pair.Key == key || pair.Key.StartsWith(key + "/", StringComparison.Ordinal))
-                    foreach (var file in pair.Value) {
-                        var asset = LoadFile(file, systemTypeInstance);
-                        if (asset != null)
-                            found.Add(asset);
-                    }
-            return found.ToArray();
-        }
-
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
-
-        public static ResourceRequest LoadAsync(string path, Type type)
-        {
-            var request = new ResourceRequest(Load(path, type));
-            request.SetDone();
-            return request;
-        }
-
         static Object LoadFile(string file, Type type)
         {
             var ext = Path.GetExtension(file).ToLowerInvariant();
@@ -152,12 +124,5 @@ namespace UnityEngine
             found.AddRange(s_Loaded.Values.Where(o => o && type.IsInstanceOfType(o)));
             return found.ToArray();
         }
-    }
-
-    public class ResourceRequest : AsyncOperation
-    {
-        internal ResourceRequest(Object asset) { this.asset = asset; }
-
-        public Object asset { get; }
     }
 }

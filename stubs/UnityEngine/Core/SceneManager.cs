@@ -14,10 +14,7 @@ namespace UnityEngine.SceneManagement
     {
         internal int m_Handle;
 
-        public bool IsValid() => m_Handle != 0;
         public int rootCount => m_Handle != 0 ? Roots().Count : 0;
-
-        public GameObject[] GetRootGameObjects() => m_Handle != 0 ? Roots().ToArray() : new GameObject[0];
 
         public void GetRootGameObjects(List<GameObject> rootGameObjects)
         {

@@ -3,13 +3,12 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static float s_Time, s_DeltaTime, s_UnscaledTime, s_UnscaledDeltaTime, s_FixedTime;
+        static float s_Time, s_DeltaTime, s_UnscaledTime, s_FixedTime;
         static bool s_InFixedStep;
 
         public static float time => s_InFixedStep ? s_FixedTime : s_Time;
         public static float deltaTime => s_InFixedStep ? fixedDeltaTime : s_DeltaTime;
         public static float unscaledTime => s_UnscaledTime;
-        public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float fixedTime => s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 1f / 3f;
@@ -23,7 +22,6 @@ namespace UnityEngine
         internal static void BeginFrame(float unscaledDelta)
         {
             ++frameCount;
-            s_UnscaledDeltaTime = unscaledDelta;
             s_UnscaledTime += unscaledDelta;
             s_DeltaTime = unscaledDelta * timeScale;
             s_Time += s_DeltaTime;
