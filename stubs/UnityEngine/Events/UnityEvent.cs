@@ -3,33 +3,21 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    public abstract class UnityEventBase
-    {
-        public abstract void RemoveAllListeners();
-    }
-
-    public class UnityEvent : UnityEventBase
+    public class UnityEvent
     {
         private readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public override void RemoveAllListeners() { listeners.Clear(); }
-
-        public void Invoke()
-        {
-            foreach (var l in listeners.ToArray())
-                l();
-        }
     }
 
-    public class UnityEvent<T0> : UnityEventBase
+    public class UnityEvent<T0>
     {
         private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-        public override void RemoveAllListeners() { listeners.Clear(); }
+        public void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke(T0 arg0)
         {
@@ -38,13 +26,12 @@ namespace UnityEngine.Events
         }
     }
 
-    public class UnityEvent<T0, T1> : UnityEventBase
+    public class UnityEvent<T0, T1>
     {
         private readonly List<UnityAction<T0, T1>> listeners = new List<UnityAction<T0, T1>>();
 
         public void AddListener(UnityAction<T0, T1> call) { listeners.Add(call); }
         public void RemoveListener(UnityAction<T0, T1> call) { listeners.Remove(call); }
-        public override void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke(T0 arg0, T1 arg1)
         {

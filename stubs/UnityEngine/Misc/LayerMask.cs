@@ -7,10 +7,7 @@ namespace UnityEngine
 
         private int mask;
 
-        public int value { get { return mask; } set { mask = value; } }
-
         public static implicit operator int(LayerMask mask) { return mask.mask; }
-        public static implicit operator LayerMask(int intVal) { return new LayerMask { mask = intVal }; }
 
         public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : string.Empty; }
 

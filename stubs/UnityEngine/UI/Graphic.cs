@@ -25,7 +25,6 @@ namespace UnityEngine.UI
         }
 
         public virtual Material material { get { return m_Material; } set { m_Material = value; SetMaterialDirty(); } }
-        public bool raycastTarget { get; set; } = true;
 
         public RectTransform rectTransform { get { return GetComponent<RectTransform>(); } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }

@@ -32,11 +32,8 @@ namespace UnityEngine.UI
         }
     }
 
-    public class AspectRatioFitter : UIBehaviour, ILayoutSelfController
+    public class AspectRatioFitter : UIBehaviour
     {
         public float aspectRatio { get; set; } = 1f;
-
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
     }
 }

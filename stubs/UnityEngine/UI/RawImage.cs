@@ -1,12 +1,10 @@
-// Stand-in for UnityEngine.UI.RawImage: holds the texture and uv rectangle set on it.
+// Stand-in for UnityEngine.UI.RawImage: holds the texture set on it.
 namespace UnityEngine.UI
 {
     public class RawImage : MaskableGraphic
     {
         [SerializeField] private Texture m_Texture;
-        [SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
         public Texture texture { get { return m_Texture; } set { m_Texture = value; SetMaterialDirty(); } }
-        public Rect uvRect { get { return m_UVRect; } set { m_UVRect = value; SetVerticesDirty(); } }
     }
 }

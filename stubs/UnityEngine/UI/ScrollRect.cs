@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.ScrollRect: holds content, viewport and the normalized position; a change raises onValueChanged.
+// Stand-in for UnityEngine.UI.ScrollRect: holds viewport and the normalized position; a change raises onValueChanged.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -8,12 +8,10 @@ namespace UnityEngine.UI
     {
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
-        [SerializeField] private RectTransform m_Content;
         [SerializeField] private RectTransform m_Viewport;
         private Vector2 m_NormalizedPosition;
         private readonly ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
 
-        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } }
 
