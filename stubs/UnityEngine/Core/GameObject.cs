@@ -16,6 +16,12 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, new Transform()) { }
 
+        public GameObject(string name, params Type[] components) : this(name)
+        {
+            foreach (var type in components)
+                AddComponent(type);
+        }
+
         GameObject(string name, Transform transform)
         {
             this.name = name;

@@ -9,6 +9,12 @@ namespace UnityEngine.Events
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
+
+        public void Invoke()
+        {
+            foreach (var l in listeners.ToArray())
+                l();
+        }
     }
 
     public class UnityEvent<T0>
