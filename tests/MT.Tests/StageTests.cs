@@ -102,6 +102,7 @@ namespace MT.Tests
                 Run(60);
                 Assert.Equal(grid.ActiveCells.Count, grid.ActiveCells.Count(c => grid.GetTile(c) is ColorTile));
                 Assert.Equal(grid.ActiveCells.Count, EntitySystem.Enumerable<Tile>().Count());
+                Assert.DoesNotContain(grid.ActiveCells, c => domain.MatchTester.MatchTest(c).Success);
                 for (var n = 0; n < 20 && !domain.Stage.IsFinished; ++n)
                 {
                     for (var i = 0; i < 600 && !domain.Stage.IsStable; ++i)
