@@ -184,7 +184,7 @@ namespace MT
                 if (skipRequested)
                 {
                     foreach (var action in group)
-                        yield return Chore.Execute(action.DoAction(true));
+                        yield return Chore.Create(action.DoAction(true));
                     continue;
                 }
 
@@ -199,7 +199,7 @@ namespace MT
                 {
                     // 진행 중이던 연출을 멈추고 결과만 반영
                     foreach (var action in CancelRunningActions(true))
-                        yield return Chore.Execute(action.DoAction(true));
+                        yield return Chore.Create(action.DoAction(true));
                 }
                 runningActions.Clear();
             }
