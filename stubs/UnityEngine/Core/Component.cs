@@ -57,7 +57,7 @@ namespace UnityEngine
             m_GameObject.RemoveComponent(this);
         }
 
-        // ---- Instantiate support: a new instance with the fields of this one ----
+        // ---- Instantiate support: a new instance with the fields of this one that Unity copies ----
 
         static readonly Dictionary<Type, FieldInfo[]> s_CopyFields = new Dictionary<Type, FieldInfo[]>();
 
@@ -65,10 +65,12 @@ namespace UnityEngine
         {
             if (s_CopyFields.TryGetValue(type, out var fields))
                 return fields;
+            // a script's serialized fields (public and not [NonSerialized], or [SerializeField]); the others keep their
+            // initializers. The stand-in's engine types keep their native serialized state in any field: all of theirs.
             var list = new List<FieldInfo>();
             for (var t = type; t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly)
+                    if (!f.IsInitOnly && (t.Assembly == typeof(Component).Assembly || !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField)))))
                         list.Add(f);
             return s_CopyFields[type] = list.ToArray();
         }
