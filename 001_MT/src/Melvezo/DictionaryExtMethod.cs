@@ -9,7 +9,7 @@ namespace Melvezo
 		public static TValue GetOrDefault<TKey, TValue>(this Dictionary<TKey, TValue> dict, TKey key, TValue defaultValue = default(TValue))
 		{
 			TValue value;
-			return dict.TryGetValue(key, out value) ? value : defaultValue;
+			return key != null && dict.TryGetValue(key, out value) ? value : defaultValue;
 		}
 
 		/// The value of key, made with new() and added when missing.
