@@ -398,6 +398,7 @@ namespace MT
 			
 			showOverlayChore.Execute();
 			showLeftButtonsChore.Execute();
+			showRightButtonsChore.Execute();
 			yield return WaitFor.Chore(showRightButtonsChore);
 
 			animationChore = Chore.Execute(PlayRandomDressRoomAnimation);
@@ -426,6 +427,7 @@ namespace MT
 					showLeftButtonsChore.Reset();
 					showRightButtonsChore.Reset();
 					showLeftButtonsChore.Execute();
+					showRightButtonsChore.Execute();
 					yield return WaitFor.Chore(showRightButtonsChore);
 				}
 				else if (cancelButtonClicked.IsTriggered || backKeyDowned.IsTriggered)
