@@ -62,6 +62,7 @@ namespace MT
 			AddAdUnit(new DoubleBonusRewardAdUnit());
 			AddAdUnit(new BonusBatteryPackAdUnit());
 
+			PrepareInterstitial();
 			PrepareRewardBasedVideo();
 		}
 
