@@ -41,6 +41,8 @@ namespace MT.Tests
         {
             if (InitialExecution.IsWorking)
                 return;
+            // a new player: saves and PlayerPrefs in a folder of this run's own
+            Application.persistentDataPath = Directory.CreateTempSubdirectory("mt-data").FullName;
             PlayerLoopStandIn.SetExecutionOrder(typeof(InitialExecution), InitialExecution.SCRIPT_EXE_ORDER);
             PlayerLoopStandIn.SetExecutionOrder(typeof(LastExecution), LastExecution.SCRIPT_EXE_ORDER);
             var boot = new GameObject("InitialExecution");

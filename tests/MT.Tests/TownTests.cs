@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Melvezo;
 using UnityEngine;
 using UnityEngine.UI;
@@ -26,14 +27,9 @@ namespace MT.Tests
             Application.dataPath = dir;
             Model.GameDB.TownCutsceneTable.IdMap["tap_test"] = new Model.TownCutsceneRow { Id = "tap_test", File = "TapTest" };
 
-            var root = new GameObject("UIRoot");
-            var canvas = new GameObject("CutsceneCanvas", typeof(RectTransform), typeof(Canvas), typeof(UIEventPrefix));
-            canvas.transform.SetParent(root.transform, false);
-            new GameObject("AutoPlayToggle", typeof(RectTransform)).transform.SetParent(canvas.transform, false);
-            var skip = new GameObject("SkipButton", typeof(RectTransform), typeof(Button), typeof(InputAssistant));
-            skip.transform.SetParent(canvas.transform, false);
-            skip.SetActive(false);
-            canvas.SetActive(false);
+            var root = CutsceneCanvas();
+            var canvas = root.transform.Find("CutsceneCanvas").gameObject;
+            var skip = canvas.transform.Find("SkipButton").gameObject;
 
             var cutscene = new TownCutscene();
             GameSystem.RegisterModule(cutscene, ModulePriority.Default);
@@ -59,6 +55,81 @@ namespace MT.Tests
                 Application.dataPath = dataPath;
                 Directory.Delete(dir, true);
             }
+        }
+
+        // A new player's town visit after clearing Stage0001 (the clear reported as the stage's success scenario does),
+        // with the Town state's modules registered as AppStateModule does: the quest update TownModule sends once its map
+        // has loaded takes in Quest0101_1 and plays its unlock cutscene tc_st01e01s01, and the tutorial hands over from
+        // SecondCutscene to the first quest.
+        [Fact]
+        public void SecondVisitPlaysTheUnlockCutsceneAndTheTutorialHandsOver()
+        {
+            StartTests.Boot();
+            // their Update throws every frame on their missing canvas, which ends the frame's module updates
+            GameSystem.UnregisterModule<LogCanvasController>();
+            GameSystem.UnregisterModule<SplashScreenController>();
+            Time.captureDeltaTime = 1 / 60f;
+            for (var i = 0; i < 30; ++i)
+                PlayerLoopStandIn.RunFrame();
+            GameSystem.UnregisterModule<DebugMenuCanvasController>();
+            StorageModule.MakeDefault<Model.StoryStorage>();
+            var stage = new StageData();
+            stage.Setup(new StagePlayInfo { StageId = "Stage0001" });
+            GameSystem.FindModule<SyncReportModule>().FinishStage(stage, true, false, 1f, 10, 10, 0, 0, Heart.CurrentState);
+            stage.Cleanup();
+
+            // blank speech bubble prefabs for the characters the town map builds, beside the game's Assets
+            var assets = Application.dataPath;
+            var dir = Directory.CreateTempSubdirectory("mt-town").FullName;
+            var bubbles = new[] { "TownBubble", "CutsceneTalkBubble", "CutsceneThinkBubble", "CutsceneShoutBubble", "CutsceneWhisperBubble" };
+            Directory.CreateDirectory(Path.Combine(dir, "Resources/Cutscene/TownCutscene"));
+            foreach (var name in bubbles)
+                File.WriteAllText(Path.Combine(dir, "Resources/Cutscene/TownCutscene", name + ".prefab"), "");
+            Directory.CreateSymbolicLink(Path.Combine(dir, "Assets"), assets);
+            Application.dataPath = dir;
+            foreach (var name in bubbles)
+                Resources.Load<GameObject>("Cutscene/TownCutscene/" + name).AddComponent<RectTransform>();
+            // blank stand-ins for the scene's objects the town map loads into
+            var scene = new[] { new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem)), new GameObject("2DRoot"), CutsceneCanvas() };
+            new GameObject("Camera", typeof(Camera)).transform.SetParent(scene[1].transform);
+            var town = new Module[] { new TownModule(), new TownPopupSequenceModule(), new WorldMapModule(), new TownCutscene(), new StoryQuest(), new TownCameraController(), new TownTutorial() };
+            foreach (var m in town)
+                GameSystem.RegisterModule(m, ModulePriority.Default);
+            try
+            {
+                var tutorial = GameSystem.FindModule<TownTutorial>();
+                Assert.Equal(TownTutorial.Kind.SecondCutscene, tutorial.CurrentKind);
+                // the quest update and the tutorial's steps are dispatched after delays in real time
+                for (var end = DateTime.Now.AddSeconds(10); tutorial.CurrentKind != TownTutorial.Kind.FirstQuestStart && DateTime.Now < end; System.Threading.Thread.Sleep(10))
+                    PlayerLoopStandIn.RunFrame();
+                Assert.Contains("tc_st01e01s01", Model.StoryStorage.SeenCutscenes);
+                Assert.Contains("Quest0101_1", GameSystem.FindModule<StoryQuest>().CurrentQuests.Keys);
+                Assert.Equal(TownTutorial.Kind.FirstQuestStart, tutorial.CurrentKind);
+            }
+            finally
+            {
+                foreach (var m in town.Reverse())
+                    GameSystem.UnregisterModule(m);
+                foreach (var o in scene)
+                    UnityEngine.Object.DestroyImmediate(o);
+                Time.captureDeltaTime = 0;
+                Application.dataPath = assets;
+                Directory.Delete(dir, true);
+            }
+        }
+
+        // UIRoot with the scene's cutscene canvas and its buttons, off as in the scene
+        static GameObject CutsceneCanvas()
+        {
+            var root = new GameObject("UIRoot");
+            var canvas = new GameObject("CutsceneCanvas", typeof(RectTransform), typeof(Canvas), typeof(UIEventPrefix));
+            canvas.transform.SetParent(root.transform, false);
+            new GameObject("AutoPlayToggle", typeof(RectTransform)).transform.SetParent(canvas.transform, false);
+            var skip = new GameObject("SkipButton", typeof(RectTransform), typeof(Button), typeof(InputAssistant));
+            skip.transform.SetParent(canvas.transform, false);
+            skip.SetActive(false);
+            canvas.SetActive(false);
+            return root;
         }
 
         static void RunFrames(int count)

@@ -227,6 +227,8 @@ namespace MT
             if (UpdateUnlockableQuestImpl())
             {
                 yield return null;
+
+                yield return PlayCutscene(NewUnlockableQuests.SelectMany(x => GetUnlockCutscenes(x.Id)).ToList());
                 
                 UpdateCurrentQuestImpl();
                 yield return null;
