@@ -59,17 +59,12 @@ namespace MT.Tests
             Application.dataPath = root;
             Time.captureDeltaTime = 1 / 60f;
 
-            StartTests.Boot();
+            StartTests.BootWithoutCanvasModules();
             var domain = new BlankArtStageDomain();
             var twoD = new GameObject("2DRoot");
             var ui = new GameObject("UIRoot");
             try
             {
-                // their Update throws every frame on their missing canvas, which ends the frame's module updates
-                GameSystem.UnregisterModule<LogCanvasController>();
-                GameSystem.UnregisterModule<SplashScreenController>();
-                Run(30);
-                GameSystem.UnregisterModule<DebugMenuCanvasController>();
                 foreach (var name in Prefabs)
                 {
                     var prefab = Resources.Load<GameObject>(name);

@@ -52,6 +52,17 @@ namespace MT.Tests
             boot.SetActive(true);
         }
 
+        // Booted, less the modules whose Update throws every frame on their missing canvas, which ends the frame's module updates.
+        internal static void BootWithoutCanvasModules()
+        {
+            Boot();
+            GameSystem.UnregisterModule<LogCanvasController>();
+            GameSystem.UnregisterModule<SplashScreenController>();
+            for (var i = 0; i < 30; ++i)
+                PlayerLoopStandIn.RunFrame();
+            GameSystem.UnregisterModule<DebugMenuCanvasController>();
+        }
+
         // The wardrobe's sale table: Save writes the shipped file that Load reads, and Load reads what Save wrote.
         [Fact]
         public void CostumeSaleDBSavesTheFileItLoads()

@@ -64,14 +64,8 @@ namespace MT.Tests
         [Fact]
         public void SecondVisitPlaysTheUnlockCutsceneAndTheTutorialHandsOver()
         {
-            StartTests.Boot();
-            // their Update throws every frame on their missing canvas, which ends the frame's module updates
-            GameSystem.UnregisterModule<LogCanvasController>();
-            GameSystem.UnregisterModule<SplashScreenController>();
             Time.captureDeltaTime = 1 / 60f;
-            for (var i = 0; i < 30; ++i)
-                PlayerLoopStandIn.RunFrame();
-            GameSystem.UnregisterModule<DebugMenuCanvasController>();
+            StartTests.BootWithoutCanvasModules();
             StorageModule.MakeDefault<Model.StoryStorage>();
             var stage = new StageData();
             stage.Setup(new StagePlayInfo { StageId = "Stage0001" });
