@@ -10,7 +10,7 @@ public static class DeviceUptime
     /// </summary>
     private static ulong GetDeviceUptime()
     {
-        using (var systemClock = new AndroidJavaObject("android.os.SystemClock"))
+        using (var systemClock = new AndroidJavaClass("android.os.SystemClock"))
         {
             return (ulong) systemClock.CallStatic<long>("elapsedRealtime");
         }
