@@ -75,10 +75,9 @@ public class GrayScaleEffector : Module
             if (duration <= 0.0f)
             {
                 mat.color = toColor;
-                yield break;
             }
             float startTime = TimeEx.Time;
-            float t = 0.0f;
+            float t = duration <= 0.0f ? 1.0f : 0.0f;
             while (t < 1.0f)
             {
                 t = Mathf.Clamp01((TimeEx.Time - startTime) / duration);
