@@ -384,7 +384,7 @@ public class InputBlockModule : Module
     //======================================================================================
     void SetBackground(bool visible)
     {
-        if (visible && (background.IsActive() == false) && (showBackgroundChore.IsExecuting == false))
+        if (visible && ((background.IsActive() == false) || hideBackgroundChore.IsExecuting) && (showBackgroundChore.IsExecuting == false))
         {
             hideBackgroundChore.Reset();
             showBackgroundChore.Execute();
@@ -470,7 +470,10 @@ public class InputBlockModule : Module
     //======================================================================================
     void SetIndicatorInstantly(bool visible, bool withMessage)
     {
+        hideWaitingChore.Reset();
         waitingIconsTr.SetActive(visible);
+        if (visible && (waitingAnimationChore.IsExecuting == false))
+            waitingAnimationChore.Execute();
 
         foreach (var icon in waitingIcons)
         {
