@@ -392,6 +392,7 @@ namespace MT
 				if (!interstitial.Request(GetInterstitialAdUnitId()))
 				{
 					ad.UpdateWatchTime(false);
+					InputBlockModule.Allow();
 
 					ProcessAdWatchFinished(ad, false);
 					yield break;
@@ -416,7 +417,11 @@ namespace MT
 
 			InputBlockModule.Allow();
 
-			interstitial.Show();
+			if (!interstitial.Show())
+			{
+				ProcessAdWatchFinished(ad, false);
+				yield break;
+			}
 			yield return WaitFor.Message<InterstitialAd.InterstitialClosed>();
 			ProcessAdWatchFinished(ad, true);
 		}
@@ -537,7 +542,13 @@ namespace MT
 
 			ad.UpdateWatchTime(true);
 
-			rewardBasedVideo.ShowVideo();
+			if (!rewardBasedVideo.ShowVideo())
+			{
+				InputBlockModule.Allow();
+				showStopwatch.Stop();
+				ProcessAdWatchFinished(ad, false);
+				yield break;
+			}
 
 			var waitReward = WaitFor.Message<RewardBasedVideoAd.VideoFinished>();
 			yield return waitReward;
