@@ -42,6 +42,7 @@ namespace MT
 
         int originalSleepTimeout;
         bool originalAutoAdvance;
+        bool hasOriginalAutoAdvance;
         bool isStable;
 
         public struct CreditMemberInfo
@@ -331,6 +332,7 @@ namespace MT
             }
             
             originalAutoAdvance = SoundModule.GetCurrentPlaylistAutoAdvance();
+            hasOriginalAutoAdvance = true;
             SoundModule.SetCurrentPlaylistAutoAdvance(true);
             
             SoundModule.AddSongChangeEventHandler(OnSongChanged);
@@ -338,8 +340,10 @@ namespace MT
 
         void CleanupBGMController()
         {
-            SoundModule.SetCurrentPlaylistAutoAdvance(originalAutoAdvance);
+            if (hasOriginalAutoAdvance)
+                SoundModule.SetCurrentPlaylistAutoAdvance(originalAutoAdvance);
             originalAutoAdvance = false;
+            hasOriginalAutoAdvance = false;
             
             SoundModule.RemoveSongChangeEventHandler(OnSongChanged);
             bgmSongNames.Clear();
