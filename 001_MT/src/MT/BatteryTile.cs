@@ -36,7 +36,7 @@ namespace MT
 		protected override void OnCleanup()
 		{
 			base.OnCleanup();
-			if (loop != null) loop.Despawn(0f);
+			if (loop != null) { loop.Despawn(0f); loop = null; }
 
 			Fsm.Cleanup();
 			EntityPool<TileAnimator>.Despawn(ref Animator);
