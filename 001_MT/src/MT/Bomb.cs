@@ -291,10 +291,13 @@ namespace MT
                     }
                 }
 
-                if (compeletely && targetTile.DestroyCompletely(this, DestroyType.Bomb, anim, targetCell, to) && targetTile.IsInitialized)
+                if (compeletely)
                 {
-                    WaitTiles.Add(targetTile);
-                    result = true;
+                    if (targetTile.DestroyCompletely(this, DestroyType.Bomb, anim, targetCell, to) && targetTile.IsInitialized)
+                    {
+                        WaitTiles.Add(targetTile);
+                        result = true;
+                    }
                 }
                 else if (targetTile.Destroy(this, DestroyType.Bomb, anim, targetCell, to) && targetTile.IsInitialized)
                 {
