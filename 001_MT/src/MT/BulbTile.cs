@@ -71,7 +71,7 @@ namespace MT
 				list.Clear();
 			}
 			wirePaths.Clear();
-			if (light != null) light.Despawn(0);
+			if (light != null) { light.Despawn(0); light = null; }
 			bulbTileLight.Cleanup();
 		}
 
@@ -87,6 +87,7 @@ namespace MT
 					Chore.Execute(TurnOn);
 					turnedOn.Cell = Cell;
 					turnedOn.Dispatch();
+					break;
 				}
 			}
 		}
