@@ -262,8 +262,8 @@ namespace MT
         [Handler]
         private System.Collections.IEnumerator Handler(Ranking.Changed msg)
         {
-            if (msg.Ranking as ButterflyCollectingEventRanking != null
-                && msg.Info.Id != Info.Id)
+            if (msg.Ranking as ButterflyCollectingEventRanking == null
+                || msg.Info.Id != Info.Id)
             {
                 yield break;
             }
