@@ -151,7 +151,7 @@ namespace MT
             foreach (var cell in cells)
             {
                 if (!grid.ActiveCells.Contains(cell))
-                    return;
+                    continue;
                 targets.Add(new Target { Cell = cell });
             }
             return;
