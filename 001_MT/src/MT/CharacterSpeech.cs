@@ -83,6 +83,9 @@ namespace MT
 
         public IEnumerator PlaySpeech(SpeechType speechType, BubbleType bubbleType, List<string> content)
         {
+            if (IsOnSpeech())
+                chore.Cancel();
+
             foreach (var text in content)
             {
                 switch (speechType)
