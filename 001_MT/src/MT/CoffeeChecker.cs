@@ -44,6 +44,8 @@ namespace MT
             coffee.Clear();
             pointList.Clear();
             tempCells.Clear();
+
+            IsActive = false;
         }
 
         [Handler]
