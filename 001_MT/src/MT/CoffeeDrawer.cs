@@ -181,12 +181,14 @@ namespace MT
 
         private bool IsInsideCell(PointI p)
         {
-            return 0 <= p.x && p.x < stageData.Size.X && 0 <= p.y && p.y <= stageData.Size.Y;
+            return 0 <= p.x && p.x < stageData.Size.X && 0 <= p.y && p.y < stageData.Size.Y;
         }
 
         private void RemovePrefab(PointI p)
         {
             prefabShapes[p] = null;
+            adds.Remove(prefabs[p]);
+            addsTime.Remove(prefabs[p]);
             PrefabPool.Despawn(prefabs[p], true);
             prefabs[p] = null;
         }
