@@ -87,7 +87,7 @@ namespace MT
                 angle = 360f - angle;
             }
 
-            Color color = gradient.Evaluate(Mathf.Repeat(Time.time * 2f, 1f) + Number.Proportion(0f, angle, 360f, 0f, 1f));
+            Color color = gradient.Evaluate(Mathf.Repeat(Time.time * 2f + Number.Proportion(0f, angle, 360f, 0f, 1f), 1f));
 
             propertyBlock.SetColor("_SpecularColor", color);
             propertyBlock.SetFloat("_SpecularIntensity", SpecularIntensity * proportion);
