@@ -560,6 +560,7 @@ namespace MT
 			if (!req.Success)
 			{
 				Debug.LogError("초기화에 실패하였습니다.");
+				InputBlockModule.Allow(false);
 				yield break;
 			}
 
