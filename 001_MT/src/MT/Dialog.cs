@@ -189,7 +189,7 @@ namespace MT
 
         public void Open()
         {
-            if (inAnimationChore.IsExecuting)
+            if (inAnimationChore.IsExecuting || outAnimationChore.IsExecuting)
                 return;
 
             isOpen = !IsOpened;
