@@ -22,7 +22,7 @@ namespace MT
                 yield break;
 
             if (!dialog.IsOpened)
-                if (!dialog.IsClosing || dialog.IsClosed)
+                if (!(dialog.IsClosing || dialog.IsClosed))
                     yield return WaitFor.Message<Dialog.Opened>(dialog);
         }
 
