@@ -226,7 +226,7 @@ namespace MT
         [Handler]
         void Handler(TileCounter.BombCountChanged msg)
         {
-            if (DifficultyData.BombLimit > 0)
+            if (DifficultyData != null && DifficultyData.BombLimit > 0)
             {
                 if (msg.BombCount > msg.PrevBombCount && msg.BombCount == DifficultyData.BombLimit + 1 && isActive)
                     Debug.Log("폭탄 수에 의한 컨트롤러 일시중지");
@@ -240,7 +240,7 @@ namespace MT
         {
             if (isActive)
             {
-                if (DifficultyData.BombLimit < 1 || tileCounter.BombCount <= DifficultyData.BombLimit)
+                if (DifficultyData == null || DifficultyData.BombLimit < 1 || tileCounter.BombCount <= DifficultyData.BombLimit)
                 {
                     colorListTemp.Clear();
                     for (int i = 0; i < stageData.UsableColorCount; i++)
