@@ -185,8 +185,11 @@ namespace MT
 
 		public void SetSortingOrder(int order)
 		{
-			SortingGroup sortingGroup = Fx.GetOrAddComponent<SortingGroup>();
-			sortingGroup.sortingOrder = order;
+			if (Fx != null)
+			{
+				SortingGroup sortingGroup = Fx.GetOrAddComponent<SortingGroup>();
+				sortingGroup.sortingOrder = order;
+			}
 		}
 
 
