@@ -18,6 +18,8 @@ namespace MT
             public Vector3 Velocity;
             public float RotatoryPower;
             public Vector3 BaseScale;
+            public Vector3 BasePosition;
+            public Quaternion BaseRotation;
             public float TargetScale;
             public float ScalingTime;
             public float Life;
@@ -68,6 +70,8 @@ namespace MT
                     Velocity = dir * power,
                     RotatoryPower = Random.Range(status.MinRotatoryPower, status.MaxRotatoryPower) * (Random.value < 0.5f ? -1f : 1f),
                     BaseScale = tr.localScale,
+                    BasePosition = tr.localPosition,
+                    BaseRotation = tr.localRotation,
                     TargetScale = Random.Range(status.MinTargetScale, status.MaxTargetScale),
                     ScalingTime = Random.Range(status.MinScalingTime, status.MaxScalingTime),
                     Life = status.DisappearStart + Random.Range(status.MinLife, status.MaxLife),
@@ -107,6 +111,8 @@ namespace MT
             foreach (var p in pieces)
             {
                 p.Tr.localScale = p.BaseScale;
+                p.Tr.localPosition = p.BasePosition;
+                p.Tr.localRotation = p.BaseRotation;
                 p.Tr.SetActive(true);
             }
             PrefabPool.Despawn(go);
