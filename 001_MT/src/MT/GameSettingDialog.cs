@@ -416,7 +416,7 @@ namespace MT
 		private static string GetFacebookAppUrl()
 		{
 			string appUrl = string.Empty;
-			if (IsAndroidPackageInstalled("com.facebook.katana") == 1)
+			if (Application.platform == RuntimePlatform.Android && IsAndroidPackageInstalled("com.facebook.katana") == 1)
 			{
 				appUrl = "fb://page/" + GetFacebookAppId();
 			}
