@@ -65,6 +65,8 @@ namespace MT
             base.OnCleanup();
 
             this.StopIdleFx();
+            this.isFxInitialized = false;
+            this.isFxPlaying = false;
 
             this.Fsm.Cleanup();
             EntityPool<TileAnimator>.Despawn(ref this.Animator);
