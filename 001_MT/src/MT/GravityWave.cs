@@ -116,7 +116,11 @@ namespace MT
         private IEnumerator PlayWaveOnce()
         {
             if (this.currentSceneIndex < 0 || this.waveData.Count <= this.currentSceneIndex)
+            {
+                yield return WaitFor.Update();
+                this.playOnceChore = null;
                 yield break;
+            }
 
             var sceneWave = this.waveData[this.currentSceneIndex];
             var isOrdinaryGravity = this.isOrdinaryGravitySceneSet.Contains(this.currentSceneIndex);
