@@ -126,6 +126,8 @@ namespace MT
                         unoccupiedMsg.Dispatch();
                     }
                 }
+
+                tileToCell.Remove(tile);
             }
             else
             {
