@@ -425,7 +425,7 @@ namespace MT {
                 var nodeIndex = openList.FindIndex(x => x.Position == candidate);
                 if(nodeIndex != -1) {
                     var node = openList[nodeIndex];
-                    var gScore = CalcGScroe(openList, current);
+                    var gScore = CalcGScroe(closeList, current);
                     if (gScore < node.GScore) {
                         var newNode = new PathSearchNode {
                             Position = node.Position,
@@ -440,7 +440,7 @@ namespace MT {
                     var node = new PathSearchNode {
                         Position = candidate,
                         Parent = current,
-                        GScore = CalcGScroe(openList, current),
+                        GScore = CalcGScroe(closeList, current),
                         HScore = CalcHScore(candidate, cellDestination)
                     };
                     openList.Add(node);
