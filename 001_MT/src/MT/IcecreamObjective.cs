@@ -63,12 +63,13 @@ namespace MT {
                 }
 
                 pathTiles.Clear();
+                var visitedCells = new HashSet<PointI>();
                 PointI tCell = i.Cell;
                 bool isPassPortal = false;
                 while(stageData.Cells.Contains(tCell) == true) {
                     var nCell = tCell + gravity.GetGravityDir(tCell);
 
-                    if(pathTiles.Contains(nCell) == true) {
+                    if(pathTiles.Contains(nCell) == true || visitedCells.Add(nCell) == false) {
                         break;
                     }
 
