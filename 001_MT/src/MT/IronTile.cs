@@ -132,6 +132,7 @@ namespace MT
                     this.turnedOn.Cell = this.Cell;
 
                     this.turnedOn.Dispatch();
+                    break;
                 }
             }
         }
