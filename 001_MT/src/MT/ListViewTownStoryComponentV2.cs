@@ -141,6 +141,7 @@ namespace MT
 			}
 			else
 			{
+				Smart.Cleanup(ref thumbnailChore);
 				RemoveRewardImage();
 			}
 			
