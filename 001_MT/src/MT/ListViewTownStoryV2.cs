@@ -51,6 +51,15 @@ namespace MT
 				animDataList.Add(animData);
 	
 				component.CanvasGroup.alpha = 0;
+
+				TweenAnimation.Data alphaData = new TweenAnimation.Data();
+				alphaData.AnimType = TweenAnimation.AnimationType.Alpha;
+				alphaData.EasingFunc = Easing.QuarticOut;
+				alphaData.CanvasGroup = component.CanvasGroup;
+				alphaData.AlphaFrom = 0;
+				alphaData.AlphaTo = 1;
+				alphaData.Duration = ADD_POSITION_ANIMATION_DURATION;
+				animDataList.Add(alphaData);
 				
 				yield return WaitFor.RealSeconds(ADD_POSITION_ANIMATION_DELAY);
 			}
