@@ -246,14 +246,15 @@ namespace MT
 
         private void UpdateTypeC()
         {
-            ClearDataOnly(TYPE_C);
+            ClearDataOnly(TYPE_C, TYPE_C + TYPE_C_HOURS.Length);
 
+            int idx = TYPE_C;
             DateTime now = Now();
             foreach (var i in TYPE_C_HOURS)
             {
                 DateTime time = now.AddHours(i);
                 string text = string.Format("localpush_typeC_{0}", UnityEngine.Random.Range(1, 6));
-                AddRegistJob(TYPE_C, new LocalPush() { Date = time, StrKey = text });
+                AddRegistJob(idx++, new LocalPush() { Date = time, StrKey = text });
             }
         }
 
