@@ -362,7 +362,7 @@ namespace MT
 		{
 			if (component.MailType == MailType.Heart)
 			{
-				if (5 == Heart.CurrentState.Count)
+				if (5 <= Heart.CurrentState.Count)
 				{
 					yield return BasicDialog.Wait(string.Empty, I18N.GetText("dialog_failHeartFull"), I18N.GetText("btn_ok"), DialogOptions.AutoClose);
 					yield break;
@@ -511,6 +511,7 @@ namespace MT
 					yield return WaitFor.GameSeconds(delay + 0.2f);
 
 					yield return mailList.RemoveItemWithAnimation(component.Index);
+					heartStatus.SetTrackMode(true, default(Heart.State));
 					coinStatus.SetTrackMode(true, 0);
 					starStatus.SetTrackMode(true, 0);
 
@@ -518,6 +519,10 @@ namespace MT
 				}
 				else
 				{
+					heartStatus.SetTrackMode(true, default(Heart.State));
+					coinStatus.SetTrackMode(true, 0);
+					starStatus.SetTrackMode(true, 0);
+
 					foreach (var res in req.MailIds)
 					{
 						if (res.Value == MailTakenResult.Expired)
