@@ -48,8 +48,11 @@ namespace MT
 
             if(x.BombType != BombType.None && y.BombType == BombType.None)
                 return -1;
-            if(BombTypeEx.Compare(x.BombType, y.BombType) > 0)
+            int bombCompare = BombTypeEx.Compare(x.BombType, y.BombType);
+            if(bombCompare > 0)
                 return 1;
+            if(bombCompare < 0)
+                return -1;
 
             int xCount = 0;
             int yCount = 0;
