@@ -53,8 +53,8 @@ namespace MT.Model
                 row.RegionId = values[ColumnIndices[1]].Trim();
                 row.Map = values[ColumnIndices[2]].Trim();
                 row.Character = values[ColumnIndices[3]].Trim();
-                row.PositionX = float.Parse(values[ColumnIndices[4]]);
-                row.PositionY = float.Parse(values[ColumnIndices[5]]);
+                row.PositionX = float.Parse(values[ColumnIndices[4]], System.Globalization.CultureInfo.InvariantCulture);
+                row.PositionY = float.Parse(values[ColumnIndices[5]], System.Globalization.CultureInfo.InvariantCulture);
                 row.UseCellCenter = values[ColumnIndices[6]].IsBoolTrueString();
                 row.Direction = values[ColumnIndices[7]].Trim();
                 Rows.Add(row);
