@@ -3,6 +3,7 @@ using UnityEngine;
 using Melvezo;
 using System.Diagnostics.Contracts;
 using System;
+using System.Globalization;
 using MT.Model;
 
 
@@ -57,12 +58,12 @@ namespace MT.Model
                 row.Difficulty = values[ColumnIndices[1]].Trim();
                 row.ColorCount = int.Parse(values[ColumnIndices[2]]);
                 row.BombLimit = int.Parse(values[ColumnIndices[3]]);
-                row.Color1 = float.Parse(values[ColumnIndices[4]]);
-                row.Color2 = float.Parse(values[ColumnIndices[5]]);
-                row.Color3 = float.Parse(values[ColumnIndices[6]]);
-                row.Color4 = float.Parse(values[ColumnIndices[7]]);
-                row.Color5 = float.Parse(values[ColumnIndices[8]]);
-                row.Color6 = float.Parse(values[ColumnIndices[9]]);
+                row.Color1 = float.Parse(values[ColumnIndices[4]], CultureInfo.InvariantCulture);
+                row.Color2 = float.Parse(values[ColumnIndices[5]], CultureInfo.InvariantCulture);
+                row.Color3 = float.Parse(values[ColumnIndices[6]], CultureInfo.InvariantCulture);
+                row.Color4 = float.Parse(values[ColumnIndices[7]], CultureInfo.InvariantCulture);
+                row.Color5 = float.Parse(values[ColumnIndices[8]], CultureInfo.InvariantCulture);
+                row.Color6 = float.Parse(values[ColumnIndices[9]], CultureInfo.InvariantCulture);
                 Rows.Add(row);
                 if (!IdMap.TryAdd(row.Id, row)) Debug.LogWarning("DifficultyDataTable.LoadCSV(): Id Conflict: " + row.Id);
             }
