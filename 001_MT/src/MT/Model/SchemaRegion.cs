@@ -60,12 +60,12 @@ namespace MT.Model
                 row.IconName = values[ColumnIndices[1]].Trim();
                 row.Maps = ReadStringList(values[ColumnIndices[2]]);
                 row.WorldMapVisible = values[ColumnIndices[3]].IsBoolTrueString();
-                row.IconOffsetX = float.Parse(values[ColumnIndices[4]]);
-                row.IconOffsetY = float.Parse(values[ColumnIndices[5]]);
-                row.TouchMinX = float.Parse(values[ColumnIndices[6]]);
-                row.TouchMinY = float.Parse(values[ColumnIndices[7]]);
-                row.TouchMaxX = float.Parse(values[ColumnIndices[8]]);
-                row.TouchMaxY = float.Parse(values[ColumnIndices[9]]);
+                row.IconOffsetX = float.Parse(values[ColumnIndices[4]], System.Globalization.CultureInfo.InvariantCulture);
+                row.IconOffsetY = float.Parse(values[ColumnIndices[5]], System.Globalization.CultureInfo.InvariantCulture);
+                row.TouchMinX = float.Parse(values[ColumnIndices[6]], System.Globalization.CultureInfo.InvariantCulture);
+                row.TouchMinY = float.Parse(values[ColumnIndices[7]], System.Globalization.CultureInfo.InvariantCulture);
+                row.TouchMaxX = float.Parse(values[ColumnIndices[8]], System.Globalization.CultureInfo.InvariantCulture);
+                row.TouchMaxY = float.Parse(values[ColumnIndices[9]], System.Globalization.CultureInfo.InvariantCulture);
                 row.BgmName = values[ColumnIndices[10]].Trim();
                 row.StageBgName = values[ColumnIndices[11]].Trim();
                 Rows.Add(row);
