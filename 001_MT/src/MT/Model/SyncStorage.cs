@@ -63,7 +63,8 @@ namespace MT.Model
             while (!r.TryEndArray())
             {
                 MT.Protocol.PostReportReq req = this.DeserializeRequest(r);
-                Requests.Add(req);
+                if (req != null)
+                    Requests.Add(req);
             }
 
             r.EndObject();
