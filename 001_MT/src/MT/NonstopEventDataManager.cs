@@ -163,7 +163,7 @@ namespace MT
 		public bool GainEventReward(int phase)
 		{
 			string id = $"{EVENT_REWARD_PREFIX}_{CurrentSeason}_{phase}";
-			if (CanReceiveReward(id))
+			if (CanReceiveReward(id) == false)
 				return false;
 
 			var rewardData = EventRewardDB.Get(EventInfo.Id, EventInfo.Type, phase + 1);
@@ -305,7 +305,7 @@ namespace MT
 
 		private bool IsPhaseCleared()
 		{
-			return EVENT_PHASE_LEVEL_COUNT[CurrentProgress.Phase] == CurrentProgress.Level
+			return EVENT_PHASE_LEVEL_COUNT[CurrentProgress.Phase] - 1 == CurrentProgress.Level
 				&& CurrentProgress.IsStageCleared;
 		}
 
