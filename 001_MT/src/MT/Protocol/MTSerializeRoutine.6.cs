@@ -750,7 +750,7 @@ namespace MT.Protocol {
         
         public static List<System.Int64> Deserialize(BinaryReader reader, List<System.Int64> target) {
             var targetCount = reader.Read7BitEncodedInt();
-            if (reader.GetLengthLeft() < targetCount * 8)
+            if (reader.GetLengthLeft() < targetCount * 8L)
                 reader.ThrowEndOfStream();
             target = new List<System.Int64>(targetCount);
             for (int i = 0; i < targetCount; ++i) {
@@ -776,7 +776,7 @@ namespace MT.Protocol {
         
         public static Dictionary<System.Int64, MailTakenResult> Deserialize(BinaryReader reader, Dictionary<System.Int64, MailTakenResult> target) {
             var targetCount = reader.Read7BitEncodedInt();
-            if (reader.GetLengthLeft() < targetCount * 12)
+            if (reader.GetLengthLeft() < targetCount * 12L)
                 reader.ThrowEndOfStream();
             target = new Dictionary<System.Int64, MailTakenResult>(targetCount);
             for (int i = 0; i < targetCount; ++i) {
