@@ -63,6 +63,8 @@ namespace MT
             {
                 info.ResetRankAndOrder();
                 infoDic[info.Id] = info;
+                int index = infos.FindIndex(item => item.Id == info.Id);
+                if (index >= 0) infos[index] = info;
                 IsDirty = true;
 
                 if (recalculate)
@@ -103,6 +105,7 @@ namespace MT
             RankingInfo info = infos[index];
             infos.RemoveAt(index);
             infoDic.Remove(info.Id);
+            IsDirty = true;
         }
 
         public bool IsExist(string id)
