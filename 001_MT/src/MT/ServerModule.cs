@@ -325,7 +325,7 @@ namespace MT
             {
                 req.LoginKey = toy.Npsn;
                 req.UserName = toy.NpUserName ?? (toy.IsGuest ? "Guest" : "(Unnamed)");
-                req.Secret = AppKey.AdminSecret;
+                req.Secret = string.Empty;
                 req.NpToken = toy.NpToken;
                 req.WelvivikCode = toy.WelvivikCode;
                 if (UnityPlatform.IsForAndroid)
