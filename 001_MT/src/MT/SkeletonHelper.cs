@@ -39,7 +39,7 @@ namespace MT
 
         public void ResetSkin()
         {
-            Skeleton.Skin = Skeleton.Data.DefaultSkin;
+            Skeleton.Skin = Spine.Unity.Modules.AttachmentTools.SkinUtilities.GetClone(Skeleton.Data.DefaultSkin);
             IgnoreSlots.Clear();
         }
 

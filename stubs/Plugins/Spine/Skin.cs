@@ -40,6 +40,14 @@ namespace Spine
 			}
 		}
 
+		internal Skin Clone()
+		{
+			var clone = new Skin(Name);
+			foreach (var entry in attachments)
+				clone.attachments[entry.Key] = entry.Value;
+			return clone;
+		}
+
 		internal void Clear()
 		{
 			attachments.Clear();
