@@ -138,10 +138,15 @@ namespace MT
                     WWW www = new WWW(imageInfo.Url);
                     yield return www;
 
-                    string imagePath = GetImageFullPath(imageInfo);
-                    if (imagePath != null)
-                        File.WriteAllBytes(imagePath, www.bytes);
-                    ApplyImage(imageInfo, www.texture);
+                    if (false == string.IsNullOrEmpty(www.error)) {
+                        Debug.LogError("IMAGE DOWNLOAD FAILED : " + www.error);
+                    }
+                    else {
+                        string imagePath = GetImageFullPath(imageInfo);
+                        if (imagePath != null)
+                            File.WriteAllBytes(imagePath, www.bytes);
+                        ApplyImage(imageInfo, www.texture);
+                    }
                 }
                 else {
                     yield return WaitFor.Resume();

@@ -10,6 +10,7 @@ namespace UnityEngine
 
         public string url { get; private set; }
         public bool isDone { get { return true; } }
+        public string error { get { return "Cannot connect to destination host"; } }
         public byte[] bytes { get { return new byte[0]; } }
         public Texture2D texture { get { return new Texture2D(8, 8); } }
 
