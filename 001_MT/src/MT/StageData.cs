@@ -304,6 +304,7 @@ namespace MT
 				Debug.LogWarning("기본 스테이지 로드");
 
 				OnCleanup();
+				file = new StageFile();
 
 				file.Size = new PointI(11, 9);
 				file.UsableColorCount = StageOptions.UsableColorCount;
