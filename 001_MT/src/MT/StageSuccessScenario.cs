@@ -260,7 +260,7 @@ namespace MT
 			}
 
 			if (!EntitySystem.IsExist<ColorTile>()) {
-				yield break;
+				yield return Exit.SwitchTo(fsm, State.UseBombs, false);
 			}
 
 			var targetCells = new List<PointI>();
