@@ -175,6 +175,7 @@ namespace MT
             isTutorialDelay = false;
             isWaitForStable = false;
             isBoosterDeployed = false;
+            isStageFinished = false;
 
             if (IsTutorialExist())
             {
@@ -1109,8 +1110,9 @@ namespace MT
         private void AddTutorialCleared()
         {
             Tutorial.AddTutorialCleared(stageData.PlayInfo.StageId);
-            var gimmick = GameDB.StageTable.Find(stageData.PlayInfo.StageId).TutorialGimmick;
-            Tutorial.AddTutorialGimmickCleared(gimmick);
+            var stageRow = GameDB.StageTable.Find(stageData.PlayInfo.StageId);
+            if (stageRow != null)
+                Tutorial.AddTutorialGimmickCleared(stageRow.TutorialGimmick);
         }
 
         private float CalculateFontSizeRate()
