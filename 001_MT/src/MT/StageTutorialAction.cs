@@ -97,6 +97,7 @@ public class StageTutorialAction
 		a.Condition = Condition;
 		a.WaitingTime = WaitingTime;
 		a.WaitForScene = WaitForScene;
+		a.TemplateStages.AddRange(TemplateStages);
 		a.DelayBefore = DelayBefore;
 		a.DelayAfter = DelayAfter;
 
