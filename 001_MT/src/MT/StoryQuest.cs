@@ -44,6 +44,11 @@ namespace MT
             if (!ValidateStoryQuestDataInStorage())
             {
                 Debug.LogWarning("올바르지 않은 Story관련 데이터가 존재합니다. 초기화가 필요합니다.");
+                StoryStorage.CurrentAreaNumber = 1;
+                StoryStorage.CurrentDayNumber = 1;
+                StoryStorage.CompletedDayQuests.Clear();
+                StoryStorage.CurrentQuests.Clear();
+                storyStorageModule.SaveNow();
             }
             
             LoadFromStorage();
