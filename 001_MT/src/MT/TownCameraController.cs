@@ -440,7 +440,17 @@ namespace MT
 
 			foreach(var character in characterNames)
 			{
-				characters.Add(characterViewModule.FindCharacter(character).GetGameObject());
+				var found = characterViewModule.FindCharacter(character);
+				if(found == null)
+				{
+					continue;
+				}
+				characters.Add(found.GetGameObject());
+			}
+
+			if(characters.Count == 0)
+			{
+				return;
 			}
 
 			var cameraController = GameSystem.FindModule<TownCameraController>();
