@@ -78,8 +78,10 @@ namespace MT
             {
                 // 보상 정보에서 CostumeItem 데이터들을 읽어옴
                 List<CostumeItem> rewardItems = new List<CostumeItem>();
-                rewardItems.AddRange(((MT.Model.ClothRewardInfo) ClothRewardInfo).GetRewardItems());
-                rewardItems.AddRange(((MT.Model.CosmeticRewardInfo) CosmeticRewardInfo).GetRewardItems());
+                if (ClothRewardInfo != null)
+                    rewardItems.AddRange(((MT.Model.ClothRewardInfo) ClothRewardInfo).GetRewardItems());
+                if (CosmeticRewardInfo != null)
+                    rewardItems.AddRange(((MT.Model.CosmeticRewardInfo) CosmeticRewardInfo).GetRewardItems());
                 if (rewardItems.Count == 0)
                     yield break;
                 
@@ -98,8 +100,8 @@ namespace MT
             clone.CharacterId = CharacterId;
             clone.Restore = Restore;
             clone.AllowNotHave = AllowNotHave;
-            clone.ClothRewardInfo = ClothRewardInfo.Clone();
-            clone.CosmeticRewardInfo = CosmeticRewardInfo.Clone();
+            clone.ClothRewardInfo = ClothRewardInfo?.Clone();
+            clone.CosmeticRewardInfo = CosmeticRewardInfo?.Clone();
             clone.Timing = Timing;
             clone.Delay = Delay;
             return clone;
