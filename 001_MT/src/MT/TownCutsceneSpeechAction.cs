@@ -210,6 +210,7 @@ public class TownCutsceneSpeechAction : TownCutsceneAction
         noticeObj.transform.SetSiblingIndex(noticeObj.transform.parent.childCount - 2);
         noticeObj.SetActive(false);
 
+        index = noticeBoards.Count;
         noticeBoards.Add(noticeObj);
 
         var contentText = noticeObj.FindChild<Text>("Content");
