@@ -56,6 +56,7 @@ namespace MT {
     private const float AUTO_PLAY_PROBABILITY = 0.6f;
     private bool isPlayable;
     private HashSet<AutoPlayLock> autoPlayLocks = new HashSet<AutoPlayLock>();
+    private bool isCharacterSelecting;
 
     public enum AutoPlayLock {
       CharacterSelection,
@@ -114,12 +115,16 @@ namespace MT {
 
     [Melvezo.Handler(Melvezo.ChoreScheme.Single)]
     private IEnumerator Handler(TownCanvasController.CharacterSelectionStarted msg) {
+      this.isCharacterSelecting = true;
       yield return Melvezo.WaitFor.GameSeconds(Model.TransitionOptions.FocusCurtainTime);
-      this.LockAutoPlay(AutoPlayLock.CharacterSelection);
+      if (this.isCharacterSelecting) {
+        this.LockAutoPlay(AutoPlayLock.CharacterSelection);
+      }
     }
 
     [Melvezo.Handler]
     private void Handler(TownCanvasController.CharacterSelectionEnded msg) {
+      this.isCharacterSelecting = false;
       this.UnlockAutoPlay(AutoPlayLock.CharacterSelection);
     }
 
