@@ -230,7 +230,7 @@ namespace MT
             switch (CurrentKind)
             {
                 case Kind.FirstCutscene:                        return Kind.FirstCutsceneEnd;
-                case Kind.SecondCutscene:                       return CurrentKind = (SyncResources.Star > 0) ? Kind.FirstQuestReady : Kind.None;
+                case Kind.SecondCutscene:                       return (SyncResources.Star > 0) ? Kind.FirstQuestReady : Kind.None;
                 case Kind.FirstQuestReady:                      return Kind.FirstQuestStart;
                 case Kind.FirstQuestStart:                      return Kind.FirstQuestSelect;
                 case Kind.FirstQuestSelect:                     return Kind.SelectClothes;
@@ -248,7 +248,10 @@ namespace MT
         private void DispatchTutorial()
         {
             if (TutorialOptions.IsTutorialOn == false)
-				return;
+            {
+                new TownMenu.SetVisibleCall { Tag = ToString(), VisibleStatus = MenuType.All, ChangeEnable = true }.Dispatch();
+                return;
+            }
 
             var msg = new Begin { Kind = CurrentKind };
             msg.Dispatch();
