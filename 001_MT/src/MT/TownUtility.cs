@@ -236,9 +236,9 @@ public class TownUtility {
 
 		copyTr.position = flyData.Tr.position;
 		copyTr.localScale = new Vector3(
-			flyData.Tr.lossyScale.x / copyTr.lossyScale.x,
-			flyData.Tr.lossyScale.y / copyTr.lossyScale.y,
-			flyData.Tr.lossyScale.z / copyTr.lossyScale.z);
+			copyTr.localScale.x * flyData.Tr.lossyScale.x / copyTr.lossyScale.x,
+			copyTr.localScale.y * flyData.Tr.lossyScale.y / copyTr.lossyScale.y,
+			copyTr.localScale.z * flyData.Tr.lossyScale.z / copyTr.lossyScale.z);
 
 		yield return WaitFor.Update();
 
