@@ -312,6 +312,8 @@ namespace MT
 			Smart.Cleanup(ref customizeTabItems);
 			Smart.Cleanup(ref tutorialArrow);
 			tutorialDialog = null;
+			foreach (var thumbnail in CharacterThumbnails.Values)
+				ReleaseThumbnail(thumbnail);
 			CharacterThumbnails.Clear();
 
 			cosmeticScrollRect.onValueChanged.RemoveAllListeners();
@@ -1599,9 +1601,22 @@ namespace MT
 			RenderTexture.ReleaseTemporary(texture);
 
 			//캐릭터 숏컷 이미지 저장
+			Sprite oldSprite;
+			if (CharacterThumbnails.TryGetValue(characterId, out oldSprite) && oldSprite != sprite)
+				ReleaseThumbnail(oldSprite);
 			CharacterThumbnails.AddOrUpdate(characterId, sprite);
 
 			return sprite;
+		}
+
+		void ReleaseThumbnail(Sprite thumbnail)
+		{
+			if (thumbnail == null)
+				return;
+
+			if (thumbnail.texture != null)
+				Object.Destroy(thumbnail.texture);
+			Object.Destroy(thumbnail);
 		}
 
 		void BakeAllCustomizableCharacterShorcutIcon()
