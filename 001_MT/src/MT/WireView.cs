@@ -175,7 +175,7 @@ namespace MT
 			spriteTr = tr.Find("Sprite");
 			spriteTr.localPosition = Vector3.zero;
 			spriteTr.localScale = Vector3.one;
-			spriteTr.Rotate(Vector3.forward, rot);
+			spriteTr.localRotation = Quaternion.AngleAxis(rot, Vector3.forward);
 			onTr = spriteTr.Find("On");
 			offTr = spriteTr.Find("Off");
 			brightTr = spriteTr.Find("Bright");
