@@ -382,7 +382,7 @@ namespace Melvezo {
         }
 
         private void TransitToDelaying() {
-            StopGraph();
+            StartGraph();
             State = PlayState.Delaying;
         }
         #endregion
