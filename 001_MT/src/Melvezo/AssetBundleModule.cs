@@ -190,6 +190,12 @@ namespace Melvezo
             var manifestBundleOp = AssetBundle.LoadFromFileAsync(manifestBundlePath);
             yield return WaitFor.Async(manifestBundleOp);
 
+            if (manifestBundleOp.assetBundle == null)
+            {
+                new Initialized { Success = false }.Dispatch(this);
+                yield break;
+            }
+
             var op = manifestBundleOp.assetBundle.LoadAssetAsync<AssetBundleManifest>("AssetBundleManifest");
             yield return WaitFor.Async(op);
 
@@ -383,15 +389,18 @@ namespace Melvezo
             }
 
             // return result
+            AsyncOperation sceneOp = null;
             if (info.Bundle != null)
             {
-                SceneManager.LoadScene(req.SceneName, req.Additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
+                sceneOp = SceneManager.LoadSceneAsync(req.SceneName, req.Additive ? LoadSceneMode.Additive : LoadSceneMode.Single);
             }
             req.Success = (info.Bundle != null);
             req.Reply();
 
             if (loaded)
             {
+                if (sceneOp != null)
+                    yield return WaitFor.Async(sceneOp);
                 UnsettleBundle(info);
             }
         }
@@ -422,7 +431,8 @@ namespace Melvezo
             if (info.Bundle != null)
             {
                 var prefab = info.Bundle.LoadAsset<GameObject>(req.PrefabName);
-                req.GameObject = UnityEngine.Object.Instantiate(prefab);
+                if (prefab != null)
+                    req.GameObject = UnityEngine.Object.Instantiate(prefab);
             }
             req.Reply();
 
@@ -607,7 +617,7 @@ namespace Melvezo
                 {
                     var name = info.Dependencies[i];
                     var dependentInfo = this.bundleInfos.GetOrDefault(name);
-                    ReleaseBundle(dependentInfo);
+                    UnsettleBundle(dependentInfo);
                 }
                 return true;
             }
