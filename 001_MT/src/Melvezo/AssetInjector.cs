@@ -711,7 +711,8 @@ namespace Melvezo {
 		static void UninjectAsset(object obj, AssetInfo info) {
 			if (info.Attr.Instancing) {
 				object value = GetValue(info, obj);
-				GameObject.Destroy(value as UnityEngine.Object);
+				Component component = value as Component;
+				GameObject.Destroy(component != null ? component.gameObject : value as UnityEngine.Object);
 			}
 
 			SetValue(info, obj, null);
