@@ -11,7 +11,16 @@ namespace Melvezo
 		public static Type ReadType(this BinaryReader reader)
 		{
 			var typeName = reader.ReadString();
-			return Type.GetType(typeName);
+			var type = Type.GetType(typeName);
+			if (type != null)
+				return type;
+			foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				type = asm.GetType(typeName);
+				if (type != null)
+					return type;
+			}
+			return null;
 		}
 
 		[Pure]
