@@ -159,8 +159,12 @@ namespace Melvezo
 
             for (int globalY = y1, localY = globalY - offsetY; globalY < y2; ++globalY, ++localY)
             {
-                uint bits = GetBits(x1, x2, globalY) | rhs.GetBits(localX1, localX2, localY);
-                SetBits(x1, x2, globalY, bits);
+                for (int sx = x1; sx < x2; sx += 32)
+                {
+                    int ex = Math.Min(sx + 32, x2);
+                    uint bits = GetBits(sx, ex, globalY) | rhs.GetBits(localX1 + (sx - x1), localX1 + (ex - x1), localY);
+                    SetBits(sx, ex, globalY, bits);
+                }
             }
         }
 
@@ -183,9 +187,16 @@ namespace Melvezo
 
         public int ScanHorizon2(int startX, int endX, int y)
         {
-            uint bits = GetBits(startX, endX, y);
-            int leadingZeroes = ((int)bits).CountLeadingZeroes();
-            return Math.Min(startX + leadingZeroes, endX);
+            for (int sx = startX; sx < endX; sx += 32)
+            {
+                uint bits = GetBits(sx, Math.Min(sx + 32, endX), y);
+                if (bits != 0)
+                {
+                    int leadingZeroes = ((int)bits).CountLeadingZeroes();
+                    return Math.Min(sx + leadingZeroes, endX);
+                }
+            }
+            return endX;
         }
 
         private uint GetBits(int startX, int endX, int y)
