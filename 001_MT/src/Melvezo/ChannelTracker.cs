@@ -67,6 +67,7 @@ namespace Melvezo
 			}
 
 			outReqToInfo.Clear();
+			ReplyInRequestsByChannelClosed();
 			ReleaseTrackerId(Id);
 			Id = 0;
 			IsInitialized = false;
