@@ -165,7 +165,7 @@ namespace Melvezo
                                     case ChoreInstructionType.WaitForSeconds: { var waitSec = inst as WaitForSecondsInstruction; AwakeTime = TimeEx.Time + waitSec.Time; return FinishStepExecution(YieldType.Time); }
                                     case ChoreInstructionType.Exit: { FinishExecution(StateType.Done); return FinishStepExecution(YieldType.Done); }
                                     case ChoreInstructionType.ExitAndContinue: { RemoveCurrentContext(); var exitAndCont = inst as ExitAndContinueInstrution; AddContext(exitAndCont.Enumerator); continue; }
-                                    case ChoreInstructionType.Exitable: { IsOnStack = false; var exitable = inst as ExitableInstrution; exitable.Execute(); if (IsExecuting) { IsOnStack = true; continue; } FinishExecution(StateType.Canceled); return FinishStepExecution(YieldType.Done); }
+                                    case ChoreInstructionType.Exitable: { IsOnStack = false; var exitable = inst as ExitableInstrution; exitable.Execute(); if (IsExecuting) { IsOnStack = true; continue; } if (!IsCanceled && !IsDone) FinishExecution(StateType.Canceled); return FinishStepExecution(YieldType.Done); }
                                 }
                             }
                             var chore = value as Chore;
