@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -47,7 +48,7 @@ namespace Melvezo {
 
 		public static string ToString( Vector2 value ) {
 			sb.Length = 0;
-			sb.Append( value.x ).Append( ", " ).Append( value.y );
+			sb.Append( value.x.ToString( CultureInfo.InvariantCulture ) ).Append( ", " ).Append( value.y.ToString( CultureInfo.InvariantCulture ) );
 			return sb.ToString();
 		}
 
@@ -59,8 +60,8 @@ namespace Melvezo {
 			}
 
 			Vector2 v;
-			v.x = System.Convert.ToSingle( split[ 0 ] );
-			v.y = System.Convert.ToSingle( split[ 1 ] );
+			v.x = System.Convert.ToSingle( split[ 0 ], CultureInfo.InvariantCulture );
+			v.y = System.Convert.ToSingle( split[ 1 ], CultureInfo.InvariantCulture );
 			return v;
 		}
 
@@ -68,7 +69,7 @@ namespace Melvezo {
 
 		public static string ToString( Vector3 value ) {
 			sb.Length = 0;
-			sb.Append( value.x ).Append( ", " ).Append( value.y ).Append( ", " ).Append( value.z );
+			sb.Append( value.x.ToString( CultureInfo.InvariantCulture ) ).Append( ", " ).Append( value.y.ToString( CultureInfo.InvariantCulture ) ).Append( ", " ).Append( value.z.ToString( CultureInfo.InvariantCulture ) );
 			return sb.ToString();
 		}
 
@@ -80,9 +81,9 @@ namespace Melvezo {
 			}
 
 			Vector3 v;
-			v.x = System.Convert.ToSingle( split[ 0 ] );
-			v.y = System.Convert.ToSingle( split[ 1 ] );
-			v.z = System.Convert.ToSingle( split[ 2 ] );
+			v.x = System.Convert.ToSingle( split[ 0 ], CultureInfo.InvariantCulture );
+			v.y = System.Convert.ToSingle( split[ 1 ], CultureInfo.InvariantCulture );
+			v.z = System.Convert.ToSingle( split[ 2 ], CultureInfo.InvariantCulture );
 			return v;
 		}
 
@@ -90,7 +91,7 @@ namespace Melvezo {
 
 		public static string ToString( Vector4 value ) {
 			sb.Length = 0;
-			sb.Append( value.x ).Append( ", " ).Append( value.y ).Append( ", " ).Append( value.z ).Append( ", " ).Append( value.w );
+			sb.Append( value.x.ToString( CultureInfo.InvariantCulture ) ).Append( ", " ).Append( value.y.ToString( CultureInfo.InvariantCulture ) ).Append( ", " ).Append( value.z.ToString( CultureInfo.InvariantCulture ) ).Append( ", " ).Append( value.w.ToString( CultureInfo.InvariantCulture ) );
 			return sb.ToString();
 		}
 
@@ -102,10 +103,10 @@ namespace Melvezo {
 			}
 
 			Vector4 v;
-			v.x = System.Convert.ToSingle( split[ 0 ] );
-			v.y = System.Convert.ToSingle( split[ 1 ] );
-			v.z = System.Convert.ToSingle( split[ 2 ] );
-			v.w = System.Convert.ToSingle( split[ 3 ] );
+			v.x = System.Convert.ToSingle( split[ 0 ], CultureInfo.InvariantCulture );
+			v.y = System.Convert.ToSingle( split[ 1 ], CultureInfo.InvariantCulture );
+			v.z = System.Convert.ToSingle( split[ 2 ], CultureInfo.InvariantCulture );
+			v.w = System.Convert.ToSingle( split[ 3 ], CultureInfo.InvariantCulture );
 			return v;
 		}
 
@@ -113,7 +114,7 @@ namespace Melvezo {
 
 		public static string ToString( Quaternion value ) {
 			sb.Length = 0;
-			sb.Append( value.x ).Append( ", " ).Append( value.y ).Append( ", " ).Append( value.z ).Append( ", " ).Append( value.w );
+			sb.Append( value.x.ToString( CultureInfo.InvariantCulture ) ).Append( ", " ).Append( value.y.ToString( CultureInfo.InvariantCulture ) ).Append( ", " ).Append( value.z.ToString( CultureInfo.InvariantCulture ) ).Append( ", " ).Append( value.w.ToString( CultureInfo.InvariantCulture ) );
 			return sb.ToString();
 		}
 
@@ -125,10 +126,10 @@ namespace Melvezo {
 			}
 
 			Quaternion v;
-			v.x = System.Convert.ToSingle( split[ 0 ] );
-			v.y = System.Convert.ToSingle( split[ 1 ] );
-			v.z = System.Convert.ToSingle( split[ 2 ] );
-			v.w = System.Convert.ToSingle( split[ 3 ] );
+			v.x = System.Convert.ToSingle( split[ 0 ], CultureInfo.InvariantCulture );
+			v.y = System.Convert.ToSingle( split[ 1 ], CultureInfo.InvariantCulture );
+			v.z = System.Convert.ToSingle( split[ 2 ], CultureInfo.InvariantCulture );
+			v.w = System.Convert.ToSingle( split[ 3 ], CultureInfo.InvariantCulture );
 			return v;
 		}
 	}
