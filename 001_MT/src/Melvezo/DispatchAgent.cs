@@ -228,19 +228,27 @@ public class DispatchAgent : IDispatchAgent
 		if ( group == null )
 			return false;
 
+		var handled = false;
+
 		// 필터된 핸들러 처리.
 		if ( filter != null )
 		{
 			var filteredHandler = group.FilteredHandler.GetOrDefault(filter);
 			if ( filteredHandler != null )
+			{
 				filteredHandler.Invoke(msg);
+				handled = true;
+			}
 		}
 
 		// 일반 핸들러 처리.
 		if ( group.GeneralHandler != null )
+		{
 			group.GeneralHandler.Invoke(msg);
+			handled = true;
+		}
 
-		return true;
+		return handled;
 	}
 
 	public void Dispose()
