@@ -344,7 +344,8 @@ namespace Melvezo
             if (methodNameInfo == null)
                 return null;
 
-            return MatchArgTypes(methodNameInfo, tl);
+            HandlerInfo h = MatchArgTypes(methodNameInfo, tl);
+            return h != null && handlerInfoToDg.ContainsKey(h) ? h : null;
         }
 
         void ErrorDispatchFailed(bool throwOnNotFound, string methodName, Type retType, TypeList tl)
