@@ -12,7 +12,7 @@ namespace Melvezo
 
 		static private EditorControlLock Instance
 		{
-			get { return instance ?? (instance = Resources.FindObjectsOfTypeAll<EditorControlLock>().SingleOrDefault()); }
+			get { return instance != null ? instance : (instance = Resources.FindObjectsOfTypeAll<EditorControlLock>().SingleOrDefault()); }
 		}
 
 		static public void Activate(bool active)
