@@ -8,8 +8,11 @@ namespace Melvezo
 {
 	public class EventOrderTester : MonoBehaviour
 	{
+		string cachedName;
+
 		void Awake()
 		{
+			cachedName = name;
 			Print("Awake()");
 		}
 
@@ -170,7 +173,7 @@ namespace Melvezo
 
 		void OnAudioFilterRead(float[] data, int channels)
 		{
-			Print("OnAudioFilterRead()");
+			Debug.Log(cachedName + ".OnAudioFilterRead()");
 		}
 
 		void OnAnimatorMove()
