@@ -118,7 +118,7 @@ namespace Melvezo
 		}
 
 		private Dictionary<Type, StateHandler> eventToStateHandler = new Dictionary<Type, StateHandler>();
-		private static ClassInfo contextInfo;
+		private ClassInfo contextInfo;
 		private static Dictionary<string, TState> stringToState;
 		private static Dictionary<int, string> stateIntToString;
 		private Dictionary<int, Func<Updating, IEnumerator>> stateIntToFactory = new Dictionary<int, Func<Updating, IEnumerator>>();
@@ -239,6 +239,11 @@ namespace Melvezo
 				return;
 			}
 			context = obj;
+			eventToStateHandler.Clear();
+			stateIntToFactory.Clear();
+			stateIntToHandlers.Clear();
+			concurrentStateInts.Clear();
+			ignoreFinishedStateInts.Clear();
 			ParseStateType();
 			ParseHandlers();
 		}
