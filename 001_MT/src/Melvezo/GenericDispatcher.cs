@@ -327,8 +327,8 @@ namespace Melvezo
                 else if (sig.ArgCount == 2)
                 {
                     dgType = sig.ArgTypes[0].IsByRef ?
-                        sig.ArgTypes[1].IsByRef ? typeof(ActionOut12<,>) : typeof(ActionOut2<,>) :
-                        typeof(ActionOut1<,>);
+                        sig.ArgTypes[1].IsByRef ? typeof(ActionOut12<,>) : typeof(ActionOut1<,>) :
+                        typeof(ActionOut2<,>);
                 }
                 else
                 {
@@ -355,8 +355,8 @@ namespace Melvezo
             else if (sig.ArgCount == 2)
             {
                 dgType = sig.ArgTypes[0].IsByRef ?
-                    sig.ArgTypes[1].IsByRef ? typeof(FuncOut12<,,>) : typeof(FuncOut2<,,>) :
-                    typeof(FuncOut1<,,>);
+                    sig.ArgTypes[1].IsByRef ? typeof(FuncOut12<,,>) : typeof(FuncOut1<,,>) :
+                    typeof(FuncOut2<,,>);
             }
             else
             {
