@@ -279,7 +279,7 @@ namespace Melvezo {
 						msg.FlagHandled = true;
 
 						if (h.Desc.Once) {
-							MarkUnregistered(h, msg.Filter);
+							MarkUnregistered(h, appliedFilter ? msg.Filter : null);
 						}
 
 						bool stopChain = h.Handle(msg);
@@ -300,7 +300,7 @@ namespace Melvezo {
 					msg.FlagHandled = true;
 
 					if (h.Desc.Once) {
-						MarkUnregistered(h, msg.Filter);
+						MarkUnregistered(h, (remainingList == targetList) ? msg.Filter : null);
                     }
 
 					bool stopChain = h.Handle(msg);
