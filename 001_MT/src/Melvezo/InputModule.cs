@@ -104,7 +104,7 @@ namespace Melvezo
 			{
 				KeyInfo key = keys[i];
 			
-				if (Input.GetKeyUp(key.Code))
+				if (Input.GetKeyUp(key.Code) || (key.IsDown && !WindowsInput.WinInput.GetKey(key.Code)))
 				{
 					key.IsDown = false;
 					GameSystem.Dispatch(keyUpMsg, key.Filter);
