@@ -83,7 +83,8 @@ namespace Melvezo
 
                 case JsonToken.StartArray:
                     r.Read();
-                    r.UpToEndArray();
+                    if (!r.TryEndArray())
+                        r.UpToEndArray();
                     return default;
 
                 case JsonToken.EndConstructor:
@@ -170,7 +171,8 @@ namespace Melvezo
 
                 case JsonToken.StartObject:
                     r.Read();
-                    r.UpToEndObject();
+                    if (!r.TryEndObject())
+                        r.UpToEndObject();
                     return default;
 
                 case JsonToken.EndConstructor:
@@ -246,7 +248,7 @@ namespace Melvezo
 
         public static void PropertyName(this JsonReader r, string oldKey, string newKey)
         {
-            if (TryPropertyName(r, oldKey))
+            if (!TryPropertyName(r, oldKey))
                 PropertyName(r, newKey);
         }
 
@@ -334,7 +336,7 @@ namespace Melvezo
 
         private static void SkipToToken(this JsonReader r, JsonToken token)
         {
-            int depth = r.Depth;
+            int depth = r.TokenType == token ? r.Depth : r.Depth - 1;
             var l = GetLineInfo(r);
             while (true)
             {
@@ -353,6 +355,7 @@ namespace Melvezo
         private static bool AdvanceToPropertyName(this JsonReader r, string key)
         {
             int depth = r.Depth;
+            int endDepth = r.TokenType == JsonToken.EndObject ? depth : depth - 1;
             var l = GetLineInfo(r);
             while (true)
             {
@@ -362,7 +365,7 @@ namespace Melvezo
                 if (r.TokenType == JsonToken.None || r.TokenType == JsonToken.Undefined)
                     ThrowScanFailed(l, JsonToken.PropertyName);
 
-                if (r.TokenType == JsonToken.EndObject && r.Depth <= depth)
+                if (r.TokenType == JsonToken.EndObject && r.Depth <= endDepth)
                     return false;
 
                 r.Read();
@@ -703,6 +706,8 @@ namespace Melvezo
                         collection.Add(v);
                     }
                 }
+                else
+                    r.DropValue();
                 r.UpTo(depth);
             }
             return false;
@@ -781,6 +786,8 @@ namespace Melvezo
                         dict.Add(mapKey, mapValue);
                     }
                 }
+                else
+                    r.DropValue();
                 r.UpTo(depth);
             }
             return false;
@@ -812,6 +819,8 @@ namespace Melvezo
                         dict.Add((KeyValuePair<TKey, TValue>)p);
                     }
                 }
+                else
+                    r.DropValue();
                 r.UpTo(depth);
             }
             return false;
