@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using System.Text;
 
@@ -133,7 +134,7 @@ namespace Melvezo
 
         public void SetFloat(string key, float value)
         {
-            KeyValues[key] = value.ToString();
+            KeyValues[key] = value.ToString(CultureInfo.InvariantCulture);
         }
 
         public double GetDouble(string key)
@@ -148,7 +149,7 @@ namespace Melvezo
 
         public void SetDouble(string key, double value)
         {
-            KeyValues[key] = value.ToString();
+            KeyValues[key] = value.ToString(CultureInfo.InvariantCulture);
         }
 
         public string GetString(string key)
@@ -228,7 +229,7 @@ namespace Melvezo
                 }
                 else
                 {
-                    str = value.ToString();
+                    str = Convert.ToString(value, CultureInfo.InvariantCulture);
                 }
 
                 kvLine[fi.Name] = str;
@@ -251,6 +252,7 @@ namespace Melvezo
                 throw new Exception("Unserializable type: " + info.Type);
             }
 
+            object boxed = obj;
             foreach (FieldInfo fi in info.Fields)
             {
                 if (!kvLine.TryGetValue(fi.Name, out var str))
@@ -260,16 +262,16 @@ namespace Melvezo
 
                 if (fi.FieldType == typeof(string))
                 {
-                    fi.SetValue(obj, str);
+                    fi.SetValue(boxed, str);
                 }
                 else
                 {
                     object value = StringConv.To(fi.FieldType, str);
-                    fi.SetValue(obj, value);
+                    fi.SetValue(boxed, value);
                 }
             }
 
-            return obj;
+            return (T)boxed;
         }
 
         bool IsValidFormat(string str)
