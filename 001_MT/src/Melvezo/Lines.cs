@@ -122,7 +122,7 @@ namespace Melvezo
             int newCount = Math.Min(Count, newSize);
             for (int i = 0; i < newCount; ++i)
             {
-                newLines[i] = GetLine(i);
+                newLines[i] = GetLine(Count - newCount + i);
             }
 
             lines = newLines;
