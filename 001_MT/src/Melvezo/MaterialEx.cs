@@ -258,6 +258,8 @@ namespace Melvezo
       if (pool.Instances.Count > 0)
       {
         ret = pool.Instances.RemoveLast();
+        if (pool.Original == null) pool.Original = new Material(pool.Shader);
+        ret.CopyPropertiesFromMaterial(pool.Original);
       }
       else
       {
@@ -289,6 +291,10 @@ namespace Melvezo
       if (DespawnIfSpawnedByShader(mat)) return;
       if (originalToMaterial.GetOrDefault(mat) != null) return;
       if (copyToMaterial.GetOrDefault(mat) != null) return;
+      foreach (var kv in pathToMaterial)
+      {
+        if (kv.Value.StateToMaterials.ContainsValue(mat)) return;
+      }
 
       Object.Destroy(mat, 0); // 直後に破棄
     }
@@ -352,6 +358,10 @@ namespace Melvezo
         Object.Destroy(kv.Value.Original);
       }
       pathToPool.Clear();
+      foreach (var kv in shaderToPool)
+      {
+        if (kv.Value.Original != null) Object.Destroy(kv.Value.Original);
+      }
       shaderToPool.Clear();
     }
 
@@ -379,7 +389,7 @@ namespace Melvezo
       var ret = new Pool(); // new 使用はここだけ
       ret.Path     = null; // 未使用
       ret.Shader   = shader;
-      ret.Original = null; // 未使用
+      ret.Original = null; // 再利用時の初期値として遅延作成
 
       shaderToPool.Add(shader, ret);
 
