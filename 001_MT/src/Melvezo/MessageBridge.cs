@@ -211,7 +211,7 @@ namespace Melvezo
                 return true;
             }
 
-            if (lhs.ProtocolFilter != null && !lhs.ProtocolFilter.Equals(rhs.ProtocolFilter))
+            if (!object.Equals(lhs.ProtocolFilter, rhs.ProtocolFilter))
             {
                 return false;
             }
