@@ -157,9 +157,16 @@ namespace Melvezo
 						continue;
 					}
 
-					BeginProfile(curModule.ModuleName);
-					curModule.Module.Update();
-					EndProfile();
+					try
+					{
+						BeginProfile(curModule.ModuleName);
+						curModule.Module.Update();
+						EndProfile();
+					}
+					catch (Exception e)
+					{
+						HandleExceptionOnUpdate(e);
+					}
 
 					// Does update causes modification of ModuleManager?
 					if (moduleListModified)
@@ -192,9 +199,16 @@ namespace Melvezo
 						continue;
 					}
 
-					BeginProfile(curModule.ModuleName);
-					curModule.Module.FixedUpdate();
-					EndProfile();
+					try
+					{
+						BeginProfile(curModule.ModuleName);
+						curModule.Module.FixedUpdate();
+						EndProfile();
+					}
+					catch (Exception e)
+					{
+						HandleExceptionOnUpdate(e);
+					}
 
 					// Does update causes modification of ModuleManager?
 					if (moduleListModified)
@@ -227,9 +241,16 @@ namespace Melvezo
 						continue;
 					}
 
-					BeginProfile(curModule.ModuleName);
-					curModule.Module.LastUpdate();
-					EndProfile();
+					try
+					{
+						BeginProfile(curModule.ModuleName);
+						curModule.Module.LastUpdate();
+						EndProfile();
+					}
+					catch (Exception e)
+					{
+						HandleExceptionOnUpdate(e);
+					}
 
 					// Does update causes modification of ModuleManager?
 					if (moduleListModified)
@@ -262,9 +283,16 @@ namespace Melvezo
 						continue;
 					}
 
-					BeginProfile(curLateModule.ModuleName);
-					curLateModule.Module.LateUpdate();
-					EndProfile();
+					try
+					{
+						BeginProfile(curLateModule.ModuleName);
+						curLateModule.Module.LateUpdate();
+						EndProfile();
+					}
+					catch (Exception e)
+					{
+						HandleExceptionOnUpdate(e);
+					}
 
 					// Does update causes modification of ModuleManager?
 					if (moduleListModified)
