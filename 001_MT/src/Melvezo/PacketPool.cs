@@ -52,6 +52,9 @@ namespace Melvezo {
 
         public void Despawn(Packet packet) {
             if (packet.Capacity > UNPOOLABLE_SIZE) {
+                lock (lockObj) {
+                    usedPackets.Remove(packet);
+                }
                 packet.Close();
                 return;
             }
@@ -72,6 +75,7 @@ namespace Melvezo {
                 for(int i = 0; i < packets.Count; ++i) {
                     var packet = packets[i];
                     if (packet.Capacity > UNPOOLABLE_SIZE) {
+                        usedPackets.Remove(packet);
                         packet.Close();
                         continue;
                     }
@@ -123,7 +127,7 @@ namespace Melvezo {
             var minimumRemain = long.MaxValue;
             for (int i = 0; i < freePackets.Count; ++i) {
                 var packet = freePackets[i];
-                if (requiredCapacity < packet.Capacity) {
+                if (requiredCapacity <= packet.Capacity) {
                     var remain = packet.Capacity - requiredCapacity;
                     if (remain < minimumRemain) {
                         minimumRemain = remain;
