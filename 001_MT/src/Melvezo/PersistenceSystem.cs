@@ -30,6 +30,7 @@ namespace Melvezo
 				return;
 
 			float beginTime = TimeEx.RealtimeSinceStartup;
+			Cleanup();
 			while(IsInitialized)
 			{
 				System.Threading.Thread.Sleep(0);
