@@ -59,19 +59,20 @@ namespace Melvezo {
 
         IEnumerator ConnectChore() {
             tcpClient = new TcpClient();
+            Channel = null;
             var wait = WaitFor.AsyncCallback();
+            string errorMsg = null;
             try {
                 tcpClient.BeginConnect(ServerName, TargetPort, wait, null);
             }
             catch (Exception e) {
                 Debug.LogException(e);
-                yield break;
+                errorMsg = e.Message;
             }
-            yield return wait;
+            yield return errorMsg == null ? (object)wait : null;
 
-            string errorMsg = null;
             try {
-                tcpClient.EndConnect(wait.Result);
+                if (errorMsg == null) tcpClient.EndConnect(wait.Result);
             }
             catch (Exception e) {
                 errorMsg = e.Message;
