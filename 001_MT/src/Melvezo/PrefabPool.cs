@@ -95,6 +95,8 @@ namespace Melvezo
       // 整理する
       Arrange(obj, parentTr, instanceName, leavePosRotAsIs);
 
+      obj.SetActive(true);
+
       // イベント通知
       obj.SendMessage("OnSpawn", SendMessageOptions.DontRequireReceiver);
 
