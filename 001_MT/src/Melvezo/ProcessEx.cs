@@ -19,11 +19,20 @@ namespace Melvezo
             var 프로세스목록 = Process.GetProcesses();
             foreach (var 프로세스 in 프로세스목록)
             {
-                if (프로세스.MainModule == null)
-                    continue;
-                
-                if (프로세스.MainModule.FileName.IgnoreCaseEqual(exePath))
-                    return 프로세스;
+                try
+                {
+                    if (프로세스.MainModule == null)
+                        continue;
+                    
+                    if (프로세스.MainModule.FileName.IgnoreCaseEqual(exePath))
+                        return 프로세스;
+                }
+                catch (System.ComponentModel.Win32Exception)
+                {
+                }
+                catch (System.InvalidOperationException)
+                {
+                }
             }
             return null;
         }
