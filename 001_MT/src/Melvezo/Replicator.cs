@@ -49,6 +49,8 @@ namespace Melvezo
 			public Dictionary<Type, ClonerBase> TypeToHashSetCloner = new Dictionary<Type, ClonerBase>();
 
 			public Dictionary<Type, Type, ClonerBase> TypeToDictionaryCloner = new Dictionary<Type, Type, ClonerBase>(null, null);
+
+			public int TraverseDepth;
 		}
 
 		private abstract class ClonerBase
@@ -513,12 +515,15 @@ namespace Melvezo
 			}
 			else
 			{
-				var fields = type.GetFields(BIND_FLAGS);
-				foreach(var field in fields)
+				for(var declType = type ; declType != null ; declType = declType.BaseType)
 				{
-					bool isFlattenField = IsFlattenTypeField(cache, field.FieldType);
-					var listForField = isFlattenField ? classInfo.FlattenFields : classInfo.RegularFields;
-					listForField.Add(field);
+					var fields = declType.GetFields(BIND_FLAGS | BindingFlags.DeclaredOnly);
+					foreach(var field in fields)
+					{
+						bool isFlattenField = IsFlattenTypeField(cache, field.FieldType);
+						var listForField = isFlattenField ? classInfo.FlattenFields : classInfo.RegularFields;
+						listForField.Add(field);
+					}
 				}
 			}
 
@@ -610,11 +615,21 @@ namespace Melvezo
 			}
 
 			var toObj = MemberwiseClone(fromObj);
-			foreach(var field in classInfo.RegularFields)
+			if(cache.TraverseDepth >= TRAVERSE_DEPTH_LIMIT)
+				throw new Exception(string.Format("Traverse depth limit exceeded: {0}", type.FullName));
+			++cache.TraverseDepth;
+			try
 			{
-				var fromVal  = field.GetValue(fromObj);
-				var toVal = DoDeepClone(cache, fromVal);
-				field.SetValue(toObj, toVal);
+				foreach(var field in classInfo.RegularFields)
+				{
+					var fromVal  = field.GetValue(fromObj);
+					var toVal = DoDeepClone(cache, fromVal);
+					field.SetValue(toObj, toVal);
+				}
+			}
+			finally
+			{
+				--cache.TraverseDepth;
 			}
 			return toObj;
 		}
