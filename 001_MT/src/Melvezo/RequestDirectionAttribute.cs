@@ -37,7 +37,7 @@ namespace Melvezo
 
 
 	[global::System.AttributeUsage(global::System.AttributeTargets.Field)]
-	public class QueryRequestAttribute : RequestDirectionAttribute { public QueryRequestAttribute() : base(RequestDirection.Reply) { } }
+	public class QueryRequestAttribute : RequestDirectionAttribute { public QueryRequestAttribute() : base(RequestDirection.Request) { } }
 	[global::System.AttributeUsage(global::System.AttributeTargets.Field)]
 	public class QueryReplyAttribute : RequestDirectionAttribute { public QueryReplyAttribute() : base(RequestDirection.Reply) { } }
 	[global::System.AttributeUsage(global::System.AttributeTargets.Field)]
