@@ -151,8 +151,8 @@ namespace Melvezo
             ConnectionArgument arg = new ConnectionArgument();
             arg.GameName = protocol.GameName;
             arg.ServerEndpoint = serverEndpoint;
-            arg.LoginParameters = loginParams ?? new Dictionary<string, string>();
-            arg.LoginParameters.Add(SSEProtocol.CLIENT_PROTOCOL_VERSION_KEY, protocol.Version);
+            arg.LoginParameters = loginParams != null ? new Dictionary<string, string>(loginParams) : new Dictionary<string, string>();
+            arg.LoginParameters[SSEProtocol.CLIENT_PROTOCOL_VERSION_KEY] = protocol.Version;
 
             DisposeConnection();
             connection = new Connection(arg, this);
@@ -165,6 +165,7 @@ namespace Melvezo
             if (IsClosed)
                 return;
 
+            DisposeConnection();
             DoClose(ConnectionState.Closed, CloseReason.ByClient);
         }
 
