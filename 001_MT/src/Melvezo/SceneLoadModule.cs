@@ -76,7 +76,7 @@ namespace Melvezo
 
 		IEnumerator LoadingChore() {
 			while(jobs.Count > 0) {
-				if(Paused) yield return null;
+				while(Paused) yield return null;
 
 				var job = jobs[0];
 				var req = job.Request;
