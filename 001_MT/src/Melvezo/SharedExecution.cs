@@ -20,7 +20,7 @@ namespace Melvezo
 		object newRoutineLock = new object();
 		List<Routine> newRoutines = new List<Routine>();
 
-		bool threadTerminated = false;
+		volatile bool threadTerminated = false;
 		Thread thread = null;
 		AutoResetEvent exitCommandEvent = null;
 		AutoResetEvent newRoutineCommandEvent = null;
@@ -34,7 +34,7 @@ namespace Melvezo
 
 		public bool Initialize()
 		{
-			if (UnityPlatform.IsThreadSupported) return false;
+			if (!UnityPlatform.IsThreadSupported) return false;
 
 			lock (newRoutineLock)
 			{
@@ -54,7 +54,7 @@ namespace Melvezo
 
 		public void Cleanup(float waitTime = DEFAULT_WAIT_TIME)
 		{
-			if (UnityPlatform.IsThreadSupported) return;
+			if (!UnityPlatform.IsThreadSupported) return;
 
 			lock (newRoutineLock)
 			{
@@ -80,14 +80,14 @@ namespace Melvezo
 						break;
 					}
 
-					Thread.Sleep(0);
+					Monitor.Wait(newRoutineLock, 1);
 				}
 			}
 		}
 
 		public void Register(WaitHandle handle, Action action)
 		{
-			if (UnityPlatform.IsThreadSupported)
+			if (!UnityPlatform.IsThreadSupported)
 			{
 				Real.LogError("SharedExecution.Register(): WebGL doesn't support Thread");
 				return;
@@ -118,7 +118,7 @@ namespace Melvezo
 
 		public bool Unregister(WaitHandle handle, Action action)
 		{
-			if (UnityPlatform.IsThreadSupported)
+			if (!UnityPlatform.IsThreadSupported)
 			{
 				Real.LogError("SharedExecution.Unregister(): WebGL doesn't support Thread");
 				return false;
@@ -202,7 +202,8 @@ namespace Melvezo
 				}
 			}
 
-			ThreadCleanup();
+			lock (newRoutineLock)
+				ThreadCleanup();
 
 		}
 
