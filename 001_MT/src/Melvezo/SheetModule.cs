@@ -47,7 +47,7 @@ namespace Melvezo
 			var webReq = MakeWebRequest(req.Url);
 			yield return WaitFor.Http(webReq);
 
-			req.Success = webReq.Response.IsSuccess;
+			req.Success = webReq.Response != null && webReq.Response.IsSuccess;
 			if (req.Success)
 			{
 				Debug.Log(webReq.Response.DataAsText);
