@@ -260,7 +260,7 @@ namespace Melvezo
 				return string.Empty;
 			
 			var p2 = str.LastIndexOf(c);
-			if (p2 == -1)
+			if (p2 == p1)
 				return string.Empty;
 
 			return str.Mid(p1+1, p2);
