@@ -40,7 +40,8 @@ namespace Melvezo {
 			TargetId = id;
 			UseHeartBeat = useHeartBeat;
 
-			connectChore = Chore.Execute(ConnectChore);
+			connectChore = Chore.Create(ConnectChore);
+			connectChore.Execute();
 			return true;
 		}
 
@@ -65,12 +66,23 @@ namespace Melvezo {
 
 		IEnumerator ConnectChore() {
 			tcpClient = new TcpClient();
+			Channel = null;
 
 			var waitAsync = WaitFor.AsyncCallback();
 			try {
 				tcpClient.BeginConnect(TargetHost, TargetPort, waitAsync, null);
 			} catch (System.Exception e) {
 				Debug.LogException(e);
+				tcpClient.Close();
+				tcpClient = null;
+
+				Cord.Dispatch(new Connected() {
+					Success = false,
+					ErrorMessage = e.Message,
+					Channel = null
+				}, TargetId);
+
+				connectChore = null;
 				yield break;
 			}
 
