@@ -183,6 +183,7 @@ namespace Melvezo {
 					TcpClient tcpClient = tcpListener.EndAcceptTcpClient(ar);
 					if (tcpClient == null || !tcpClient.Connected) {
 						Debug.LogError("TcpChannelListener.Handler_Accepted(): FAIL: ");
+						tcpListener.BeginAcceptTcpClient(Handler_Accepted, null);
 						return;
 					}
 
@@ -192,6 +193,13 @@ namespace Melvezo {
 					tcpListener.BeginAcceptTcpClient(Handler_Accepted, null);
 				} catch (System.Exception e) {
 					Debug.LogException(e);
+					if (tcpListener != null) {
+						try {
+							tcpListener.BeginAcceptTcpClient(Handler_Accepted, null);
+						} catch (System.Exception e2) {
+							Debug.LogException(e2);
+						}
+					}
 				}
 			}
 		}
