@@ -35,7 +35,7 @@ namespace Melvezo
             foreach (var texture in textures)
             {
                 var item = new Item();
-                item.Id = texture.GetNativeTexturePtr().ToInt32();
+                item.Id = unchecked((int)texture.GetNativeTexturePtr().ToInt64());
                 item.Name = texture.name;
                 item.Width = texture.width;
                 item.Height = texture.height;
