@@ -432,6 +432,9 @@ namespace Melvezo
 
 		public void GetSnsUserInfo(NPSnsType snsType)
 		{
+			if (snsType != NPSnsType.NPSnsFacebook)
+				return;
+
 			toy.GetSnsUserInfo(snsType, r => OnGetSnsUserInfoFaceBook(r));
 		}
 
@@ -678,6 +681,7 @@ namespace Melvezo
 			if (res.errorCode == MAINTENANCE_ERROR_CODE)
 			{
 				ShowBanner(7);
+				LoginFailed(res.errorCode);
 			}
 			else if (res.errorCode == 0)
 			{
@@ -761,7 +765,7 @@ namespace Melvezo
 				{
 					if (UnityPlatform.IsAndroid)
 					{
-						ToyLogin(ForceLoginType);
+						ToyLogin();
 						authStep = AuthStep.Login;
 					}
 					else if (UnityPlatform.IsIOS)
