@@ -102,7 +102,14 @@ namespace Melvezo
 
 			if (type.IsNested && !type.IsGenericParameter)
 			{
-				AppendCodableName(sb, type.DeclaringType, namespaceToOmit);
+				var declaring = type.DeclaringType;
+				if (declaring.IsGenericTypeDefinition && !type.IsGenericTypeDefinition)
+				{
+					var outerArgs = new Type[declaring.GetGenericArguments().Length];
+					Array.Copy(type.GetGenericArguments(), outerArgs, outerArgs.Length);
+					declaring = declaring.MakeGenericType(outerArgs);
+				}
+				AppendCodableName(sb, declaring, namespaceToOmit);
 				sb.Append('.');
 			}
 			else if (namespaceToOmit != null && !type.Namespace.IsNullOrEmpty() && type.Namespace != namespaceToOmit)
