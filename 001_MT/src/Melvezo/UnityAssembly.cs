@@ -31,7 +31,7 @@ namespace Melvezo
             {
                 if (editorFrameworkAssembly == null)
                 {
-                    editorFrameworkAssembly = IsFrameworkInPlugin ? AssemblyEx.FindAssembly("Assembly-CSharp-firstpass") : EditorScript;
+                    editorFrameworkAssembly = IsFrameworkInPlugin ? AssemblyEx.FindAssembly("Assembly-CSharp-Editor-firstpass") : EditorScript;
                 }
 
                 return editorFrameworkAssembly;
@@ -40,7 +40,7 @@ namespace Melvezo
 
         public static bool IsFrameworkInPlugin
         {
-            get { return Framework != EditorScript; }
+            get { return Framework != Script; }
         }
     }
 }
