@@ -84,7 +84,7 @@ namespace Melvezo
         public T GetValue<T>() where T : struct
         {
             var that = typeToBoxing.GetOrDefault(typeof(T));
-            if (null == that) throw new Exception("Type mismatch. Expected " + typeof(T).FullName + " but " + this.type.FullName);
+            if (null == that || this.type != typeof(T)) throw new Exception("Type mismatch. Expected " + typeof(T).FullName + " but " + this.type.FullName);
 
             var typedBoxing = that as Boxing<T>;
             return typedBoxing.Value; 
