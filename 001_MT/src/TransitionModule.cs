@@ -231,7 +231,13 @@ public class TransitionModule : Module
                 break;
         }
 
+        var chore = transitChore;
         Notify(endedMsg);
+        if (transitChore == chore)
+        {
+            transitChore = null;
+            Type = TransitionType.None;
+        }
     }
 
     private IEnumerator FocusChore(float duration, bool oneToZero = false)
