@@ -268,7 +268,7 @@ namespace MT.Protocol
 		public static System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>> Deserialize(BinaryReader reader, System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<string>> target)
 		{
 			int count_ = reader.Read7BitEncodedInt();
-			if (reader.GetLengthLeft() < count_ * 2)
+			if (reader.GetLengthLeft() < count_ * 2L)
 			{
 				reader.ThrowEndOfStream();
 			}
@@ -437,7 +437,7 @@ namespace MT.Protocol
 		public static System.Collections.Generic.List<MT.Common.PropChangeData> Deserialize(BinaryReader reader, System.Collections.Generic.List<MT.Common.PropChangeData> target)
 		{
 			int count_ = reader.Read7BitEncodedInt();
-			if (reader.GetLengthLeft() < count_ * 10)
+			if (reader.GetLengthLeft() < count_ * 10L)
 			{
 				reader.ThrowEndOfStream();
 			}
@@ -474,7 +474,7 @@ namespace MT.Protocol
 		public static System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<MT.Common.PropChangeData>> Deserialize(BinaryReader reader, System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<MT.Common.PropChangeData>> target)
 		{
 			int count_ = reader.Read7BitEncodedInt();
-			if (reader.GetLengthLeft() < count_ * 2)
+			if (reader.GetLengthLeft() < count_ * 2L)
 			{
 				reader.ThrowEndOfStream();
 			}
@@ -638,7 +638,7 @@ namespace MT.Protocol
 		public static System.Collections.Generic.Dictionary<MT.Common.CostumeItemType, MT.Common.CostumeItem> Deserialize(BinaryReader reader, System.Collections.Generic.Dictionary<MT.Common.CostumeItemType, MT.Common.CostumeItem> target)
 		{
 			int count_ = reader.Read7BitEncodedInt();
-			if (reader.GetLengthLeft() < count_ * 10)
+			if (reader.GetLengthLeft() < count_ * 10L)
 			{
 				reader.ThrowEndOfStream();
 			}
@@ -673,7 +673,7 @@ namespace MT.Protocol
 		public static System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<MT.Common.CostumeItemType, MT.Common.CostumeItem>> Deserialize(BinaryReader reader, System.Collections.Generic.Dictionary<string, System.Collections.Generic.Dictionary<MT.Common.CostumeItemType, MT.Common.CostumeItem>> target)
 		{
 			int count_ = reader.Read7BitEncodedInt();
-			if (reader.GetLengthLeft() < count_ * 2)
+			if (reader.GetLengthLeft() < count_ * 2L)
 			{
 				reader.ThrowEndOfStream();
 			}
@@ -704,7 +704,7 @@ namespace MT.Protocol
 		public static System.Collections.Generic.HashSet<MT.Common.CostumeItem> Deserialize(BinaryReader reader, System.Collections.Generic.HashSet<MT.Common.CostumeItem> target)
 		{
 			int count_ = reader.Read7BitEncodedInt();
-			if (reader.GetLengthLeft() < count_ * 6)
+			if (reader.GetLengthLeft() < count_ * 6L)
 			{
 				reader.ThrowEndOfStream();
 			}
@@ -737,7 +737,7 @@ namespace MT.Protocol
 		public static System.Collections.Generic.Dictionary<string, System.Collections.Generic.HashSet<MT.Common.CostumeItem>> Deserialize(BinaryReader reader, System.Collections.Generic.Dictionary<string, System.Collections.Generic.HashSet<MT.Common.CostumeItem>> target)
 		{
 			int count_ = reader.Read7BitEncodedInt();
-			if (reader.GetLengthLeft() < count_ * 2)
+			if (reader.GetLengthLeft() < count_ * 2L)
 			{
 				reader.ThrowEndOfStream();
 			}

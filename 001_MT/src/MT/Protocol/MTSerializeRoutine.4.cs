@@ -56,7 +56,7 @@ namespace MT.Protocol
 		public static Dictionary<System.String, System.Int32> Deserialize(BinaryReader reader, Dictionary<System.String, System.Int32> target)
 		{
 			var count = reader.Read7BitEncodedInt();
-			if(reader.GetLengthLeft() < count * 5)
+			if(reader.GetLengthLeft() < count * 5L)
 				reader.ThrowEndOfStream();
 			target = new Dictionary<System.String, System.Int32>(count);
 			for (int i=0; i<count; i++)
@@ -86,7 +86,7 @@ namespace MT.Protocol
 		public static Dictionary<System.String, System.Int64> Deserialize(BinaryReader reader, Dictionary<System.String, System.Int64> target)
 		{
 			var count = reader.Read7BitEncodedInt();
-			if(reader.GetLengthLeft() < count * 9)
+			if(reader.GetLengthLeft() < count * 9L)
 				reader.ThrowEndOfStream();
 			target = new Dictionary<System.String, System.Int64>(count);
 			for (int i=0; i<count; i++)
@@ -116,7 +116,7 @@ namespace MT.Protocol
 		public static Dictionary<System.String, System.String> Deserialize(BinaryReader reader, Dictionary<System.String, System.String> target)
 		{
 			var count = reader.Read7BitEncodedInt();
-			if(reader.GetLengthLeft() < count * 2)
+			if(reader.GetLengthLeft() < count * 2L)
 				reader.ThrowEndOfStream();
 			target = new Dictionary<System.String, System.String>(count);
 			for (int i=0; i<count; i++)

@@ -315,7 +315,7 @@ public partial class MTSerializeRoutine : ITagSerializeRoutine
     {
         int count = reader.Read7BitEncodedInt();
 
-        if (reader.GetLengthLeft() < count * 53)
+        if (reader.GetLengthLeft() < count * 53L)
             reader.ThrowEndOfStream();
 
         target = new List<MT.Common.PayItemRow>(count);
@@ -382,7 +382,7 @@ public partial class MTSerializeRoutine : ITagSerializeRoutine
     {
         int count = reader.Read7BitEncodedInt();
 
-        if (reader.GetLengthLeft() < count * 22)
+        if (reader.GetLengthLeft() < count * 22L)
             reader.ThrowEndOfStream();
 
         target = new List<MT.Common.StageAdjustRow>(count);
@@ -447,7 +447,7 @@ public partial class MTSerializeRoutine : ITagSerializeRoutine
     {
         int count = reader.Read7BitEncodedInt();
 
-        if (reader.GetLengthLeft() < count * 12)
+        if (reader.GetLengthLeft() < count * 12L)
             reader.ThrowEndOfStream();
 
         target = new List<MT.Common.EventInfoRow>(count);
@@ -516,7 +516,7 @@ public partial class MTSerializeRoutine : ITagSerializeRoutine
     {
         int count = reader.Read7BitEncodedInt();
 
-        if (reader.GetLengthLeft() < count * 14)
+        if (reader.GetLengthLeft() < count * 14L)
             reader.ThrowEndOfStream();
 
         target = new List<MT.Common.SpecialOfferRow>(count);
@@ -575,7 +575,7 @@ public partial class MTSerializeRoutine : ITagSerializeRoutine
     {
         int count = reader.Read7BitEncodedInt();
 
-        if (reader.GetLengthLeft() < count * 9)
+        if (reader.GetLengthLeft() < count * 9L)
             reader.ThrowEndOfStream();
 
         target = new List<MT.Common.ServerItem>(count);
@@ -642,7 +642,7 @@ public partial class MTSerializeRoutine : ITagSerializeRoutine
     {
         int count = reader.Read7BitEncodedInt();
 
-        if (reader.GetLengthLeft() < count * 26)
+        if (reader.GetLengthLeft() < count * 26L)
             reader.ThrowEndOfStream();
 
         target = new List<MT.Common.Friend>(count);
