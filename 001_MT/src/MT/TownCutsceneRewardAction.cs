@@ -84,7 +84,7 @@ namespace MT
         {
             var clone = new TownCutsceneRewardAction();
             clone.Type = Type;
-            clone.RewardInfo = RewardInfo.Clone();
+            clone.RewardInfo = RewardInfo?.Clone();
             clone.Timing = Timing;
             clone.Delay = Delay;
             return clone;
