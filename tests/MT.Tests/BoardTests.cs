@@ -189,5 +189,26 @@ namespace MT.Tests
                 }
             }
         }
+
+        // A stage whose file cannot be loaded falls back to the 11x9 all-filled default board.
+        [Fact]
+        public void MissingStageFileGivesTheDefaultBoard()
+        {
+            stageData.Setup(new StagePlayInfo { StageFileName = "NoSuchStage" });
+
+            Assert.Equal(new PointI(11, 9), stageData.Size);
+            Assert.False(stageData.IsBlocked(new PointI(10, 8)));
+        }
+
+        // The stronger bomb wins whichever side it is compared from.
+        [Fact]
+        public void StrongerBombMatchComparesBetterFromEitherSide()
+        {
+            var cube = new MatchTestResult { Success = true, BombType = BombType.Cube, MatchHorizontal = true, MatchLeft = 2, MatchRight = 2 };
+            var round = new MatchTestResult { Success = true, BombType = BombType.Round, MatchHorizontal = true, MatchVertical = true, MatchRight = 2, MatchBottom = 2 };
+
+            Assert.True(MatchTestResult.Compare(cube, round) < 0);
+            Assert.True(MatchTestResult.Compare(round, cube) > 0);
+        }
     }
 }

@@ -1,5 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using Melvezo;
 using Xunit;
 
@@ -295,6 +298,82 @@ namespace MT.Tests
             Assert.Equal(2, lamp.OffCalls);
 
             lamp.Fsm.Cleanup();
+        }
+
+        public class ThrowingModule : Module
+        {
+            public override void Update() { throw new System.InvalidOperationException("broken module"); }
+        }
+
+        public class CountingModule : Module
+        {
+            public int Updates;
+            public override void Update() { Updates++; }
+        }
+
+        [Fact]
+        public void AModuleWhoseUpdateThrowsLeavesTheLaterModulesUpdating()
+        {
+            var broken = new ThrowingModule();
+            var counter = new CountingModule();
+            GameSystem.RegisterModule(broken, ModulePriority.Early);
+            GameSystem.RegisterModule(counter, ModulePriority.Default);
+            try
+            {
+                RunFrames(3);
+                Assert.Equal(3, counter.Updates);
+            }
+            finally
+            {
+                GameSystem.UnregisterModule(counter);
+                GameSystem.UnregisterModule(broken);
+            }
+        }
+
+        public class ConnectorWatch : Module
+        {
+            public List<TcpChannelConnector.Connected> Results = new List<TcpChannelConnector.Connected>();
+
+            [Handler("ConnectorTest")]
+            void Handler(TcpChannelConnector.Connected msg) { Results.Add(msg); }
+        }
+
+        // TcpChannelConnector (as EditorCommandClient uses it): after a good connect, a second connect to a port nobody
+        // listens on any more must be reported as failed, not as success with the old channel.
+        [Fact]
+        public void ConnectorReportsAFailedReconnectAsFailed()
+        {
+            var watch = new ConnectorWatch();
+            GameSystem.RegisterModule(watch, ModulePriority.Default);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var connector = new TcpChannelConnector();
+            TcpClient accepted = null;
+            try
+            {
+                Assert.True(connector.InitiateConnect("127.0.0.1", port, "ConnectorTest", false));
+                for (var i = 0; i < 500 && watch.Results.Count < 1; i++) { RunFrames(1); Thread.Sleep(2); }
+                Assert.Single(watch.Results);
+                Assert.True(watch.Results[0].Success);
+                accepted = listener.AcceptTcpClient();
+                watch.Results[0].Channel.Close(false);
+                listener.Stop();
+
+                Assert.True(connector.InitiateConnect("127.0.0.1", port, "ConnectorTest", false));
+                for (var i = 0; i < 500 && watch.Results.Count < 2; i++) { RunFrames(1); Thread.Sleep(2); }
+                Assert.Equal(2, watch.Results.Count);
+                Assert.False(watch.Results[1].Success);
+                Assert.Null(watch.Results[1].Channel);
+                Assert.False(connector.IsConnecting);
+            }
+            finally
+            {
+                connector.Cleanup();
+                accepted?.Close();
+                listener.Stop();
+                GameSystem.UnregisterModule(watch);
+            }
         }
     }
 }

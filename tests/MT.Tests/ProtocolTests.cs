@@ -4,6 +4,7 @@ using System.IO;
 using Melvezo;
 using MT.Common;
 using MT.Protocol;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace MT.Tests
@@ -164,6 +165,25 @@ namespace MT.Tests
             Assert.Equal((type, characterId, costumeId), (item.ItemType, item.CharacterId, item.CostumeId));
             if (type != CostumeItemType.Unknown)
                 Assert.Equal(key, item.GetUniqueKey());
+        }
+
+        // Save data (BasicStorage reads "ShownMailIds" this way) whose list property holds null:
+        // the properties after it must still be read.
+        [Fact]
+        public void NullListPropertyDoesNotHideTheNextProperty()
+        {
+            var json = "{\"ShownMailIds\":null,\"IsLocalPushEnabled\":false}";
+            using (var r = new JsonTextReader(new StringReader(json)))
+            {
+                r.Read();
+                r.StartObject();
+                var ids = new HashSet<long> { 1 };
+                Assert.False(r.TryProperty("ShownMailIds", ids));
+                Assert.Empty(ids);
+                Assert.True(r.TryProperty("IsLocalPushEnabled", out bool enabled, true));
+                Assert.False(enabled);
+                r.EndObject();
+            }
         }
     }
 }

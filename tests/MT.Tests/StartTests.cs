@@ -84,5 +84,21 @@ namespace MT.Tests
                 File.WriteAllText(path, shipped);
             }
         }
+
+        [Fact]
+        public void PrefabPoolSpawnsAPooledObjectShown()
+        {
+            const string name = "DLC/CommonSoundGroups"; // a shipped prefab under Assets/MT/Resources
+            PrefabPool.Unload(name);
+            var first = PrefabPool.Spawn(name);
+            Assert.True(first.activeSelf);
+            PrefabPool.Despawn(first);
+            Assert.False(first.activeSelf);
+
+            var again = PrefabPool.Spawn(name);
+            Assert.Same(first, again);
+            Assert.True(again.activeSelf);
+            PrefabPool.Unload(name);
+        }
     }
 }

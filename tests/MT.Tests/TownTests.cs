@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Melvezo;
@@ -135,6 +136,66 @@ namespace MT.Tests
                 GameSystem.LastUpdate();
                 GameSystem.LateUpdate();
                 GameSystem.EndFrame();
+            }
+        }
+
+        // A player whose saved story progress names a day the quest database no longer has (a data update dropped it):
+        // the town's StoryQuest registers and starts the story over instead of throwing on the missing day.
+        [Fact]
+        public void StoryQuestRegistersOverStoryProgressTheQuestDataNoLongerHas()
+        {
+            StartTests.BootWithoutCanvasModules();
+            StorageModule.MakeDefault<Model.StoryStorage>();
+            Model.StoryStorage.CurrentAreaNumber = 1;
+            Model.StoryStorage.CurrentDayNumber = Model.StoryQuestDB.Data[0].Count + 1;
+            var story = new StoryQuest();
+            try
+            {
+                GameSystem.RegisterModule(story, ModulePriority.Default);
+                Assert.Equal(1, story.CurrentChapterNumber);
+                Assert.Equal(1, story.CurrentEpisodeNumber);
+                Assert.Empty(story.CurrentQuests);
+            }
+            finally
+            {
+                GameSystem.UnregisterModule(story);
+                StorageModule.MakeDefault<Model.StoryStorage>();
+            }
+        }
+
+        // The photo studio (nonstop) event, opened as its dev command does: the phase reward is refused before the
+        // phase's last level is cleared, given once when it is, and refused after (BasicStorage keeps the id).
+        [Fact]
+        public void NonstopEventPhaseRewardIsGivenOnceAfterThePhasesLastLevel()
+        {
+            StartTests.BootWithoutCanvasModules();
+            var manager = GameSystem.FindModule<NonstopEventDataManager>();
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(NonstopEventDataManager).GetMethod("Dev_StartNonstopEvent", flags).Invoke(manager, null);
+            // the shipped game has no EventReward table; a blank reward for phase 1 of the event type
+            Model.EventRewardDB.Items[NonstopEventDataManager.EVENT_TYPE] = new Dictionary<int, Model.EventRewardDB.Item>
+            {
+                [1] = new Model.EventRewardDB.Item { Id = "test", ServerItems = new List<Common.ServerItem>(), CostumeItems = new List<Common.CostumeItem>() }
+            };
+            try
+            {
+                Assert.True(manager.EventStatus);
+                var progress = manager.CurrentProgress;
+                progress.InitializePhase(0);
+                progress.Level = 0;
+                progress.IsStageCleared = true;
+                Assert.False(manager.GainEventReward(0));
+
+                progress.Level = NonstopEventDataManager.EVENT_PHASE_LEVEL_COUNT[0] - 1;
+                Assert.True(manager.GainEventReward(0));
+                Assert.False(manager.GainEventReward(0));
+            }
+            finally
+            {
+                Model.BasicStorage.NonstopEventProgress.Remove(manager.CurrentSeason);
+                Model.BasicStorage.ReceivedNonstopEventRewards.Clear();
+                typeof(NonstopEventDataManager).GetMethod("Dev_EndNonstopEvent", flags).Invoke(manager, null);
+                Model.EventRewardDB.Items.Remove(NonstopEventDataManager.EVENT_TYPE);
             }
         }
     }
