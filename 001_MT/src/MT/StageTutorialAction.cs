@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Melvezo;
 using UnityEngine;
-using Eext = System.Runtime.CompilerServices.ExtensionAttribute;
 
 namespace MT
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Melvezo;
 using UnityEngine;
-using Eext = System.Runtime.CompilerServices.ExtensionAttribute;
 
 namespace MT
 {

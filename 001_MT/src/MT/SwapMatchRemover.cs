@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Dest.Math;
 using Melvezo;
-using Eext = System.Runtime.CompilerServices.ExtensionAttribute;
 
 namespace MT
 {

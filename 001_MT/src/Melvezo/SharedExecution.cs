@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Real = UnityEngine.Debug;
+using Debug = UnityEngine.Debug;
 
 namespace Melvezo
 {
@@ -63,7 +63,7 @@ namespace Melvezo
 
 				if (0 < newRoutines.Count)
 				{
-					Real.LogWarning("SharedExecution.ThreadCleanup(): Remained newRoutines.Count: " + newRoutines.Count);
+					Debug.LogWarning("SharedExecution.ThreadCleanup(): Remained newRoutines.Count: " + newRoutines.Count);
 					newRoutines.Clear();
 				}
 
@@ -74,7 +74,7 @@ namespace Melvezo
 				{
 					if (cancelTracker.IsIntervalOver)
 					{
-						Real.LogError("SharedExecution.Cleanup(): Thread not exited. Abort.");
+						Debug.LogError("SharedExecution.Cleanup(): Thread not exited. Abort.");
 						thread.Abort();
 						ThreadCleanup();
 						break;
@@ -89,13 +89,13 @@ namespace Melvezo
 		{
 			if (!UnityPlatform.IsThreadSupported)
 			{
-				Real.LogError("SharedExecution.Register(): WebGL doesn't support Thread");
+				Debug.LogError("SharedExecution.Register(): WebGL doesn't support Thread");
 				return;
 			}
 
 			if (handle == null || action == null)
 			{
-				Real.LogError("SharedExecution.Register(): Invalid Parameters");
+				Debug.LogError("SharedExecution.Register(): Invalid Parameters");
 				return;
 			}
 
@@ -107,7 +107,7 @@ namespace Melvezo
 			{
 				if (!IsInitialized)
 				{
-					Real.LogError("SharedExecution.Register(): Accessing after cleaning up.");
+					Debug.LogError("SharedExecution.Register(): Accessing after cleaning up.");
 					return;
 				}
 
@@ -120,13 +120,13 @@ namespace Melvezo
 		{
 			if (!UnityPlatform.IsThreadSupported)
 			{
-				Real.LogError("SharedExecution.Unregister(): WebGL doesn't support Thread");
+				Debug.LogError("SharedExecution.Unregister(): WebGL doesn't support Thread");
 				return false;
 			}
 
 			if (handle == null || action == null)
 			{
-				Real.LogError("SharedExecution.Register(): Invalid Parameters");
+				Debug.LogError("SharedExecution.Register(): Invalid Parameters");
 				return false;
 			}
 
@@ -139,7 +139,7 @@ namespace Melvezo
 			{
 				if (!IsInitialized)
 				{
-					Real.LogError("SharedExecution.Register(): Accessing after cleaning up.");
+					Debug.LogError("SharedExecution.Register(): Accessing after cleaning up.");
 					return false;
 				}
 
@@ -168,7 +168,7 @@ namespace Melvezo
 			}
 			catch (System.Exception e)
 			{
-				Real.LogException(e);
+				Debug.LogException(e);
 			}
 		}
 
@@ -195,7 +195,7 @@ namespace Melvezo
 					}
 					catch (System.Exception e)
 					{
-						Real.LogException(e);
+						Debug.LogException(e);
 						routines.RemoveAt(serviceIndex);
 						PrepareHandles();
 					}
@@ -237,7 +237,7 @@ namespace Melvezo
 							}
 						}
 						if (!found)
-							Real.LogError("SharedExecution.MergeServiceCalls(): Failed to unregister");
+							Debug.LogError("SharedExecution.MergeServiceCalls(): Failed to unregister");
 					}
 					else
 					{
@@ -265,7 +265,7 @@ namespace Melvezo
 
 			if (0 < routines.Count)
 			{
-				Real.LogWarning("SharedExecution.ThreadCleanup(): Remained routines.Count: " + routines.Count);
+				Debug.LogWarning("SharedExecution.ThreadCleanup(): Remained routines.Count: " + routines.Count);
 				routines.Clear();
 			}
 

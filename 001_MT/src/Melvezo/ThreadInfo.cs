@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-using Real = UnityEngine.Debug;
+using Debug = UnityEngine.Debug;
 
 namespace Melvezo
 {
@@ -23,7 +23,7 @@ namespace Melvezo
 			if (info != null)
 			{
 				if (info.ThreadType != type || info.Name != name)
-					Real.LogError("ThreadInfo.Initialize(): Can't change thread type.");
+					Debug.LogError("ThreadInfo.Initialize(): Can't change thread type.");
 				return false;
 			}
 			else
