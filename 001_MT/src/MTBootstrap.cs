@@ -218,7 +218,7 @@ public class MTBootstrap : Bootstrap
         MessageLogOutput.Register();
         EditorCommandClient ecc = new EditorCommandClient();
         GameSystem.RegisterModule(ecc, ModulePriority.Default);
-        ecc.Open(host, 54321);
+        ecc.Open(host, EditorCommandProtocol.DEFAULT_PORT);
       }
     }    
   }

@@ -191,7 +191,7 @@ namespace MT
 				float time = Easing.QuadOut(tracker.IntervalRate01);
 				progress = ((float)level + time) / 12f;
 				Fill.fillAmount = progress;
-				Marker.anchoredPosition = new Vector2(0f, Mathf.Lerp(-146f, 166f, progress));
+				Marker.anchoredPosition = new Vector2(0f, Mathf.Lerp(MARKER_BOTTOM, MARKER_TOP, progress));
 				yield return WaitFor.Update();
 			}
 			SoundModule.PlaySound("QuestProgressEnd");
@@ -371,7 +371,7 @@ namespace MT
 		{
 			progress = (float)level / 12f;
 			Fill.fillAmount = progress;
-			Marker.anchoredPosition = new Vector2(0f, Mathf.Lerp(-146f, 166f, progress));
+			Marker.anchoredPosition = new Vector2(0f, Mathf.Lerp(MARKER_BOTTOM, MARKER_TOP, progress));
 		}
 
 		private void UpdateTooltipButtons()
