@@ -70,21 +70,21 @@ namespace MT
                 SetTrackMode(false);
                 InputBlockModule.Block(null, InputBlockModule.Style.Background | InputBlockModule.Style.Waiting);
                 yield return ServerModule.AssureLogin();
-                var hrq = firstDailyReward.BuildRequest();
-                yield return WaitFor.Reply(hrq);
+                var firstRewardReq = firstDailyReward.BuildRequest();
+                yield return WaitFor.Reply(firstRewardReq);
                 yield return WaitFor.Update();
                 InputBlockModule.Allow();
-                if (hrq.Success == true)
+                if (firstRewardReq.Success == true)
                 {
                     UserRecord.Increase(UserRecordType.GetAttendanceReward);
-                    new Rewarded { AttendanceType = Type.First, Day = hrq.DayNumber }.Dispatch();
+                    new Rewarded { AttendanceType = Type.First, Day = firstRewardReq.DayNumber }.Dispatch();
                     yield return ShowFirstDailyReward();
                 }
                 SetTrackMode(true);
 
-                if (hrq.Success == false)
+                if (firstRewardReq.Success == false)
                 {
-                    UnityEngine.Debug.Log("FirstDailyReward request fail: " + hrq.Result);
+                    UnityEngine.Debug.Log("FirstDailyReward request fail: " + firstRewardReq.Result);
                     nextCheckAvailableTime = timeModule.ClockTime + new TimeSpan(0, 6, 0, 0, 0);
                     req.Reply();
                     yield break;
@@ -97,21 +97,21 @@ namespace MT
                 SetTrackMode(false);
                 InputBlockModule.Block(null, InputBlockModule.Style.Background | InputBlockModule.Style.Waiting);
                 yield return ServerModule.AssureLogin();
-                var hrr = basicDailyReward.BuildRequest();
-                yield return WaitFor.Reply(hrr);
+                var basicRewardReq = basicDailyReward.BuildRequest();
+                yield return WaitFor.Reply(basicRewardReq);
                 yield return WaitFor.Update();
                 InputBlockModule.Allow();
-                if (hrr.Success == true)
+                if (basicRewardReq.Success == true)
                 {
                     UserRecord.Increase(UserRecordType.GetAttendanceReward);
-                    new Rewarded { AttendanceType = Type.Basic, Day = hrr.DayNumber }.Dispatch();
+                    new Rewarded { AttendanceType = Type.Basic, Day = basicRewardReq.DayNumber }.Dispatch();
                     yield return ShowBasicDailyReward();
                 }
                 SetTrackMode(true);
 
-                if (hrr.Success == false)
+                if (basicRewardReq.Success == false)
                 {
-                    UnityEngine.Debug.Log("BasicDailyReward request fail: " + hrr.Result);
+                    UnityEngine.Debug.Log("BasicDailyReward request fail: " + basicRewardReq.Result);
                     nextCheckAvailableTime = timeModule.ClockTime + new TimeSpan(0, 6, 0, 0, 0);
                     req.Reply();
                     yield break;
@@ -204,18 +204,18 @@ namespace MT
 
             var diffHour = Convert.ToDouble(dialog.Input);
 
-            var hrq = new DevSetAttendanceTimeReq
+            var setTimeReq = new DevSetAttendanceTimeReq
             {
                 IsFirstDailyReward = isFirstDailyReward,
                 Time = timeModule.ClockTime + new TimeSpan(Convert.ToInt64(diffHour * TimeSpan.TicksPerHour)),
                 Table = basicDailyReward.Table,
             };
             InputBlockModule.Block("변경중...", InputBlockModule.Style.Background | InputBlockModule.Style.Waiting);
-            yield return WaitFor.Reply(hrq);
+            yield return WaitFor.Reply(setTimeReq);
             InputBlockModule.Allow();
 
-            if (hrq.Success == true)
-                NotificationModule.ShowMessage("날짜 변경됨: " + hrq.Time.ToString("G"), 4.0f);
+            if (setTimeReq.Success == true)
+                NotificationModule.ShowMessage("날짜 변경됨: " + setTimeReq.Time.ToString("G"), 4.0f);
             else
                 yield return BasicDialog.Wait("실패", "확인", DialogOptions.AutoClose);
         }
@@ -230,17 +230,17 @@ namespace MT
                 yield break;
 
             var table = dialog.Input.Parse<BasicDailyRewardTable>();
-            var hrq = new DevSetAttendanceTimeReq
+            var setTimeReq = new DevSetAttendanceTimeReq
             {
                 IsFirstDailyReward = false,
                 Time = basicDailyReward.LastRewardTimestamp,
                 Table = table,
             };
             InputBlockModule.Block("변경중...", InputBlockModule.Style.Background | InputBlockModule.Style.Waiting);
-            yield return WaitFor.Reply(hrq);
+            yield return WaitFor.Reply(setTimeReq);
             InputBlockModule.Allow();
 
-            if (hrq.Success == true)
+            if (setTimeReq.Success == true)
                 NotificationModule.ShowMessage("테이블 변경됨: " + table, 4.0f);
             else
                 yield return BasicDialog.Wait("실패", "확인", DialogOptions.AutoClose);

@@ -35,16 +35,16 @@ namespace MT {
 
 			public string ViewClone = string.Empty;
 			public PayItemArgs(string args) {
-				KeyValueLine comm = new KeyValueLine(args);
-				this.ShopItemFirst = comm.GetInt("shopItemFirst", 0);
-				this.ShopItem = comm.GetInt("shopItem");
-				this.ShopImage = comm.GetInt("shopImage");
-				this.ShopTag = comm.GetString("shopTag");
-				this.Title = comm.GetString("title");
-				this.SpecialBg = comm.GetBool("specialBg");
-				this.Discount = comm.GetInt("discount");
-				this.DescTextKey = comm.GetString("descTextKey");
-				this.ViewClone = comm.GetString("viewClone");
+				KeyValueLine keyValues = new KeyValueLine(args);
+				this.ShopItemFirst = keyValues.GetInt("shopItemFirst", 0);
+				this.ShopItem = keyValues.GetInt("shopItem");
+				this.ShopImage = keyValues.GetInt("shopImage");
+				this.ShopTag = keyValues.GetString("shopTag");
+				this.Title = keyValues.GetString("title");
+				this.SpecialBg = keyValues.GetBool("specialBg");
+				this.Discount = keyValues.GetInt("discount");
+				this.DescTextKey = keyValues.GetString("descTextKey");
+				this.ViewClone = keyValues.GetString("viewClone");
 			}
 		}
 

@@ -55,10 +55,10 @@ namespace MT
 			button1Text.SetText(product1 == null ? "$" + item1.Price : product1.LocalizedPrice);
 			button2Text.SetText(product2 == null ? "$" + item2.Price : product2.LocalizedPrice);
 
-			var a1 = billingModule.FindPayItemArgsById(Offer.ProductId1);
-			tag1PercentText.SetText(a1.Discount + "%");
-			var a2 = billingModule.FindPayItemArgsById(Offer.ProductId2);
-			tag2PercentText.SetText(a2.Discount + "%");
+			var args1 = billingModule.FindPayItemArgsById(Offer.ProductId1);
+			tag1PercentText.SetText(args1.Discount + "%");
+			var args2 = billingModule.FindPayItemArgsById(Offer.ProductId2);
+			tag2PercentText.SetText(args2.Discount + "%");
 
 			var enableOk1 = !SyncResources.InAppPayInfo.BoughtIds.Contains(Offer.ProductId1);
 			var enableOk2 = !SyncResources.InAppPayInfo.BoughtIds.Contains(Offer.ProductId2);

@@ -435,8 +435,8 @@ namespace MT
 
 		private IEnumerator GainPhaseClearReward()
 		{
-			UICharacterEffect chrar = new UICharacterEffect();
-			chrar.Setup();
+			UICharacterEffect characterEffect = new UICharacterEffect();
+			characterEffect.Setup();
 			new UICharacterEffect.Show()
 			{
 				ShowLeft = false,

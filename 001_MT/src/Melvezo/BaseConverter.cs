@@ -67,13 +67,13 @@ namespace Melvezo
 			if (value == 0)
 				return symbols.Substring(0, 1);
 
-			long squr = symbols.Length;
+			long radix = symbols.Length;
 
 			List<char> chars = new List<char>();
 			while (value != 0)
 			{
-				chars.Add(symbols[(int)(value % squr)]);
-				value /= squr;
+				chars.Add(symbols[(int)(value % radix)]);
+				value /= radix;
 			}
 			chars.Reverse();
 
@@ -84,15 +84,15 @@ namespace Melvezo
 		{
 			str = str.ToUpper();
 
-			long squr = symbols.Length;
+			long radix = symbols.Length;
 
 			long value = 0;
 			for (int i = 0; i < str.Length; i++)
 			{
-				value *= squr;
+				value *= radix;
 				int c = symbols.IndexOf(str[i]);
 				if (c == -1)
-					throw new Exception(string.Format("Input is not Base{0} encoded: {1}", squr, str));
+					throw new Exception(string.Format("Input is not Base{0} encoded: {1}", radix, str));
 				value += c;
 			}
 			return value;

@@ -135,8 +135,8 @@ namespace Melvezo
 
     bool InitializeExecution()
     {
-      var ler = GetComponent<LastExecution>();
-      if (ler == null) {
+      var lastExecution = GetComponent<LastExecution>();
+      if (lastExecution == null) {
         Debug.LogError("InitialExecution.InitializeExecution(): There is No LastExecution");
         return false;
       }

@@ -340,18 +340,18 @@ namespace Melvezo
 			MemberInfo memberInfo = FindMember(t, delegateName);
 			Type dgType = memberInfo.GetFieldOrPropertyType();
 
-			object dgz = DelegateEx.Convert(dgType, dg);
-			object oldDgz = memberInfo.GetValue(obj);
-			if (oldDgz == null)
+			object converted = DelegateEx.Convert(dgType, dg);
+			object current = memberInfo.GetValue(obj);
+			if (current == null)
 			{
-				memberInfo.SetValue(obj, dgz);
-				return (Delegate)dgz;
+				memberInfo.SetValue(obj, converted);
+				return (Delegate)converted;
 			}
 			else
 			{
-				oldDgz = DelegateEx.Combine(oldDgz, dgz);
-				memberInfo.SetValue(obj, oldDgz);
-				return (Delegate)oldDgz;
+				current = DelegateEx.Combine(current, converted);
+				memberInfo.SetValue(obj, current);
+				return (Delegate)current;
 			}
 		}
 		private static Delegate RemoveDelegate(Type t, object obj, string delegateName, object dg)
@@ -359,15 +359,15 @@ namespace Melvezo
 			MemberInfo memberInfo = FindMember(t, delegateName);
 			Type dgType = memberInfo.GetFieldOrPropertyType();
 
-			object dgz = DelegateEx.Convert(dgType, dg);
-			object oldDgz = memberInfo.GetValue(obj);
-			if (oldDgz == null)
+			object converted = DelegateEx.Convert(dgType, dg);
+			object current = memberInfo.GetValue(obj);
+			if (current == null)
 				return null;
 			else
 			{
-				oldDgz = DelegateEx.Remove(oldDgz, dgz);
-				memberInfo.SetValue(obj, oldDgz);
-				return (Delegate)oldDgz;
+				current = DelegateEx.Remove(current, converted);
+				memberInfo.SetValue(obj, current);
+				return (Delegate)current;
 			}
 		}
     }

@@ -16,9 +16,9 @@ namespace Melvezo
 		public static void Cleanup(ref GameObject obj)
 		{
 			if (obj == null) return;
-			PrefabTag typer = obj.GetComponent<PrefabTag>();
-			if (typer != null && typer.UsePool)
-				PrefabPool.Despawn(typer);
+			PrefabTag prefabTag = obj.GetComponent<PrefabTag>();
+			if (prefabTag != null && prefabTag.UsePool)
+				PrefabPool.Despawn(prefabTag);
 			else
 				obj.Destroy();
 			obj = null;
@@ -27,9 +27,9 @@ namespace Melvezo
 		public static void Cleanup(ref List<GameObject> objs)
 		{
 			for (int i=0; i < objs.Count; i++) {
-				PrefabTag typer = objs[i].GetComponent<PrefabTag>();
-				if (typer != null && typer.UsePool)
-					PrefabPool.Despawn(typer);
+				PrefabTag prefabTag = objs[i].GetComponent<PrefabTag>();
+				if (prefabTag != null && prefabTag.UsePool)
+					PrefabPool.Despawn(prefabTag);
 				else
 					objs[i].Destroy();
 			}
@@ -39,9 +39,9 @@ namespace Melvezo
 		public static void Cleanup(ref Transform tr)
 		{
 			if (tr == null) return;
-			PrefabTag typer = tr.GetComponent<PrefabTag>();
-			if (typer != null && typer.UsePool)
-				PrefabPool.Despawn(typer);
+			PrefabTag prefabTag = tr.GetComponent<PrefabTag>();
+			if (prefabTag != null && prefabTag.UsePool)
+				PrefabPool.Despawn(prefabTag);
 			else
 				tr.gameObject.Destroy();
 			tr = null;
@@ -50,9 +50,9 @@ namespace Melvezo
 		public static void Cleanup(ref List<Transform> trs)
 		{
 			for (int i = 0; i < trs.Count; i++) {
-				PrefabTag typer = trs[i].GetComponent<PrefabTag>();
-				if (typer != null && typer.UsePool)
-					PrefabPool.Despawn(typer);
+				PrefabTag prefabTag = trs[i].GetComponent<PrefabTag>();
+				if (prefabTag != null && prefabTag.UsePool)
+					PrefabPool.Despawn(prefabTag);
 				else
 					trs[i].gameObject.Destroy();
 			}
@@ -98,9 +98,9 @@ namespace Melvezo
 			
 			var uObj = obj as Component;
 			if (uObj != null) {
-				PrefabTag typer = uObj.GetComponent<PrefabTag>();
-				if (typer != null && typer.UsePool)
-					PrefabPool.Despawn(typer);
+				PrefabTag prefabTag = uObj.GetComponent<PrefabTag>();
+				if (prefabTag != null && prefabTag.UsePool)
+					PrefabPool.Despawn(prefabTag);
 				else
 					uObj.gameObject.Destroy();
 				obj = null;
@@ -121,28 +121,28 @@ namespace Melvezo
 			var type = typeof(T);
 			if(type.IsSubclassOf(typeof(UnityEngine.Component))) {
 				for(int i = 0; i < list.Count; i++) {
-					var typer = (list[i] as Component);
-					if(typer != null) {
-						PrefabTag prefab = typer.GetComponent<PrefabTag>();
+					var component = (list[i] as Component);
+					if(component != null) {
+						PrefabTag prefab = component.GetComponent<PrefabTag>();
 						if (prefab != null && prefab.UsePool)
 							PrefabPool.Despawn(prefab);
 						else
-							typer.gameObject.Destroy();
+							component.gameObject.Destroy();
 					}
 				}
 			}
 			else if(type.IsSubclassOfInclusive(typeof(EntityBase))) {
 				for(int i = 0; i < list.Count; i++) {
-					var typer = (list[i] as EntityBase);
-					if(typer != null)
-						typer.Cleanup();
+					var entity = (list[i] as EntityBase);
+					if(entity != null)
+						entity.Cleanup();
 				}
 			}
 			else if(type == typeof(Chore) || type.IsSubclassOf(typeof(Chore))) {
 				for(int i = 0; i < list.Count; i++) {
-					var typer = (list[i] as Chore);
-					if(typer != null)
-						typer.Cancel();
+					var chore = (list[i] as Chore);
+					if(chore != null)
+						chore.Cancel();
 				}
 			}
 			
