@@ -10,6 +10,7 @@ namespace Melvezo {
 		public const float	DEFAULT_HEARTBEAT_PERIOD = 3f;
 		public const float	DEFAULT_HEARTBEAT_THRESHOLD = 9f;
 		const int	HEADER_SIZE = sizeof(int);
+		const int	MAX_BODY_SIZE = 64 * 1024 * 1024;
 
 		enum Signal {
 			Close = -1,
@@ -247,6 +248,12 @@ namespace Melvezo {
 					if (headerValue == (int)Signal.HeartBeat) {
 						heartBeated = true;
 						ReadHeader();
+						return;
+					}
+
+					if (headerValue < 0 || headerValue > MAX_BODY_SIZE) {
+						curState = State.Closing;
+						ClosingReason = "Invalid Body Length: " + headerValue;
 						return;
 					}
 
