@@ -33,6 +33,20 @@ namespace MT.Tests
             [SceneObject("InjectionTestRoot/Canvas/NoSuchPanel")] public Transform Missing;
         }
 
+        public class Owner : ResettableEntity
+        {
+            [Part] public Member Member;
+            protected override bool OnSetup() { return true; }
+            protected override void OnCleanup() { }
+        }
+
+        public class Member : ResettableEntity
+        {
+            [Part(AutoConstruct = false)] public Owner Owner;
+            protected override bool OnSetup() { return true; }
+            protected override void OnCleanup() { }
+        }
+
         public InjectionTests()
         {
             GameSystem.Initialize();
@@ -99,6 +113,18 @@ namespace MT.Tests
             GameSystem.UnregisterModule(module);
             Assert.Null(module.Panel);
             Object.DestroyImmediate(root);
+        }
+
+        // Two entities that name each other as parts: Setup constructs the owner's part and ends.
+        [Fact]
+        public void EntitySetupConstructsThePartsOfEntitiesThatNameEachOther()
+        {
+            var owner = new Owner();
+            owner.Setup();
+
+            Assert.NotNull(owner.Member);
+            Assert.Null(owner.Member.Owner);
+            owner.Cleanup();
         }
 
         [Fact]

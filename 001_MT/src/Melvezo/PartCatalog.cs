@@ -101,6 +101,7 @@ namespace Melvezo
             classInfo.IsFSMPart = type.IsSubclassOf(typeof(FSMPartBase));
 
             CheckInitializeMethod(classInfo);
+            classInfoes.Add(classInfo.Type, classInfo);
 
             while (type != typeof(object))
             {
@@ -129,7 +130,6 @@ namespace Melvezo
                 type = type.BaseType;
             }
 
-            classInfoes.Add(classInfo.Type, classInfo);
             return classInfo;
         }
 
