@@ -7,7 +7,7 @@ using Xunit;
 namespace MT.Tests
 {
     // Chores stepped by GameSystem.ChoreScheduler over frames driven the way InitialExecution/LastExecution
-    // drive them, and the grid values (PointI, RectI) the match-3 board is built on.
+    // drive them, the grid values (PointI, RectI) the match-3 board is built on, and vectors written as text.
     [Collection("GameSystem")]
     public class CoreValueTests
     {
@@ -160,6 +160,18 @@ namespace MT.Tests
 
             // a chore made from a routine object can't run again once it has ended
             Assert.False(broken.Execute());
+        }
+
+        // Vectors written as text (ConvertEx, as KeyDataComponent writes them) on two threads at once come out whole.
+        [Fact]
+        public void VectorsFormattedOnTwoThreadsAtOnceComeOutWhole()
+        {
+            Action format = () =>
+            {
+                for (int i = 0; i < 20000; ++i)
+                    Assert.Equal(i + ", " + i, ConvertEx.ToString(new UnityEngine.Vector2(i, i)));
+            };
+            System.Threading.Tasks.Parallel.Invoke(format, format);
         }
 
         [Fact]

@@ -6,7 +6,8 @@ using Object = UnityEngine.Object;
 namespace Melvezo {
 	public class ConvertEx {
 		// to escape memory allocation.
-		static StringBuilder sb = new StringBuilder( 128 );
+		[System.ThreadStatic] static StringBuilder tlsSb;
+		static StringBuilder sb { get { return tlsSb ?? ( tlsSb = new StringBuilder( 128 ) ); } }
 
 		public static bool IsSupported( object obj ) { return IsSupported( obj.GetType() ); }
 		public static bool IsSupported( System.Type t ) {
