@@ -198,5 +198,47 @@ namespace MT.Tests
                 Model.EventRewardDB.Items.Remove(NonstopEventDataManager.EVENT_TYPE);
             }
         }
+
+        // A butterfly collecting event that ended with the player first of its ranking, closed by its dev command: the
+        // reward FinishEvent reports (an EventRewardedReq, kept in SyncStorage until posted) names the event.
+        [Fact]
+        public void ButterflyEventRewardIsReportedWithTheEventsId()
+        {
+            StartTests.BootWithoutCanvasModules();
+            // no UIRoot/DialogCanvas headless: without DialogModule the reward dialog is neither shown nor waited on
+            GameSystem.UnregisterModule<DialogModule>();
+            var butterfly = new ButterflyCollectingEventModule();
+            GameSystem.RegisterModule(butterfly, ModulePriority.Default);
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            // the shipped game has no EventReward table; a blank reward for rank 1 of the event
+            Model.EventRewardDB.Items["butterflyCollectingEvent"] = new Dictionary<int, Model.EventRewardDB.Item>
+            {
+                [1] = new Model.EventRewardDB.Item { Id = "test", ServerItems = new List<Common.ServerItem>(), CostumeItems = new List<Common.CostumeItem>() }
+            };
+            try
+            {
+                butterfly.EventId = "ButterflyCollectingEvent_Test";
+                butterfly.EventBeginDateUtc = DateTime.UtcNow.AddDays(-3);
+                butterfly.EventEndDateUtc = DateTime.UtcNow.AddHours(-1);
+                butterfly.CollectedCount = butterfly.LastCheckedCount = 1000;
+                // the ranking as the event's ranking dialog makes it: the competitors and the player, first
+                typeof(ButterflyCollectingEventModule).GetMethod("UpdateRanking", flags).Invoke(butterfly, null);
+                Assert.Equal(ButterflyCollectingEventModule.State.Reward, butterfly.GetEventState());
+
+                Chore.Execute((System.Collections.IEnumerator)typeof(ButterflyCollectingEventModule).GetMethod("DevCommand_ClearEvent", flags).Invoke(butterfly, null));
+                RunFrames(3);
+                Assert.Equal(ButterflyCollectingEventModule.State.None, butterfly.GetEventState());
+                var reward = Assert.Single(Model.SyncStorage.Requests.OfType<Protocol.EventRewardedReq>());
+                Assert.Equal("ButterflyCollectingEvent_Test", reward.RewardId);
+            }
+            finally
+            {
+                Model.SyncStorage.Requests.RemoveAll(r => r is Protocol.EventRewardedReq);
+                typeof(ButterflyCollectingEventModule).GetMethod("ClearEventData", flags).Invoke(butterfly, null);
+                GameSystem.UnregisterModule(butterfly);
+                GameSystem.RegisterModule(new DialogModule(), ModulePriority.Default);
+                Model.EventRewardDB.Items.Remove("butterflyCollectingEvent");
+            }
+        }
     }
 }

@@ -613,6 +613,7 @@ namespace MT
 
 		private IEnumerator FinishEvent()
 		{
+			string eventId = this.EventId;
 			EventRewardDB.Item rewardData = null;
 			if(this.IsExistReward())
 			{
@@ -629,7 +630,7 @@ namespace MT
 
 			if(rewardData != null)
 			{
-				this.syncReportModule.GainEventReward(this.EventId, rewardData);
+				this.syncReportModule.GainEventReward(eventId, rewardData);
 			}
 
 
